@@ -1,0 +1,12 @@
+namespace NorsaLix.BaseKit.Services.Impl.Responses
+{
+    /// <summary>
+    /// Response with no fields beyond the base response.
+    /// </summary>
+    public class OnBoardingResponse : AbstractResponse
+    {
+      
+    }
+
+   
+}

@@ -1,0 +1,11 @@
+using NorsaLix.BaseKit.Services;
+
+namespace NorsaLix.BaseKit.Services.Impl.Responses
+{
+    /// <summary>
+    /// Adds nothing to the base response.
+    /// </summary>
+    public class TransferDeviceResponse : AbstractResponse
+    {
+    }
+}

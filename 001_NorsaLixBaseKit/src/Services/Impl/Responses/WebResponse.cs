@@ -1,0 +1,9 @@
+namespace NorsaLix.BaseKit.Services.Impl.Responses
+{
+    /// <summary>
+    /// Adds nothing to the base response.
+    /// </summary>
+    public class WebResponse : AbstractResponse
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using LandaRia.RepairKit.Forms.Controls;
+
+namespace NorsaLix.BaseKit.Views
+{
+    /// <summary>
+    /// Adds nothing to ExtendedButton; it gives this module its own type to use.
+    /// </summary>
+    public class CustomExtendedButton : ExtendedButton
+    {
+        public CustomExtendedButton() : base()
+        {
+        }
+    }
+}

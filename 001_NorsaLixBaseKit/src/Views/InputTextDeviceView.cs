@@ -1,0 +1,76 @@
+using System;
+using System.Threading.Tasks;
+using NorsaLix.BaseKit.Elements;
+using NorsaLix.BaseKit.Services.Impl.Requests;
+using NorsaLix.BaseKit.Services.Impl.Responses;
+using Xamarin.Forms;
+
+namespace NorsaLix.BaseKit.Views
+{
+    /// <summary>
+    /// View holding a device name entry
+    /// </summary>
+    public class InputTextDeviceView : InputTextView
+    {
+        private DeviceDetailResponse currentDeviceDetail = null;
+
+        public InputTextDeviceView(InputContainer container) : base(container)
+        {
+        }
+
+        /// <summary>
+        /// Sends the device detail with any new name via PUT, then refreshes the device list.
+        /// </summary>
+        public override async Task SpecialFormHandling()
+        {
+            System.Console.WriteLine("device data send " + GetFormValue());
+            var data = await NorsaLixClient.PutDataAsync<DeviceDetailRequest, DeviceDetailResponse>(Container.DataUrl, GenerateDeviceDetailRequest(), null);
+            await NorsaLixClient.GetDevicesAsync(CurrentAppId, false, true, false);
+        }
+
+        /// <summary>
+        /// When no detail has been loaded, a reload is started in the background without waiting
+        /// for it, so currentDeviceDetail can still be null at the next line.
+        /// </summary>
+        private DeviceDetailRequest GenerateDeviceDetailRequest()
+        {
+            if (currentDeviceDetail == null)
+            {
+                Task.Run(() => this.DoLoadData().GetAwaiter().GetResult());
+            }
+
+            var request = DeviceDetailRequest.FromDeviceDetailResponse(currentDeviceDetail);
+            var value = GetFormValue();
+            // The name is changed only when the entry is non-empty and differs from the loaded
+            // name; otherwise the loaded detail is sent unchanged.
+            if (!string.IsNullOrEmpty(value) && !currentDeviceDetail.Name.Equals(value))
+            {
+                request.Name = value;
+            }
+            return request;
+        }
+
+        /// <summary>
+        /// Keeps the full device detail so a rename can resend every other field as loaded.
+        /// </summary>
+        protected override async Task OnDataReloaded(InputResponse<string> data)
+        {
+            currentDeviceDetail = new DeviceDetailResponse
+            {
+                Code = data.Code,
+                UUID = data.UUID,
+                Description = data.Description,
+                IsEnabled = data.IsEnabled,
+                Id = data.Id,
+                Image = data.Image,
+                Name = data.Name,
+                FeatureGroups = data.FeatureGroups,
+                TCUs = data.TCUs,
+                Groups = data.Groups
+            };
+
+            Entry.Text = data.Name;
+            await Task.Yield();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace NorsaLix.BaseKit.Views
+{
+    public class WebImageView : WebView
+    {
+        public WebImageView()
+        {
+        }
+    }
+}
