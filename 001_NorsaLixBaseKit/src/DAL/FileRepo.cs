@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 using XLabs.Ioc;
@@ -96,6 +98,46 @@ namespace NorsaLix.BaseKit.DAL
                 }
                 return 0;
             });
+        }
+
+        public Task<List<T>> LoadAll<T>() where T : class
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<T> Load<T>(Expression<Func<T, bool>> selector) where T : class
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task Update<T>(T item)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task SaveAll<T>(List<T> items)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task InsertAllOrUpdate<T>(List<T> items)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<bool> Delete<T>(T item)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task DeleteAll<T>()
+        {
+            throw new NotImplementedException();
+        }
+
+        public List<T> Query<T>(string query, params object[] args) where T : class
+        {
+            throw new NotImplementedException();
         }
 
         #endregion

@@ -6,6 +6,14 @@ namespace NorsaLix.BaseKit.Elements
 {
     public class CircularGaugeContainerLegacy : ContainerDataAware
     {
+        public override Size DefaultSize
+        {
+            get
+            {
+                return DefaultSizes.CircularGauge;
+            }
+        }
+
         [JsonProperty("min", NullValueHandling = NullValueHandling.Ignore)]
         public double Min { get; set; } = 0;
 

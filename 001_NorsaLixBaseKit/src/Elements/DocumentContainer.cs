@@ -5,6 +5,8 @@ namespace NorsaLix.BaseKit.Elements
     /// </summary>
     public class DocumentContainer:ViewContainer
     {
+        public override Size DefaultSize => DefaultSizes.Container;
+
         public DocumentContainer()
         {
         }

@@ -108,7 +108,7 @@ namespace NorsaLix.BaseKit.Pages
             
         }
 
-        public virtual void InitPage(Func<Task> postLoginFuncAsync, Action resetAction)
+        public virtual void InitPage(Func<Task> postLoginFuncAsync = null, Action resetAction = null)
         {
           
             ApplicationDataObj.Load();

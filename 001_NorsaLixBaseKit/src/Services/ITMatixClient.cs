@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl.Responses;
+using LoginResponse = NorsaLix.BaseKit.Services.Impl.Responses.LoginResponse;
 
 namespace NorsaLix.BaseKit.Services
 {

@@ -10,7 +10,7 @@ namespace NorsaLix.BaseKit.Views
                                 , Builders.ImageType.Normal).Build();
             // The binding path is resolved against the row's BindingContext. Rows rely on items
             // exposing IsSelected and Value.
-            checkedImage.SetBinding(IsVisibleProperty, "IsSelected");
+            checkedImage.SetBinding(VisualElement.IsVisibleProperty, "IsSelected");
 
             var imageView = new ContentView
             {

@@ -8,6 +8,7 @@ using NorsaLix.BaseKit.Models;
 using System.Net;
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
+using WebResponse = NorsaLix.BaseKit.Services.Impl.Responses.WebResponse;
 
 namespace NorsaLix.BaseKit.Views
 {

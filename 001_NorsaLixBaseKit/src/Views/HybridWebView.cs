@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Authentication;
@@ -56,6 +57,16 @@ namespace NorsaLix.BaseKit.Views
             stackLayout.Children.Add(webview);
 
             return stackLayout;
+        }
+
+        protected override Task OnDataReloaded(HybridResponse data)
+        {
+            return Task.CompletedTask;
+        }
+
+        protected override Task OnClientDataReloaded(ClientDataGenericResponse data)
+        {
+            return Task.CompletedTask;
         }
     }
 

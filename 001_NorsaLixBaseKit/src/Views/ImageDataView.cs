@@ -67,6 +67,11 @@ namespace NorsaLix.BaseKit.Views
             await Task.Yield();
         }
 
+        protected override Task OnClientDataReloaded(ClientDataGenericResponse data)
+        {
+            return Task.CompletedTask;
+        }
+
         protected async override Task OnDataReloaded(ImageDataResponse data)
         {
             Device.BeginInvokeOnMainThread(() =>

@@ -139,14 +139,14 @@ namespace NorsaLix.BaseKit.Views
                     // A non-numeric Min leaves result at zero, so it yields the epoch rather than
                     // reaching the catch.
                     long.TryParse(Container.DataType.Min, out long result);
-                    return Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(result);
+                    return NorsaLix.BaseKit.Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(result);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            return Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(0);
+            return NorsaLix.BaseKit.Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(0);
         }
 
         /// <summary>
@@ -172,14 +172,14 @@ namespace NorsaLix.BaseKit.Views
                 try
                 {
                     long.TryParse(Container.DataType.Max, out long result);
-                    return Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(result);
+                    return NorsaLix.BaseKit.Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(result);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            return Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(0);
+            return NorsaLix.BaseKit.Utils.Tools.DateTimeTools.UnixTimeStampToDateTime(0);
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace NorsaLix.BaseKit.Views
             // main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                var (exists, firstValue) = Utils.Tools.DataViewTools.CheckIfStreamingFirstValueExistsAndReturnIt(devicesWithFeatures);
+                var (exists, firstValue) = NorsaLix.BaseKit.Utils.Tools.DataViewTools.CheckIfStreamingFirstValueExistsAndReturnIt(devicesWithFeatures);
                 if (exists)
                 {
                     DatePicker.IsEnabled = true;

@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Essentials;
+using Location = NorsaLix.BaseKit.DTOs.Location;
 
 namespace NorsaLix.BaseKit.Views
 {

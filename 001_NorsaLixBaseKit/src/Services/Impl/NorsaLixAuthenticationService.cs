@@ -13,6 +13,7 @@ using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Tools;
 using XLabs.Ioc;
+using LoginResponse = NorsaLix.BaseKit.Services.Impl.Responses.LoginResponse;
 
 namespace NorsaLix.BaseKit.Services.Impl
 {

@@ -10,6 +10,7 @@ using NorsaLix.BaseKit.Services.Impl.NorsaLixDataReporting;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 using Xamarin.Forms;
 using XLabs.Ioc;
+using LoginResponse = NorsaLix.BaseKit.Services.Impl.Responses.LoginResponse;
 
 namespace NorsaLix.BaseKit.Services.Impl
 {

@@ -114,6 +114,11 @@ namespace NorsaLix.BaseKit.Services.Impl
             return cert;
         }
 
+        public void Save(Certificate cert)
+        {
+            throw new NotImplementedException();
+        }
+
         /// <summary>
         /// Network errors are passed to the caller; other failures are only logged, and the
         /// response status is not checked.

@@ -17,8 +17,8 @@ namespace NorsaLix.BaseKit.Utils.Converters
             // The value must be a SelectionMode; any other type throws InvalidCastException.
             // Multiple shows the unselect icon, and every other mode shows selectlist.
             if ((SelectionMode)value == SelectionMode.Multiple)
-                return ImageSource.FromResource("NorsaLix.BaseKit.Resources.unselectlist.png", null);
-            return ImageSource.FromResource("NorsaLix.BaseKit.Resources.selectlist.png", null);
+                return ImageSource.FromResource("NorsaLix.BaseKit.Resources.unselectlist.png", (System.Reflection.Assembly)null);
+            return ImageSource.FromResource("NorsaLix.BaseKit.Resources.selectlist.png", (System.Reflection.Assembly)null);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

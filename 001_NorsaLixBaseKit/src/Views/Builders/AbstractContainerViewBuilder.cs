@@ -10,6 +10,7 @@ using Microsoft.AppCenter.Crashes;
 using NorsaLix.BaseKit.Infrastructure.Messaging;
 using NorsaLix.BaseKit.Logging;
 using NorsaLix.BaseKit.Utils.Tools;
+using Size = NorsaLix.BaseKit.Elements.Size;
 
 namespace NorsaLix.BaseKit.Views.Builders
 {

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;
@@ -20,14 +21,14 @@ using static Syncfusion.TreeView.Engine.TreeViewHelper;
 using Syncfusion.XForms.TreeView;
 using NorsaLix.BaseKit.Views.OnBoarding.TreeView;
 using NorsaLix.BaseKit.Notifications;
-using NorsaLix.BaseKit.Views.ViewElements.TwoLevelPopup;
+using static NorsaLix.BaseKit.Views.ViewElements.TwoLevelPopup;
 using NorsaLix.BaseKit.Extensions;
 using Plugin.Media.Abstractions;
 using NorsaLix.BaseKit.Const;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding
 {
-    public class ComponentView<ViewContainer, ViewResponse, ViewComponentService> : AbstractDataView<ViewContainer, ViewResponse, ClientDataGenericResponse>
+    public abstract class ComponentView<ViewContainer, ViewResponse, ViewComponentService> : AbstractDataView<ViewContainer, ViewResponse, ClientDataGenericResponse>
         where ViewContainer : ContainerDataAware
         where ViewResponse : AbstractResponse, new()
         where ViewComponentService : class
@@ -79,6 +80,16 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         protected virtual ViewComponentService InitComponent()
         {
             return Resolver.Resolve<ViewComponentService>();
+        }
+
+        protected override Task OnDataReloaded(ViewResponse data)
+        {
+            return Task.CompletedTask;
+        }
+
+        protected override Task OnClientDataReloaded(ClientDataGenericResponse data)
+        {
+            return Task.CompletedTask;
         }
     }
 }

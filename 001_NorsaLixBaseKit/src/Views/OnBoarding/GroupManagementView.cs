@@ -24,7 +24,7 @@ using static Syncfusion.TreeView.Engine.TreeViewHelper;
 using Syncfusion.XForms.TreeView;
 using NorsaLix.BaseKit.Views.OnBoarding.TreeView;
 using NorsaLix.BaseKit.Notifications;
-using NorsaLix.BaseKit.Views.ViewElements.TwoLevelPopup;
+using static NorsaLix.BaseKit.Views.ViewElements.TwoLevelPopup;
 using NorsaLix.BaseKit.Extensions;
 using Plugin.Media.Abstractions;
 using NorsaLix.BaseKit.Const;

@@ -300,7 +300,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             _label1.VerticalOptions = LayoutOptions.StartAndExpand;
 
             _imgState = new Image();
-            _imgState.SetBinding(Image.SourceProperty, new Binding("Value", BindingMode.OneWay, new Utils.Converters.StateConverter()));
+            _imgState.SetBinding(Image.SourceProperty, new Binding("Value", BindingMode.OneWay, new NorsaLix.BaseKit.Utils.Converters.StateConverter()));
             // The icon height matches the label font, so the icon scales with the text.
             _imgState.HeightRequest = _label1.FontSize;
             _imgState.HorizontalOptions = LayoutOptions.FillAndExpand;

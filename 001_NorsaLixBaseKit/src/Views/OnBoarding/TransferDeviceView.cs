@@ -338,7 +338,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
 				{
 					Navigation.PushAsync(new LocationSelectionPage(Container, e.SelectedItem as DeviceRecord, dummy => false));
 				}
-				var list = sender as ListView;
+				var list = sender as Xamarin.Forms.ListView;
 				list.SelectedItem = null;
 			}
 		}

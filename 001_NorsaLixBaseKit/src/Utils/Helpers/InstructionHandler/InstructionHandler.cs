@@ -14,6 +14,7 @@ using XLabs;
 using XLabs.Ioc;
 using Plugin.Notifications;
 using Position = Xamarin.Forms.Maps.Position;
+using Condition = NorsaLix.BaseKit.DTOs.Condition;
 
 namespace NorsaLix.BaseKit.Utils.Helpers.InstructionHandler
 {
