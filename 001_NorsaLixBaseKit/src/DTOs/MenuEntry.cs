@@ -33,7 +33,7 @@ namespace NorsaLix.BaseKit.DTOs
         public Image entryIcon { get; set; }
         public string entryName { get; set; }
         public Command entryCommand { get; set; }
-        public int entryGroupID { get; set; }
+        public uint entryGroupID { get; set; }
         public string entryGroupString { get; set; }
 
         #endregion

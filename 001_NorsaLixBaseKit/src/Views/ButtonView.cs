@@ -661,7 +661,7 @@ namespace NorsaLix.BaseKit.Views
          {
             ImageTools.RemoveCachEntry(imageUri.AbsoluteUri);
          }
-         ImageView imageView = new ImageViewBuilder(ImageSource.FromUri(imageUri))
+         View imageView = new ImageViewBuilder(ImageSource.FromUri(imageUri))
          {
             Aspect = aspect
          }.Build();
