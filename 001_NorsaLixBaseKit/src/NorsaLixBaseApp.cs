@@ -29,7 +29,7 @@ namespace NorsaLix.BaseKit
 
         protected NorsaLixBaseApp()
         {
-            Container = Resolver.IsSet ? Resolver.Resolve<SimpleContainer>() : null;
+            Container = Resolver.Resolve<SimpleContainer>();
             if (Container == null)
             {
                 Container = new SimpleContainer();

@@ -46,14 +46,6 @@ namespace XLabs.Ioc
             return Add(typeof(T), new Lazy<object>(() => instance));
         }
 
-        /// <summary>
-        /// The factory runs once, on the first resolve of T.
-        /// </summary>
-        public SimpleContainer Register<T>(Func<IResolver, T> factory) where T : class
-        {
-            return Add(typeof(T), new Lazy<object>(() => factory(this)));
-        }
-
         public IResolver GetResolver()
         {
             return this;

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using System;
+using LandaRia.RepairKit.Platform.Device;
 
 namespace NorsaLix.BaseKit.DTOs
 {

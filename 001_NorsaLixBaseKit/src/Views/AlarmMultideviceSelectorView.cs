@@ -20,7 +20,6 @@ using NorsaLix.BaseKit.Views.Components;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Enums;
 using XLabs.Ioc;
 using DatePicker = Xamarin.Forms.DatePicker;
 using Device = Xamarin.Forms.Device;

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using XLabs;
 using XLabs.Ioc;
 
 using NorsaLix.BaseKit;

@@ -7,7 +7,6 @@ using XLabs.Ioc;
 using System;
 using NorsaLix.BaseKit.ActionFilter;
 using NorsaLix.BaseKit.Pages;
-using XLabs;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding
 {

@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Net.Http;
 
 using Xamarin.Forms;
-using XLabs;
 using XLabs.Ioc;
 
 using NorsaLix.BaseKit;

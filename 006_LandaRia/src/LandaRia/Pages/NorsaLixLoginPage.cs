@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using XLabs;
 using XLabs.Ioc;
 using NorsaLix.BaseKit;
 using NorsaLix.BaseKit.Services;

@@ -10,7 +10,6 @@ using NorsaLix.BaseKit.Utils.Miscellaneous;
 using LandaRia.RepairKit.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
-using XLabs;
 using XLabs.Ioc;
 using Plugin.Notifications;
 using Position = Xamarin.Forms.Maps.Position;
