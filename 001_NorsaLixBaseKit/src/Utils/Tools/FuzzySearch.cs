@@ -6,15 +6,15 @@ namespace NorsaLix.BaseKit.Utils.Tools
         private const int WordStartBonus = 10;
         private const int LeadingPenalty = 3;
         private const int MaxLeadingPenalty = 9;
-        private const int GapPenalty = 1;
+        private const int GapPenalty = 2;
 
         /// <summary>
         /// True when all characters of pattern occur in text in the same order, ignoring case.
         /// The score rewards consecutive runs and matches at word starts, and costs 3 per
-        /// character before the first match (at most 9) and 1 per skipped character inside the
+        /// character before the first match (at most 9) and 2 per skipped character inside the
         /// match. Every start position is tried and the best score kept, so a substring scores
-        /// positive: "nord" in "FleetNord" gives -9 + 10 + 15 = 16, while letters spread over a
-        /// long name fall below -10.
+        /// positive: "nord" in "FleetNord" gives -9 + 10 + 15 = 16, while "abc" spread over
+        /// "aXXXXXbXXXXXc" gives 10 - 10 - 10 = -10.
         /// </summary>
         public static bool FuzzyMatchScoring(string pattern, string text, out int score)
         {
