@@ -1,5 +1,4 @@
 using Syncfusion.ListView.XForms;
-using NorsaLix.BaseKit.Controls;
 using NorsaLix.BaseKit.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -2,8 +2,6 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Utils;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DataAccess.DataSources;
-using NorsaLix.BaseKit.DataAccess;
 
 namespace NorsaLix.BaseKit.Elements
 {

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Utils;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DataAccess.DataSources;
-using NorsaLix.BaseKit.DataAccess;
-using NorsaLix.BaseKit.Elements.DataStyling;
 
 namespace NorsaLix.BaseKit.Elements
 {

@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using NorsaLix.BaseKit.Elements.DataStyling;
 using NorsaLix.BaseKit.DTOs;
 using System.Runtime.Serialization;
 

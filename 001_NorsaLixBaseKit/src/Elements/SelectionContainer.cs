@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Utils;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DataAccess.DataSources;
-using NorsaLix.BaseKit.DataAccess;
 using System.Collections.Generic;
 
 namespace NorsaLix.BaseKit.Elements

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using NorsaLix.BaseKit.DataAccess.DataSources;
 using NorsaLix.BaseKit.DTOs;
 using Newtonsoft.Json;
-using NorsaLix.BaseKit.DataAccess;
 
 
 namespace NorsaLix.BaseKit.Elements

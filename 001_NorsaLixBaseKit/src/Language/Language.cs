@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Resources;
 using System.Runtime.CompilerServices;
-using ExifLib;
 
 using NorsaLix.BaseKit.Services;
 

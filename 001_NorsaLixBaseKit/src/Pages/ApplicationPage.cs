@@ -5,18 +5,12 @@ using System.Threading.Tasks;
 using System.Timers;
 using FFImageLoading.Forms;
 using Syncfusion.ListView.XForms;
-using NorsaLix.BaseKit.Config;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;
-using NorsaLix.BaseKit.Model;
 using NorsaLix.BaseKit.Services;
-using NorsaLix.BaseKit.Services.Http;
 using NorsaLix.BaseKit.Utils.Helpers;
 using NorsaLix.BaseKit.Utils.Helpers.InstructionHandler;
-using NorsaLix.BaseKit.Utils.Helpers.InstructionHandler.Plugins;
-using NorsaLix.BaseKit.Utils.Interfaces;
-using NorsaLix.BaseKit.Utils.Threadig;
 using NorsaLix.BaseKit.Views;
 using NorsaLix.BaseKit.Views.Builders;
 using Xamarin.Forms;
@@ -25,9 +19,7 @@ using Newtonsoft.Json;
 using System.Threading;
 using NorsaLix.BaseKit.Reporting;
 using NorsaLix.BaseKit.Enums;
-using NorsaLix.BaseKit.Factories;
 using NorsaLix.BaseKit.Utils;
-using NorsaLix.BaseKit.Views.Renderers;
 using NorsaLix.BaseKit.Views.Utils;
 
 namespace NorsaLix.BaseKit.Pages

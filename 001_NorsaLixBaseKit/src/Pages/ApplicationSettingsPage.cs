@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using NorsaLix.BaseKit.Dependency;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Notifications;
 using NorsaLix.BaseKit.ViewModels;

@@ -11,7 +11,6 @@ using NorsaLix.BaseKit.Layouts;
 using NorsaLix.BaseKit.Pages.Navigation;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Utils.Factories;
 using NorsaLix.BaseKit.Utils.Tools;
 using LandaRia.RepairKit.Platform.Device;
 using LandaRia.RepairKit.Platform.Services;

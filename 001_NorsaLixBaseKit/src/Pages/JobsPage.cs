@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using NorsaLix.BaseKit.Extensions;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Services;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using NorsaLix.BaseKit.Language;
 using System.Threading.Tasks;
 using System.IO;
 using Syncfusion.XForms.Buttons;
-using NorsaLix.BaseKit.Controller;
 
 namespace NorsaLix.BaseKit.Pages {
 	/// <summary>

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using NorsaLix.BaseKit.Models.DeviceHistoryGather;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Views;
 using Xamarin.Forms;

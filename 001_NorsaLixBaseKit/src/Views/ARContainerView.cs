@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Syncfusion.DataSource.Extensions;
-using NorsaLix.BaseKit.Constants;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Renderers;

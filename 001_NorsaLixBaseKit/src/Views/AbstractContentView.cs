@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using ExifLib;
 using Microsoft.AppCenter.Crashes;
 
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.TreeView;
-using NorsaLix.BaseKit.Attachments;
-using NorsaLix.BaseKit.DTOs.View;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Logging;
 using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Services;
-using NorsaLix.BaseKit.Tools;
 using XLabs.Ioc;
 
 namespace NorsaLix.BaseKit.Views

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.DTOs.Reporting;
-using NorsaLix.BaseKit.DTOs.View;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Logging;
 using NorsaLix.BaseKit.Services;
@@ -13,7 +12,6 @@ using LandaRia.RepairKit.Caching;
 using XLabs.Ioc;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
-using NorsaLix.BaseKit.Tools;
 
 namespace NorsaLix.BaseKit.Views
 {

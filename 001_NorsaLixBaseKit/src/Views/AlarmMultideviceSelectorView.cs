@@ -16,7 +16,6 @@ using NorsaLix.BaseKit.Services.Impl.Requests.Reporting;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Helpers;
 using NorsaLix.BaseKit.Views.Reporting.Selectors;
-using NorsaLix.BaseKit.Views.Components;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -26,7 +25,6 @@ using Device = Xamarin.Forms.Device;
 using Grid = Xamarin.Forms.Grid;
 using Picker = Xamarin.Forms.Picker;
 using NorsaLix.BaseKit.Language;
-using NorsaLix.BaseKit.Tracking;
 using LandaRia.RepairKit.Platform.Device;
 
 namespace NorsaLix.BaseKit.Views

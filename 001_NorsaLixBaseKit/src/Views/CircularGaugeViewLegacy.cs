@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Syncfusion.SfGauge.XForms;
-using NorsaLix.BaseKit.DTOs.View;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using Xamarin.Forms;

@@ -17,7 +17,6 @@ using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Requests;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Utils.MVVM;
 using Xamarin.Forms;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 using NorsaLix.BaseKit.Views.ViewElements;

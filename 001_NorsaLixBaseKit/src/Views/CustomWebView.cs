@@ -4,7 +4,6 @@ using NorsaLix.BaseKit.Elements;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Models;
 using System.Net;
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Utils.Miscellaneous;

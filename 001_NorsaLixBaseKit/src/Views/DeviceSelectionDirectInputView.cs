@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
-using NorsaLix.BaseKit.Helpers.Extensions;
 using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Views.OnBoarding;

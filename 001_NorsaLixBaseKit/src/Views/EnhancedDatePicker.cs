@@ -1,4 +1,3 @@
-using DTOs;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 

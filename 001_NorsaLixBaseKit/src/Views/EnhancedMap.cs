@@ -1,4 +1,3 @@
-using DTOs;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;

@@ -1,4 +1,3 @@
-using DTOs;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.DTOs.Reporting;
 using Xamarin.Forms;

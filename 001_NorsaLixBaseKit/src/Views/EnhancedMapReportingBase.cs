@@ -1,4 +1,3 @@
-using DTOs;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using DTOs;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Utils.Authentication;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 using NorsaLix.BaseKit.Views.Builders;
 using Xamarin.Forms;

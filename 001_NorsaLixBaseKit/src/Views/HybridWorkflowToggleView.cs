@@ -7,7 +7,6 @@ using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Elements;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Controls;
 using NorsaLix.BaseKit.Utils;
 using System.Collections.Generic;
 using NorsaLix.BaseKit.DTOs.Reporting;

@@ -9,8 +9,6 @@ using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Tools;
 using Xamarin.Forms;
-using ErrorMessages = NorsaLix.BaseKit.Translation.ErrorMessagesResource;
-using ErrorTitle = NorsaLix.BaseKit.Translation.ErrorTitleResources;
 using XLabs.Ioc;
 
 namespace NorsaLix.BaseKit.Views

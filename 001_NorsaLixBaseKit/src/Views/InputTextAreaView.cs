@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Elements;
-using NorsaLix.BaseKit.Services.Formatter;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Tools;
 using Xamarin.Forms;

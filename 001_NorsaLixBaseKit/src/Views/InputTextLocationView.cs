@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DTOs.Platforms.Configuration;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Utils.Tools;

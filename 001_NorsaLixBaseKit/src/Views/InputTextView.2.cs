@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using NorsaLix.BaseKit.DTOs.Platforms.Configuration.TypeConfigurations;
 using NorsaLix.BaseKit.DTOs.Reporting;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DTOs.Platforms.Configuration.TypeConfigurations;
 using NorsaLix.BaseKit.DTOs.Reporting;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services;

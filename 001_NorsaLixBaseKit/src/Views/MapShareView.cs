@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using NorsaLix.BaseKit.Controllers.GenericReporting;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Layouts;

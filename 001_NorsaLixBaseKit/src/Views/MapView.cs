@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using NorsaLix.BaseKit.Behaviours;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.DTOs.MapOptions;
 using NorsaLix.BaseKit.Elements;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Pages;
-using NorsaLix.BaseKit.Plugin.PushNotification.Service;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Requests;
 using NorsaLix.BaseKit.Services.Impl.Responses;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.TextInputLayout;
-using NorsaLix.BaseKit.Controller;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.Views.ViewElements;

@@ -1,7 +1,6 @@
 using System;
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.TextInputLayout;
-using NorsaLix.BaseKit.Extensions;
 using NorsaLix.BaseKit.Views.ViewElements;
 using Xamarin.Forms;
 

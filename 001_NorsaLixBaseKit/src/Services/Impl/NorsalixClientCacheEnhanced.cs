@@ -6,7 +6,6 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Exceptions;
 using NorsaLix.BaseKit.Push;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Services.Impl.NorsaLixDataReporting;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 using Xamarin.Forms;
 using XLabs.Ioc;

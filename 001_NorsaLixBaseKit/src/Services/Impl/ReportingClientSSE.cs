@@ -13,7 +13,6 @@ using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.DTOs.Reporting;
 using NorsaLix.BaseKit.Core;
 using NorsaLix.BaseKit.Exceptions;
-using NorsaLix.BaseKit.Validators;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Requests;
 

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using NorsaLix.BaseKit.Elements;
-using NorsaLix.BaseKit.Presenters;
-using NorsaLix.BaseKit.Factories;
 using NorsaLix.BaseKit.Services;
 
 namespace NorsaLix.BaseKit.Services.Impl

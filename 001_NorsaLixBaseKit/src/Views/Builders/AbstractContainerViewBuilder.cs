@@ -5,7 +5,6 @@ using NorsaLix.BaseKit.Reporting;
 using NorsaLix.BaseKit.Views;
 using NorsaLix.BaseKit.Language;
 using Xamarin.Forms;
-using NorsaLix.BaseKit.Views.Create.Feedback;
 using Microsoft.AppCenter.Crashes;
 using NorsaLix.BaseKit.Infrastructure.Messaging;
 using NorsaLix.BaseKit.Logging;

@@ -4,15 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DTOs.GenericTree;
-using NorsaLix.BaseKit.Extensions;
-using NorsaLix.BaseKit.Interfaces.Coordinator;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Utils.Tools;
-using NorsaLix.BaseKit.Views.Maps.MapRouteViews;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static NorsaLix.BaseKit.I18nKeys.GenericKeys;
 
 namespace NorsaLix.BaseKit.Views.GenericReporting
 {

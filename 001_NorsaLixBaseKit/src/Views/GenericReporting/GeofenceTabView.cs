@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Syncfusion.SfListView.XForms;
 using Xamarin.Forms;
-using BaseKit.Interfaces;
-using NorsaLix.BaseKit.Converters;
 using NorsaLix.BaseKit.DTOs.MapOptions;
-using NorsaLix.BaseKit.Views.Styles;
 
 namespace NorsaLix.BaseKit.Views.GenericReporting
 {

@@ -2,7 +2,6 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
 {
 	using System;
 	using Xamarin.Forms;
-	using NorsaLix.BaseKit.Views.Styles;
 
 	public class TimeEventListEntry : StackLayout
 	{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.DTOs.Configs;
 using NorsaLix.BaseKit.DTOs.MapOptions;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Responses;

@@ -12,7 +12,6 @@ using NorsaLix.BaseKit.Views.OnBoarding.Controls;
 using System.Linq;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 using NorsaLix.BaseKit.Language;
-using NorsaLix.BaseKit.Extensions;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding
 {

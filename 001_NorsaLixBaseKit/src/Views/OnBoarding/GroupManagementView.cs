@@ -18,16 +18,12 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using XLabs.Ioc;
 using NorsaLix.BaseKit.Pages;
-using NorsaLix.BaseKit.Views.OnBoarding.DataGridView;
 using Syncfusion.TreeView.Engine;
-using static Syncfusion.TreeView.Engine.TreeViewHelper;
 using Syncfusion.XForms.TreeView;
 using NorsaLix.BaseKit.Views.OnBoarding.TreeView;
 using NorsaLix.BaseKit.Notifications;
 using static NorsaLix.BaseKit.Views.ViewElements.TwoLevelPopup;
-using NorsaLix.BaseKit.Extensions;
 using Plugin.Media.Abstractions;
-using NorsaLix.BaseKit.Const;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding
 {

@@ -1,6 +1,5 @@
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
-using NorsaLix.BaseKit.Extensions;
 using NorsaLix.BaseKit.Language;
 using Xamarin.Forms;
 using System;

@@ -8,7 +8,6 @@ using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.DAL;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl;
-using NorsaLix.BaseKit.Utils.AppLink;
 using NorsaLix.BaseKit.Utils.Tools;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding

@@ -5,7 +5,6 @@ using NorsaLix.BaseKit.Services.Impl.Responses;
 using Xamarin.Forms;
 using XLabs.Ioc;
 using System;
-using NorsaLix.BaseKit.ActionFilter;
 using NorsaLix.BaseKit.Pages;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding

@@ -1,8 +1,5 @@
 using NorsaLix.BaseKit.Elements;
-using NorsaLix.BaseKit.Forms;
 using NorsaLix.BaseKit.Language;
-using NorsaLix.BaseKit.ActionFilter;
-using NorsaLix.BaseKit.Extensions;
 using NorsaLix.BaseKit.Views.ViewElements;
 using Syncfusion.XForms.TextInputLayout;
 using System;

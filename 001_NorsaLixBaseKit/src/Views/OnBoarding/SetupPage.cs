@@ -6,7 +6,6 @@ using System.Text;
 using Syncfusion.SfTabView.XForms;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
-using NorsaLix.BaseKit.Enumerations;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Notifications;
 using NorsaLix.BaseKit.Services;

@@ -12,15 +12,8 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.DTOs;
-using NorsaLix.BaseKit.Elements.Validators;
-using NorsaLix.BaseKit.Elements.Filters;
-using NorsaLix.BaseKit.Utils.View;
-using NorsaLix.BaseKit.Presentation.NorsaLixClients.OnBoarding.Confirmation;
-using NorsaLix.BaseKit.Presentation.NorsaLixClients.OnBoarding.Info;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Services.Impl.Validators;
-using NorsaLix.BaseKit.Services.Impl.Validators.Base;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding

@@ -9,7 +9,6 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Notifications;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using NorsaLix.BaseKit.Util;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

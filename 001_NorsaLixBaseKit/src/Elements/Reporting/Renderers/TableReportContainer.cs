@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using NorsaLix.BaseKit.Tools;
 
 namespace NorsaLix.BaseKit.Elements.Reporting.Renderers
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using NorsaLix.BaseKit.Extensions;
 
 namespace NorsaLix.BaseKit.Services.Impl.Responses
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Elements.Reporting.Renderers;
-using NorsaLix.BaseKit.Messages;
 using NorsaLix.BaseKit.Reporting.Utils;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.DTOs.Reporting;
@@ -14,7 +13,6 @@ using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.ViewModels;
 using XLabs.Ioc;
 using Xamarin.Forms;
-using PageTools = NorsaLix.BaseKit.Utils.Tools.PageTools;
 
 namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 {

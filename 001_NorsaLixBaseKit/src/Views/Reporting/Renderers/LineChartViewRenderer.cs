@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements.Reporting.Renderers;
-using NorsaLix.BaseKit.Enums.Reporting;
 
 namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 {

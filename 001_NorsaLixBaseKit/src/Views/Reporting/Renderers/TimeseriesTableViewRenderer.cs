@@ -15,7 +15,6 @@ using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Requests;
 using NorsaLix.BaseKit.Services.Impl.Requests.Reporting;
 using NorsaLix.BaseKit.Services.Impl.Responses.Reporting;
-using NorsaLix.BaseKit.Utils.Constants;
 using NorsaLix.BaseKit.Utils.Miscellaneous.Table;
 using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.ViewModels;

@@ -12,7 +12,6 @@ using NorsaLix.BaseKit.Reporting.Utils;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Requests.Reporting;
 using NorsaLix.BaseKit.Services.Impl.Responses.Reporting;
-using NorsaLix.BaseKit.Utils.Constants;
 using NorsaLix.BaseKit.Utils.Miscellaneous.Table;
 using NorsaLix.BaseKit.ViewModels;
 using XLabs.Ioc;

@@ -10,12 +10,10 @@ using NorsaLix.BaseKit.Elements.Reporting.Selectors;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Reporting;
 using NorsaLix.BaseKit.Reporting.Configurations;
-using NorsaLix.BaseKit.Reporting.Views;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.ViewModels;
-using NorsaLix.EXFControls.MainForm.SubContainers;
 using XLabs.Ioc;
 using Xamarin.Forms;
 
