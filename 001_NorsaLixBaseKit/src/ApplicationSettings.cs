@@ -64,7 +64,7 @@ namespace NorsaLix.BaseKit
         {
             // Fills this existing instance from storage instead of returning a new one, so
             // existing references stay valid.
-            DataPersistenceService.Populate(pathSettings, this);
+            DataPersistenceService.Populate<ApplicationSettings>(pathSettings, this);
         }        
 
         public void Save()

@@ -10,6 +10,8 @@ namespace NorsaLix.BaseKit.Elements
         DEVICE,
         USER,
         STREAM,
-        CLIENT_FEATURE
+        CLIENT_FEATURE,
+        CLIENT_DATA,
+        JSON
     }
 }

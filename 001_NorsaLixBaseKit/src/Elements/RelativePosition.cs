@@ -5,6 +5,6 @@ namespace NorsaLix.BaseKit.Elements
     /// </summary>
     public enum RelativePosition
     {
-        Center, Right, Top, Left, Bottom
+        Center, Right, Top, Left, Bottom, None
     }
 }

@@ -173,7 +173,7 @@ namespace NorsaLix.BaseKit.Pages
       {
         var button = container as WorkflowButtonContainer;
         // && binds tighter than ||, so the null check covers only the Image case.
-        if (button != null && button.DataType == WorkflowButtonContainer.WorkflowDataType.Image || button.DataType == WorkflowButtonContainer.WorkflowDataType.Default && button.IsScannerEnabled)
+        if (button != null && button.DataType == WorkflowButtonContainer.WorkflowDataType.Image || button.DataType == WorkflowButtonContainer.WorkflowDataType.Text && button.IsScannerEnabled)
         {
           return true;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
+using NorsaLix.BaseKit.Reporting;
 using NorsaLix.BaseKit.Views;
 using NorsaLix.BaseKit.Views.Builders;
 using Xamarin.Forms;

@@ -116,7 +116,7 @@ namespace NorsaLix.BaseKit.Pages {
                 // Blocks the constructing thread until the server answers. Task.Run moves the
                 // await off the caller's context so .Result does not deadlock on the UI thread. A
                 // thrown call surfaces here as an AggregateException and the page is never built.
-                uIStructureResponse = Task.Run(async () => { return await NorsaLixClient.GetUIStructureAsync(ApplicationDataObj.CurrentApp.Id); }).Result;
+                uIStructureResponse = Task.Run(async () => { return await NorsaLixClient.GetUIStructureAsync(ApplicationDataObj.CurrentApp.Id, true); }).Result;
 
                 // Runs only when an app and a company are both selected. Otherwise uiBase stays
                 // null and the plain PopupLayout is used as the page content.

@@ -69,8 +69,8 @@ namespace NorsaLix.BaseKit.Views
         public Action<bool> EnableAutoZoom { get; set; }
         public bool DeviceImgAsPin { get; set; }
         public bool ShowPinPopup { get; set; }
-        public PinStyle PinStyle { get; set; } = PinStyle.Default;
-        public PinButtonClickBehaviour PinButtonClickBehaviour { get; set; } = PinButtonClickBehaviour.Default;
+        public PinStyle PinStyle { get; set; } = new PinStyle();
+        public PinButtonClickBehaviour PinButtonClickBehaviour { get; set; } = PinButtonClickBehaviour.Navigation;
         public bool ClusterMapMarkers { get; set; }
         public string CameraFocus { get; set; }
 

@@ -18,7 +18,7 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         private Dictionary<string, MapReportingPOI> pois { get; set; }
         private List<TripRendererDTO> routes { get; set; }
-        public PinButtonClickBehaviour PinButtonClickBehaviour { get; set; } = PinButtonClickBehaviour.Default;
+        public PinButtonClickBehaviour PinButtonClickBehaviour { get; set; } = PinButtonClickBehaviour.Navigation;
         public bool ClusterMarkers { get; set; } = false;
         public bool ShowDeviceImage { get; set; } = false;
         public bool OnlyShowSelectedDevice { get; set; } = false;
@@ -33,7 +33,7 @@ namespace NorsaLix.BaseKit.Views
         public event EventHandler LongPopUpClick;
         public bool DeviceImgAsPin { get; set; }
         public bool ShowPinPopup { get; set; }
-        public PinStyle PinStyle { get; set; } = PinStyle.Default;
+        public PinStyle PinStyle { get; set; } = new PinStyle();
 
         public Dictionary<string, MapReportingPOI> POIs
         {

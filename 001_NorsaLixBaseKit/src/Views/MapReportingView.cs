@@ -134,7 +134,7 @@ namespace NorsaLix.BaseKit.Views
         {
             switch (Container.MapContent)
             {
-                case MapReportingContainer.MapContentValue.LiveLocation:
+                case MapReportingContainer.MapContentType.livelocation:
                     PrepareMapDataForLiveLocation();
                     break;
                 default:

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Essentials;
-using Location = NorsaLix.BaseKit.DTOs.Location;
+using Location = Xamarin.Essentials.Location;
 
 namespace NorsaLix.BaseKit.Views
 {

@@ -90,7 +90,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             _setupView = new SfListView()
             {
                 ItemsSource = _entries,
-                ItemTemplate = new DataTemplate(()=> new SetupEntryCell(_setup, _container, _entries)),
+                ItemTemplate = new DataTemplate(()=> new SetupEntryCell(_container)),
                 VerticalOptions = LayoutOptions.FillAndExpand              
             };
 
@@ -232,7 +232,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         private async void BtnDeploySetup_Clicked(object sender, EventArgs e)
         {
             // ensure that we are connected
-            if( !Resolver.Resolve<IWifiService>().IsConnectedToWifi(_deviceRecord.ID))
+            if( !Resolver.Resolve<IWifiService>().IsConnectedToWifi(_deviceRecord.ID, _deviceRecord.OtherData))
             {
                 await DisplayAlert(_languageService.GetText("SetupPageMsgTitleNotConnected"), String.Format(_languageService.GetText("SetupPageMsgNotConnected"), _deviceRecord.ID),
                     _languageService.GetText("SetupPageCancel"));
