@@ -1,0 +1,260 @@
+// Stand-in for the Syncfusion SfTreeView (Syncfusion.XForms.TreeView) and its TreeViewNode (Syncfusion.TreeView.Engine), not served by any registry here: only the members this project calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using Xamarin.Forms;
+using Syncfusion.TreeView.Engine;
+using Syncfusion.XForms.Core;
+
+namespace Syncfusion.TreeView.Engine
+{
+    internal class HierarchyPropertyDescriptors { }
+
+    public class TreeViewNode : INotifyPropertyChanged
+    {
+        private bool? _isChecked = false;
+        private bool _isExpanded;
+
+        public TreeViewNode()
+        {
+            ChildNodes.CollectionChanged += (s, e) =>
+            {
+                foreach (TreeViewNode child in e.NewItems ?? new List<TreeViewNode>())
+                {
+                    child.ParentNode = this;
+                }
+            };
+        }
+
+        public object Content { get; set; }
+        public ObservableCollection<TreeViewNode> ChildNodes { get; } = new ObservableCollection<TreeViewNode>();
+        public TreeViewNode ParentNode { get; internal set; }
+        public int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
+        public bool HasChildNodes => ChildNodes.Count > 0;
+        public bool? IsChecked { get => _isChecked; set { _isChecked = value; RaisedOnPropertyChanged(nameof(IsChecked)); } }
+        public bool IsExpanded { get => _isExpanded; set { _isExpanded = value; RaisedOnPropertyChanged(nameof(IsExpanded)); } }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void RaisedOnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+}
+
+namespace Syncfusion.XForms.TreeView
+{
+    public enum ItemTemplateContextType { Item, Node }
+    public enum ExpandActionTarget { Expander, Node }
+    public enum ScrollToPosition { MakeVisible, Start, Center, End }
+
+    public class NodeCheckedEventArgs : EventArgs
+    {
+        public TreeViewNode Node { get; set; }
+    }
+
+    public class NodeExpandedCollapsedEventArgs : EventArgs
+    {
+        public TreeViewNode Node { get; set; }
+    }
+
+    public class ItemHoldingEventArgs : EventArgs
+    {
+        public TreeViewNode Node { get; set; }
+    }
+
+    public class SfTreeView : ContentView
+    {
+        private readonly StackLayout _stack = new StackLayout { Spacing = 0 };
+        private readonly Dictionary<TreeViewNode, CheckBox> _boxes = new Dictionary<TreeViewNode, CheckBox>();
+        private readonly HashSet<TreeViewNode> _watched = new HashSet<TreeViewNode>();
+        private IEnumerable _itemsSource;
+
+        public SfTreeView()
+        {
+            Content = new ScrollView { Content = _stack };
+            Nodes.CollectionChanged += (s, e) => RefreshView();
+        }
+
+        public ObservableCollection<TreeViewNode> Nodes { get; } = new ObservableCollection<TreeViewNode>();
+        public DataTemplate ItemTemplate { get; set; }
+        public ItemTemplateContextType ItemTemplateContextType { get; set; }
+        public ExpandActionTarget ExpandActionTarget { get; set; }
+        public TreeNodePopulationMode NodePopulationMode { get; set; }
+        public NotificationSubscriptionMode NotificationSubscriptionMode { get; set; }
+        public CheckBoxMode CheckBoxMode { get; set; }
+        public string ChildPropertyName { get; set; }
+        public object SelectedItem { get; set; }
+        public bool IsScrollBarVisible { get; set; }
+
+        public IEnumerable ItemsSource
+        {
+            get => _itemsSource;
+            set
+            {
+                if (_itemsSource is INotifyCollectionChanged oldSource)
+                {
+                    oldSource.CollectionChanged -= OnSourceChanged;
+                }
+                _itemsSource = value;
+                if (value is INotifyCollectionChanged newSource && NotificationSubscriptionMode.HasFlag(NotificationSubscriptionMode.CollectionChange))
+                {
+                    newSource.CollectionChanged += OnSourceChanged;
+                }
+                OnSourceChanged(null, null);
+            }
+        }
+
+        public event EventHandler<NodeCheckedEventArgs> NodeChecked;
+        public event EventHandler<NodeExpandedCollapsedEventArgs> NodeExpanded;
+        public event EventHandler<NodeExpandedCollapsedEventArgs> NodeCollapsed;
+        public event EventHandler<ItemHoldingEventArgs> ItemHolding;
+
+        public ObservableCollection<TreeViewNode> GetCheckedNodes()
+        {
+            var result = new ObservableCollection<TreeViewNode>();
+            void Collect(IEnumerable<TreeViewNode> nodes)
+            {
+                foreach (var node in nodes)
+                {
+                    if (node.IsChecked == true)
+                    {
+                        result.Add(node);
+                    }
+                    Collect(node.ChildNodes);
+                }
+            }
+            Collect(Nodes);
+            return result;
+        }
+
+        public void ExpandNode(TreeViewNode node)
+        {
+            node.IsExpanded = true;
+            RefreshView();
+        }
+
+        public void CollapseAll()
+        {
+            void Collapse(IEnumerable<TreeViewNode> nodes)
+            {
+                foreach (var node in nodes)
+                {
+                    node.IsExpanded = false;
+                    Collapse(node.ChildNodes);
+                }
+            }
+            Collapse(Nodes);
+            RefreshView();
+        }
+
+        public void BringIntoView(TreeViewNode node, bool disableAnimation = false, bool canExpand = false, ScrollToPosition position = ScrollToPosition.MakeVisible)
+        {
+            for (var parent = node?.ParentNode; canExpand && parent != null; parent = parent.ParentNode)
+            {
+                parent.IsExpanded = true;
+            }
+            RefreshView();
+        }
+
+        public void RefreshView()
+        {
+            _stack.Children.Clear();
+            _boxes.Clear();
+            foreach (var node in Nodes.ToList())
+            {
+                AddRow(node);
+            }
+        }
+
+        private void OnSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            TreeViewNode Make(object item)
+            {
+                var node = new TreeViewNode { Content = item };
+                var children = string.IsNullOrEmpty(ChildPropertyName) ? null : item?.GetType().GetProperty(ChildPropertyName)?.GetValue(item) as IEnumerable;
+                foreach (var child in children?.Cast<object>() ?? Enumerable.Empty<object>())
+                {
+                    node.ChildNodes.Add(Make(child));
+                }
+                return node;
+            }
+            Nodes.Clear();
+            foreach (var item in _itemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
+            {
+                Nodes.Add(Make(item));
+            }
+        }
+
+        private void AddRow(TreeViewNode node)
+        {
+            var row = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(node.Level * 20, 0, 0, 0) };
+            row.Children.Add(new Label { Text = node.HasChildNodes ? (node.IsExpanded ? "▾" : "▸") : " ", VerticalOptions = LayoutOptions.Center });
+            if (CheckBoxMode != CheckBoxMode.None)
+            {
+                var box = new CheckBox { IsChecked = node.IsChecked == true, VerticalOptions = LayoutOptions.Center };
+                box.CheckedChanged += (s, e) => OnChecked(node, e.Value);
+                _boxes[node] = box;
+                row.Children.Add(box);
+            }
+            if (_watched.Add(node))
+            {
+                node.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(TreeViewNode.IsChecked) && _boxes.TryGetValue(node, out var box))
+                    {
+                        box.IsChecked = node.IsChecked == true;
+                    }
+                };
+            }
+            var view = Items.Create(ItemTemplate, node, this, ItemTemplateContextType == ItemTemplateContextType.Node ? node : node.Content);
+            view.HorizontalOptions = LayoutOptions.FillAndExpand;
+            row.Children.Add(view);
+            row.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnTapped(node)) });
+            _stack.Children.Add(row);
+            if (node.IsExpanded)
+            {
+                foreach (var child in node.ChildNodes.ToList())
+                {
+                    AddRow(child);
+                }
+            }
+        }
+
+        private void OnChecked(TreeViewNode node, bool value)
+        {
+            if (node.IsChecked == value)
+            {
+                return;
+            }
+            void Apply(TreeViewNode target)
+            {
+                target.IsChecked = value;
+                if (CheckBoxMode == CheckBoxMode.Recursive)
+                {
+                    foreach (var child in target.ChildNodes)
+                    {
+                        Apply(child);
+                    }
+                }
+            }
+            Apply(node);
+            NodeChecked?.Invoke(this, new NodeCheckedEventArgs { Node = node });
+        }
+
+        private void OnTapped(TreeViewNode node)
+        {
+            SelectedItem = node;
+            if (!node.HasChildNodes)
+            {
+                return;
+            }
+            node.IsExpanded = !node.IsExpanded;
+            var args = new NodeExpandedCollapsedEventArgs { Node = node };
+            (node.IsExpanded ? NodeExpanded : NodeCollapsed)?.Invoke(this, args);
+            RefreshView();
+        }
+    }
+}
