@@ -28,6 +28,7 @@ namespace Syncfusion.XForms.Buttons
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => _label.TextColor; set => _label.TextColor = value; }
+        public double FontSize { get => _label.FontSize; set => _label.FontSize = value; }
         public Color CheckedColor { get => _box.Color; set => _box.Color = value; }
     }
 

@@ -58,7 +58,6 @@ namespace Syncfusion.SfChart.XForms
     public class ChartAxisLabelEventArgs : EventArgs
     {
         public string LabelContent { get; set; }
-        public double Position { get; set; }
         public ChartAxisLabelStyle LabelStyle { get; set; }
     }
 
@@ -131,7 +130,6 @@ namespace Syncfusion.SfChart.XForms
         public Color Color { get; set; }
         public ChartLegendIcon LegendIcon { get; set; }
         public bool EnableAnimation { get; set; }
-        public bool IsVisible { get; set; } = true;
     }
 
     public class LineSeries : ChartSeries
@@ -161,7 +159,7 @@ namespace Syncfusion.SfChart.XForms
         private void Refresh()
         {
             _lines.Children.Clear();
-            foreach (var series in Series.Where(s => s.IsVisible))
+            foreach (var series in Series)
             {
                 var points = (series.ItemsSource as IEnumerable)?.OfType<ChartDataPoint>().ToList();
                 var text = (series.Label ?? "") + ": " + string.Join(", ", points?.Select(p => "(" + (PrimaryAxis?.Format(p.XValue) ?? p.XValue) + "; " + p.YValue + ")") ?? Enumerable.Empty<string>());

@@ -31,7 +31,7 @@ namespace Syncfusion.XForms.ComboBox
 
     public class SfComboBox : ContentView
     {
-        public static readonly BindableProperty DataSourceProperty = BindableProperty.Create(nameof(DataSource), typeof(IEnumerable), typeof(SfComboBox), null, propertyChanged: (b, o, n) => ((SfComboBox)b).Fill());
+        public static readonly BindableProperty DataSourceProperty = BindableProperty.Create(nameof(DataSource), typeof(IEnumerable<object>), typeof(SfComboBox), null, propertyChanged: (b, o, n) => ((SfComboBox)b).Fill());
         public static readonly BindableProperty ComboBoxSourceProperty = BindableProperty.Create(nameof(ComboBoxSource), typeof(List<string>), typeof(SfComboBox), null, propertyChanged: (b, o, n) => ((SfComboBox)b).Fill());
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfComboBox), -1, BindingMode.TwoWay, propertyChanged: (b, o, n) => ((SfComboBox)b).Select((int)n));
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfComboBox), null, BindingMode.TwoWay, propertyChanged: (b, o, n) => ((SfComboBox)b).Select(((SfComboBox)b).Source.IndexOf(n)));
@@ -45,7 +45,7 @@ namespace Syncfusion.XForms.ComboBox
             _picker.SelectedIndexChanged += (s, e) => Select(_picker.SelectedIndex);
         }
 
-        public IEnumerable DataSource { get => (IEnumerable)GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
+        public IEnumerable<object> DataSource { get => (IEnumerable<object>)GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
         public List<string> ComboBoxSource { get => (List<string>)GetValue(ComboBoxSourceProperty); set => SetValue(ComboBoxSourceProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
@@ -69,13 +69,16 @@ namespace Syncfusion.XForms.ComboBox
         public Color TextColor { get => _picker.TextColor; set => _picker.TextColor = value; }
         public Color BorderColor { get; set; }
         public Color DropDownBorderColor { get; set; }
+        public Color DropDownTextColor { get; set; }
         public Color ClearButtonColor { get; set; }
         public Color SelectedDropDownItemColor { get; set; }
         public Color DropDownBackgroundColor { get; set; }
 
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
-        private IList Source => (IList)ComboBoxSource ?? DataSource?.Cast<object>().ToList() ?? new List<object>();
+        public void Clear() => SelectedIndex = -1;
+
+        private IList Source => (IList)ComboBoxSource ?? DataSource?.ToList() ?? new List<object>();
 
         private static object Read(object item, string path) => string.IsNullOrEmpty(path) || item == null ? item : item.GetType().GetProperty(path)?.GetValue(item);
 

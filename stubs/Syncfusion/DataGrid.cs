@@ -66,16 +66,25 @@ namespace Syncfusion.SfDataGrid.XForms
         public FontAttributes FontAttribute { get; set; }
         public string HeaderFont { get; set; }
         public string RecordFont { get; set; }
-        public double CellTextSize { get; set; } = 14;
-        public double HeaderCellTextSize { get; set; } = 14;
+        public double CellTextSize { get; set; }
+        public double HeaderCellTextSize { get; set; }
         public bool AllowEditing { get; set; }
         public bool LoadUIView { get; set; }
 
+        internal static Label Sized(Label label, double size)
+        {
+            if (size > 0)
+            {
+                label.FontSize = size;
+            }
+            return label;
+        }
+
         internal virtual View CreateCell(object item)
         {
-            var label = new Label { HorizontalTextAlignment = TextAlignment, FontAttributes = FontAttribute, FontFamily = RecordFont, FontSize = CellTextSize, BindingContext = item };
+            var label = new Label { HorizontalTextAlignment = TextAlignment, FontAttributes = FontAttribute, FontFamily = RecordFont, BindingContext = item };
             label.SetBinding(Label.TextProperty, MappingName);
-            return label;
+            return Sized(label, CellTextSize);
         }
     }
 
@@ -181,7 +190,7 @@ namespace Syncfusion.SfDataGrid.XForms
             for (var i = 0; i < Columns.Count; i++)
             {
                 var column = Columns[i];
-                header.Children.Add(new Label { Text = column.HeaderText ?? column.MappingName, TextColor = GridStyle.GetHeaderForegroundColor(), FontFamily = column.HeaderFont, FontSize = column.HeaderCellTextSize, FontAttributes = FontAttributes.Bold }, i, 0);
+                header.Children.Add(GridColumn.Sized(new Label { Text = column.HeaderText ?? column.MappingName, TextColor = GridStyle.GetHeaderForegroundColor(), FontFamily = column.HeaderFont, FontAttributes = FontAttributes.Bold }, column.HeaderCellTextSize), i, 0);
             }
             _rows.Children.Add(header);
             for (var r = 0; r < items.Count; r++)

@@ -86,6 +86,7 @@ namespace Syncfusion.SfGauge.XForms
         public bool ShowRim { get; set; }
         public Color RimColor { get; set; }
         public double RimThickness { get; set; }
+        public double RadiusFactor { get; set; }
         public ObservableCollection<Range> Ranges { get; } = new ObservableCollection<Range>();
         public ObservableCollection<Pointer> Pointers { get; } = new ObservableCollection<Pointer>();
     }

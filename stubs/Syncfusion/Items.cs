@@ -12,7 +12,12 @@ namespace Syncfusion.XForms.Core
                 template = selector.SelectTemplate(item, container);
             }
             var content = template?.CreateContent();
-            var view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+            if (content is ViewCell cell)
+            {
+                cell.BindingContext = context ?? item;
+                content = cell.View;
+            }
+            var view = content as View ?? new Label { Text = item?.ToString() };
             view.BindingContext = context ?? item;
             return view;
         }

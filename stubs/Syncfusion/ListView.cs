@@ -30,11 +30,6 @@ namespace Syncfusion.DataSource
     }
 }
 
-namespace Syncfusion.DataSource.Extensions
-{
-    internal static class Placeholder { }
-}
-
 namespace Syncfusion.ListView.XForms
 {
     public enum SelectionMode { None, Single, SingleDeselect, Multiple }
@@ -51,17 +46,14 @@ namespace Syncfusion.ListView.XForms
 
     public class ItemHoldingEventArgs : EventArgs
     {
-        public object ItemData { get; set; }
     }
 
     public class GroupExpandCollapseChangedEventArgs : EventArgs
     {
-        public Syncfusion.DataSource.GroupResult Groups { get; set; }
     }
 
     public class SwipeStartedEventArgs : EventArgs
     {
-        public int ItemIndex { get; set; }
     }
 
     public class SwipeEndedEventArgs : EventArgs
@@ -90,7 +82,6 @@ namespace Syncfusion.ListView.XForms
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();
-        public object SelectedItem => SelectedItems.FirstOrDefault();
         public TouchGesture SelectionGesture { get; set; }
         public Color SelectionBackgroundColor { get; set; } = Color.FromRgb(228, 228, 228);
         public AutoFitMode AutoFitMode { get; set; }
@@ -175,7 +166,7 @@ namespace Syncfusion.ListView.XForms
             {
                 return;
             }
-            var args = new GroupExpandCollapseChangedEventArgs { Groups = group };
+            var args = new GroupExpandCollapseChangedEventArgs();
             if (!_collapsed.Remove(group.Key ?? ""))
             {
                 _collapsed.Add(group.Key ?? "");

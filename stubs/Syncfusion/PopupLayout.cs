@@ -127,7 +127,6 @@ namespace Syncfusion.XForms.PopupLayout
 
         public void Show(bool relative = false) => IsOpen = true;
         public void Show(double x, double y) => IsOpen = true;
-        public void Dismiss() => IsOpen = false;
 
         private bool _keep;
 

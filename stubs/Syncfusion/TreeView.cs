@@ -33,8 +33,8 @@ namespace Syncfusion.TreeView.Engine
         public object Content { get; set; }
         public ObservableCollection<TreeViewNode> ChildNodes { get; } = new ObservableCollection<TreeViewNode>();
         public TreeViewNode ParentNode { get; internal set; }
-        public int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
-        public bool HasChildNodes => ChildNodes.Count > 0;
+        internal int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
+        internal bool HasChildNodes => ChildNodes.Count > 0;
         public bool? IsChecked { get => _isChecked; set { _isChecked = value; RaisedOnPropertyChanged(nameof(IsChecked)); } }
         public bool IsExpanded { get => _isExpanded; set { _isExpanded = value; RaisedOnPropertyChanged(nameof(IsExpanded)); } }
 
@@ -109,7 +109,6 @@ namespace Syncfusion.XForms.TreeView
 
         public event EventHandler<NodeCheckedEventArgs> NodeChecked;
         public event EventHandler<NodeExpandedCollapsedEventArgs> NodeExpanded;
-        public event EventHandler<NodeExpandedCollapsedEventArgs> NodeCollapsed;
         public event EventHandler<ItemHoldingEventArgs> ItemHolding;
 
         public ObservableCollection<TreeViewNode> GetCheckedNodes()
@@ -252,8 +251,10 @@ namespace Syncfusion.XForms.TreeView
                 return;
             }
             node.IsExpanded = !node.IsExpanded;
-            var args = new NodeExpandedCollapsedEventArgs { Node = node };
-            (node.IsExpanded ? NodeExpanded : NodeCollapsed)?.Invoke(this, args);
+            if (node.IsExpanded)
+            {
+                NodeExpanded?.Invoke(this, new NodeExpandedCollapsedEventArgs { Node = node });
+            }
             RefreshView();
         }
     }
