@@ -8,11 +8,11 @@ using Xamarin.Forms;
 
 namespace Syncfusion.SfChart.XForms
 {
-    public enum DateTimeIntervalType { Auto, Milliseconds, Seconds, Minutes, Hours, Days, Months, Years }
+    public enum DateTimeIntervalType { Auto, Seconds, Minutes, Hours, Days, Months, Years }
     public enum AxisElementPosition { Inside, Outside }
-    public enum ChartLegendIcon { None, Rectangle, SeriesType, Circle }
-    public enum DateTimeRangePadding { Auto, None, Round, Additional, RoundStart, RoundEnd }
-    public enum EdgeLabelsVisibilityMode { Default, AlwaysVisible, Visible, Hide }
+    public enum ChartLegendIcon { Rectangle, SeriesType }
+    public enum DateTimeRangePadding { Auto, None, Round }
+    public enum EdgeLabelsVisibilityMode { Default, Visible, Hide }
     public enum ZoomMode { X, Y, XY }
 
     public class ChartDataPoint

@@ -8,9 +8,9 @@ using Xamarin.Forms;
 namespace Syncfusion.XForms.ComboBox
 {
     public enum MultiSelectMode { None, Token, Delimiter }
-    public enum SuggestionMode { StartsWith, StartsWithCaseSensitive, Contains, ContainsWithCaseSensitive, EndsWith, EndsWithCaseSensitive, Equals, EqualsWithCaseSensitive, Custom }
+    public enum SuggestionMode { StartsWith, Contains }
     public enum DeleteButtonPlacement { Start, End }
-    public enum TokensWrapMode { Wrap, None }
+    public enum TokensWrapMode { None, Wrap }
 
     public class SelectionChangedEventArgs : EventArgs
     {

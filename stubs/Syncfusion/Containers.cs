@@ -118,7 +118,7 @@ namespace Syncfusion.XForms.TabView
 
 namespace Syncfusion.SfNavigationDrawer.XForms
 {
-    public enum Position { Left, Right, Top, Bottom }
+    public enum Position { Left, Right }
 
     public class SfNavigationDrawer : Xamarin.Forms.ContentView
     {

@@ -10,7 +10,7 @@ using Syncfusion.XForms.Core;
 
 namespace Syncfusion.Data
 {
-    public enum LiveDataUpdateMode { Default, AllowDataShaping, AllowSummaryUpdate }
+    public enum LiveDataUpdateMode { Default, AllowDataShaping }
 
     public class CollectionViewAdv
     {
@@ -24,9 +24,9 @@ namespace Syncfusion.Data
 
 namespace Syncfusion.SfDataGrid.XForms
 {
-    public enum ColumnSizer { None, Star, Auto, SizeToCells, SizeToHeader, LastColumnFill }
+    public enum ColumnSizer { None, Star, SizeToCells, LastColumnFill }
     public enum NavigationMode { Row, Cell }
-    public enum SelectionMode { None, Single, SingleDeselect, Multiple }
+    public enum SelectionMode { None, Single, Multiple }
 
     public class GridLoadedEventArgs : EventArgs
     {

@@ -7,7 +7,7 @@ namespace Syncfusion.SfGauge.XForms
 {
     public enum PointerType { Default, Bar, Triangle, Rectangle }
     public enum ScaleDirection { Clockwise, AntiClockwise }
-    public enum MarkerShape { Triangle, InvertedTriangle, Circle, Diamond, Rectangle, Image }
+    public enum MarkerShape { Triangle }
 
     public class TickSettings
     {

@@ -32,11 +32,11 @@ namespace Syncfusion.DataSource
 
 namespace Syncfusion.ListView.XForms
 {
-    public enum SelectionMode { None, Single, SingleDeselect, Multiple }
-    public enum AutoFitMode { None, Height, DynamicHeight }
-    public enum TouchGesture { Tap, DoubleTap, Hold }
+    public enum SelectionMode { None, Single, Multiple }
+    public enum AutoFitMode { None, Height }
+    public enum TouchGesture { Tap }
     public enum Orientation { Vertical, Horizontal }
-    public enum LoadMoreOption { None, Manual, Auto, AutoOnScroll }
+    public enum LoadMoreOption { None, Manual }
 
     public class ItemSelectionChangedEventArgs : EventArgs
     {

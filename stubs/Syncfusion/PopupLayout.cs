@@ -15,8 +15,8 @@ namespace Syncfusion.XForms.PopupLayout
 {
     using Syncfusion.XForms.Core;
 
-    public enum AutoSizeMode { None, Height, Width, Both }
-    public enum AnimationMode { Zoom, Fade, SlideOnLeft, SlideOnRight, SlideOnTop, SlideOnBottom, SlideOnTopAlongWithFade, None }
+    public enum AutoSizeMode { None, Height }
+    public enum AnimationMode { Zoom, SlideOnTopAlongWithFade }
     public enum AppearanceMode { OneButton, TwoButton }
 
     public class PopupStyle

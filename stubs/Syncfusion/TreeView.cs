@@ -48,7 +48,7 @@ namespace Syncfusion.XForms.TreeView
 {
     public enum ItemTemplateContextType { Item, Node }
     public enum ExpandActionTarget { Expander, Node }
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
+    public enum ScrollToPosition { MakeVisible }
 
     public class NodeCheckedEventArgs : EventArgs
     {
