@@ -149,9 +149,9 @@ namespace Syncfusion.XForms.TreeView
             RefreshView();
         }
 
-        public void BringIntoView(TreeViewNode node, bool disableAnimation = false, bool canExpand = false, ScrollToPosition position = ScrollToPosition.MakeVisible)
+        public void BringIntoView(object item, bool disableAnimation = false, bool canExpand = false, ScrollToPosition position = ScrollToPosition.MakeVisible)
         {
-            for (var parent = node?.ParentNode; canExpand && parent != null; parent = parent.ParentNode)
+            for (var parent = (item as TreeViewNode)?.ParentNode; canExpand && parent != null; parent = parent.ParentNode)
             {
                 parent.IsExpanded = true;
             }

@@ -2,6 +2,7 @@ using Syncfusion.ListView.XForms;
 using NorsaLix.BaseKit.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using SelectionMode = Syncfusion.ListView.XForms.SelectionMode;
 
 namespace NorsaLix.BaseKit.Behaviors
 {

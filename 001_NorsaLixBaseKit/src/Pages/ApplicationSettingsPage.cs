@@ -5,7 +5,6 @@ using System.Timers;
 using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Notifications;
 using NorsaLix.BaseKit.ViewModels;
-using Syncfusion.Licensing;
 using Syncfusion.SfPullToRefresh.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -108,7 +108,7 @@ namespace NorsaLix.BaseKit.ViewModels
                         // multiline display joins them into one string.
                         propertyName = GetPropertyStringValue(record["entityColumnName"]);
                         propertyValue = GetPropertyValue(record["value"]);
-                        if (Container.MultipleValueDisplay == TableReportContainer.MultipleValueDisplayEnum.multiline)
+                        if (Container.MultipleValueDisplay == TableReportContainer.MultipleValueDisplayType.TEXT)
                         {
                             propertyValue = GetPropertyStringValue(record["value"]);
                         }

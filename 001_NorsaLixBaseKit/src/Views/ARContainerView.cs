@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Syncfusion.DataSource.Extensions;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Renderers;

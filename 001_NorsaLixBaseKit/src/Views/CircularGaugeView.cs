@@ -11,6 +11,8 @@ using XLabs.Ioc;
 using NorsaLix.BaseKit.Utils.Tools;
 using Xamarin.Forms;
 using Range = NorsaLix.BaseKit.Elements.Range;
+using Header = Syncfusion.SfGauge.XForms.Header;
+using Scale = Syncfusion.SfGauge.XForms.Scale;
 
 namespace NorsaLix.BaseKit.Views
 {

@@ -6,6 +6,9 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Header = Syncfusion.SfGauge.XForms.Header;
+using Scale = Syncfusion.SfGauge.XForms.Scale;
+using Range = Syncfusion.SfGauge.XForms.Range;
 
 namespace NorsaLix.BaseKit.Views
 {

@@ -8,7 +8,6 @@ using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.SfGauge.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
-using Syncfusion.XForms.EffectsView;
 using Syncfusion.XForms.TextInputLayout;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;

@@ -870,7 +870,7 @@ namespace NorsaLix.BaseKit.Views
                 devices.Add(device.Id);
             }
 
-            var featDescriptions = config.GenericReportingTime.Features != null ? config.GenericReportingTime.Features : new Dictionary<string, Feature>();
+            var featDescriptions = config.GenericReportingTime.Features != null ? config.GenericReportingTime.Features : new Dictionary<string, NorsaLix.BaseKit.DTOs.Feature>();
             var features = new List<int>();
             foreach (var kvp in featDescriptions)
             {
@@ -929,7 +929,7 @@ namespace NorsaLix.BaseKit.Views
                             // or it throws.
                             if (featData[deviceLocationPair.Key.Id + ""].ContainsKey(kvp.Value.Id))
                             {
-                                poi.Details += "\n" + kvp.Value.Title +
+                                poi.Details += "\n" + kvp.Value.Name +
                                              featData[deviceLocationPair.Key.Id + ""][kvp.Value.Id];
                             }
                         }

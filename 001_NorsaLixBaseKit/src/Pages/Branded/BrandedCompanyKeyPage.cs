@@ -5,6 +5,7 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.Views.ViewElements;
 using Xamarin.Forms;
+using ContainerType = Syncfusion.XForms.TextInputLayout.ContainerType;
 
 namespace NorsaLix.BaseKit.Pages.Branded
 {
@@ -23,7 +24,7 @@ namespace NorsaLix.BaseKit.Pages.Branded
         {
         }
 
-        public override void InitPage(System.Func<Task> postCompanyFuncAsync)
+        public override void InitPage(System.Func<Task> postCompanyFuncAsync = null)
         {
             base.InitPage(postCompanyFuncAsync);
         }

@@ -133,8 +133,8 @@ namespace NorsaLix.BaseKit.Pages.Branded
         /// </summary>
         /// <param name="postLoginFuncAsync">Post login function.</param>
         /// <param name="resetAction">Reset action.</param>
-        public override void InitPage(Func<System.Threading.Tasks.Task> postLoginFuncAsync,
-            Action resetAction)
+        public override void InitPage(Func<System.Threading.Tasks.Task> postLoginFuncAsync = null,
+            Action resetAction = null)
         {
             base.InitPage(postLoginFuncAsync, resetAction);
         }

@@ -72,7 +72,7 @@ namespace NorsaLix.BaseKit.Services.Impl
             var response = Read<LoginResponse>(status, text);
             if (!response.IsError())
             {
-                headers.TryGetValue("Set-Cookie", out IEnumerable<string> cookies);
+                headers.TryGetValues("Set-Cookie", out IEnumerable<string> cookies);
                 _user = new User
                 {
                     UserId = response.UserId,
@@ -273,10 +273,21 @@ namespace NorsaLix.BaseKit.Services.Impl
             }
         }
 
-        public Task<ReverseGeocodeResponse> GetReverseGeocodeAsync(double Latitude, double Longitude, bool thumbMaps = false)
+        /// <summary>
+        /// An empty answer when the geocoder cannot be reached or answers with an error.
+        /// </summary>
+        public async Task<ReverseGeocodeResponse> GetReverseGeocodeAsync(double Latitude, double Longitude, bool thumbMaps = false)
         {
             string url = string.Format(System.Globalization.CultureInfo.InvariantCulture, DefaultSettings.ReverseGeocodeUrl, DefaultSettings.ReverseGeocodeKey, Latitude, Longitude, thumbMaps.ToString().ToLower());
-            return SendAsync<ReverseGeocodeResponse>(HttpMethod.Get, url, null, new Dictionary<string, string> { { DefaultSettings.ReverseGeocodeHeaderLanguage, DefaultSettings.ReverseGeocodeLanguageGB } });
+            try
+            {
+                var (status, text, _) = await SendRawAsync(HttpMethod.Get, url, null, new Dictionary<string, string> { { DefaultSettings.ReverseGeocodeHeaderLanguage, DefaultSettings.ReverseGeocodeLanguageGB } });
+                return (int)status >= 200 && (int)status <= 299 ? JsonConvert.DeserializeObject<ReverseGeocodeResponse>(text, _settings) : new ReverseGeocodeResponse();
+            }
+            catch (Exception)
+            {
+                return new ReverseGeocodeResponse();
+            }
         }
 
         private static Dictionary<string, string> PortalHeaders(string customerUUID)

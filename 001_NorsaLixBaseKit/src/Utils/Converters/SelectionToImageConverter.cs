@@ -3,6 +3,7 @@ using System.Globalization;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using SelectionMode = Syncfusion.ListView.XForms.SelectionMode;
 
 namespace NorsaLix.BaseKit.Utils.Converters
 {

@@ -1,10 +1,8 @@
 using System;
-using Syncfusion.SfListView.XForms;
 using Syncfusion.TreeView.Engine;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services;
-using Syncfusion.SfTreeView.XForms;
 using Xamarin.Forms;
 
 namespace NorsaLix.BaseKit.Utils.Miscellaneous

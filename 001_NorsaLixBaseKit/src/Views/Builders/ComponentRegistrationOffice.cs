@@ -170,13 +170,13 @@ namespace NorsaLix.BaseKit.Views.Builders
             // Named arguments pass the tab view the calling page and parent container as well, so
             // tabs can build nested elements in their own context.
             RegisterComponent<TabContainer>("tabcontainer", (builderParams, container) => new TabView(
-                customContainer: container as TabContainer,
-                navigationFunction: builderParams.NavigationFunc,
-                dataViews: builderParams.DataAwareViews,
+                container: container as TabContainer,
+                navigationFunc: builderParams.NavigationFunc,
+                dataAwareViews: builderParams.DataAwareViews,
                 callingPage: builderParams.CallingPage,
-                parentContainer: builderParams.ParentContainer,
-                application: builderParams.LandaRialication,
-                globalState: builderParams.DeviceSelection
+                parent: builderParams.ParentContainer,
+                landaRia: builderParams.LandaRialication,
+                deviceSelection: builderParams.DeviceSelection
                 ));
 
             RegisterComponent<DeviceSelectionButtonContainer>("deviceselectionbutton", (builderParams, container) => new DeviceSelectionButtonView(container as DeviceSelectionButtonContainer, builderParams.NavigationFunc, builderParams.LandaRialication, builderParams.DeviceSelection));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Syncfusion.SfListView.XForms;
 using Xamarin.Forms;
 using NorsaLix.BaseKit.DTOs.MapOptions;
 

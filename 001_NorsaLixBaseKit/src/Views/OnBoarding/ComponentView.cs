@@ -6,7 +6,6 @@ using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Views.ViewElements;
-using Syncfusion.SfPopupLayout.XForms;
 using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.TextInputLayout;
 using Syncfusion.XForms.Buttons;

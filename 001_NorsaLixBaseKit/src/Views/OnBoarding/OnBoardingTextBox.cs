@@ -24,6 +24,15 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         public bool IsCRCChecked { get; set; }
 
         private Entry _input;
+
+        /// <summary>
+        /// The entry this box shows.
+        /// </summary>
+        public new Entry InputView
+        {
+            get => (Entry)base.InputView;
+            set => base.InputView = value;
+        }
         public OnBoardingTextBox(ContainerDataAware container, bool crcCheck):this(container)
         {
             this.IsCRCChecked = crcCheck;

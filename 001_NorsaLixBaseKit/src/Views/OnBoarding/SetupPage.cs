@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using Syncfusion.SfTabView.XForms;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;

@@ -16,6 +16,8 @@ using XLabs.Ioc;
 using ILocaService = NorsaLix.BaseKit.Services.ILocaService;
 using IOnBoardingComponentService = NorsaLix.BaseKit.Services.IOnBoardingComponentService;
 using ISynchService = NorsaLix.BaseKit.Services.ISynchService;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding
 {

@@ -6,13 +6,10 @@ using XLabs.Ioc;
 
 using NorsaLix.BaseKit;
 using NorsaLix.BaseKit.Pages;
-using NorsaLix.BaseKit.Pages.Style;
-using NorsaLix.BaseKit.Pages.Buttons;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Pages.Navigation;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Language;
-using NorsaLix.BaseKit.DTOs.Settings.Enums;
 
 namespace LandaRia.Pages
 {
