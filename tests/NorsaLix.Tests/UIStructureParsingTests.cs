@@ -1,0 +1,34 @@
+using System.Linq;
+using Newtonsoft.Json;
+using NorsaLix.BaseKit.Elements;
+using NorsaLix.BaseKit.Utils.Converters;
+using NorsaLix.BaseKit.Views.Builders;
+using Xunit;
+
+namespace NorsaLix.Tests
+{
+    public class UIStructureParsingTests
+    {
+        [Fact]
+        public void ContainerTypesBecomeTheirRegisteredClassesAndUnknownOnesInvalid()
+        {
+            ComponentRegistrationOffice.InitializeTheOffice();
+            var settings = new JsonSerializerSettings();
+            settings.Converters.Add(new JsonStringToContainerTypeConverter());
+            const string json = @"{""type"":""container"",""id"":""home"",""containers"":[
+                {""type"":""Text"",""id"":""t1"",""text"":""Hello""},
+                {""type"":""form"",""id"":""f1"",""containers"":[
+                    {""type"":""input"",""id"":""in1"",""key"":""driver""},
+                    {""type"":""button"",""id"":""b1"",""link"":""home""}]},
+                {""type"":""no-such-type"",""id"":""x1""}]}";
+
+            var root = JsonConvert.DeserializeObject<ViewContainer>(json, settings);
+
+            Assert.IsType<BaseContainer>(root);
+            Assert.Collection(root.Children,
+                text => Assert.IsType<TextContainer>(text),
+                form => Assert.Equal(new[] { typeof(InputContainer), typeof(ButtonContainer) }, Assert.IsType<FormContainer>(form).Children.Select(c => c.GetType())),
+                unknown => Assert.Equal("invalid", Assert.IsType<InvalidContainer>(unknown).ContainerType));
+        }
+    }
+}
