@@ -58,8 +58,10 @@ namespace Portal
             await _app.DisposeAsync();
         }
 
+        private static readonly JsonSerializerOptions Relaxed = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
         private static IResult Json(JsonNode node, int status = 200) =>
-            Results.Text(node?.ToJsonString() ?? "null", "application/json", Encoding.UTF8, status);
+            Results.Text(node?.ToJsonString(Relaxed) ?? "null", "application/json", Encoding.UTF8, status);
 
         private static IResult Err(int status, string msg) => Json(new JsonObject { ["code"] = status, ["msg"] = msg }, status);
 
