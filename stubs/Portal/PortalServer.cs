@@ -7,12 +7,22 @@ using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Portal
 {
     public sealed class PortalServer : IAsyncDisposable
     {
+        // Leaves Ctrl+C and SIGTERM to the process that hosts the server.
+        private sealed class QuietLifetime : IHostLifetime
+        {
+            public Task WaitForStartAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+
+            public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        }
+
         private const string Users = "/m_usermanager/api/v1/users";
         private const string ControlData = "/m_controldata/api/v1";
         private const string Relations = "/m_clientdata/api/v2/relations";
@@ -43,6 +53,7 @@ namespace Portal
             seedPath ??= Path.Combine(Path.GetDirectoryName(typeof(PortalServer).Assembly.Location), "seed.json");
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
+            builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
             var server = new PortalServer(app, new PortalStore(seedPath));
