@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -18,10 +17,6 @@ namespace Host
         public const double Width = 360;
         public const double Height = 640;
 
-        private static readonly PropertyInfo IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly MethodInfo SendAppearing = typeof(Page).GetMethod("SendAppearing", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly MethodInfo SendDisappearing = typeof(Page).GetMethod("SendDisappearing", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic);
 
         private readonly List<Question> _questions = new List<Question>();
         private readonly List<string> _notes = new List<string>();
@@ -99,12 +94,12 @@ namespace Host
             {
                 if (_shown != null)
                 {
-                    SendDisappearing.Invoke(_shown, null);
+                    _shown.SendDisappearing();
                 }
                 _shown = page;
                 main.Layout(new Rectangle(0, 0, Width, Height));
                 page.Layout(new Rectangle(0, 0, Width, Height));
-                SendAppearing.Invoke(page, null);
+                page.SendAppearing();
             }
         }
 
@@ -166,7 +161,7 @@ namespace Host
                     row.List.NotifyRowTapped(row.Index, row.Cell);
                     break;
                 case View view when Tappable(view) != null:
-                    SendTapped.Invoke(Tappable(view), new object[] { view });
+                    Tappable(view).SendTapped(view);
                     break;
                 default:
                     return "nothing to tap at " + number;
@@ -289,9 +284,9 @@ namespace Host
 
         private static void Enable(VisualElement element)
         {
-            if (element != null && !(bool)IsPlatformEnabled.GetValue(element))
+            if (element != null && !element.IsPlatformEnabled)
             {
-                IsPlatformEnabled.SetValue(element, true);
+                element.IsPlatformEnabled = true;
             }
         }
 

@@ -40,7 +40,10 @@ namespace Syncfusion.XForms.TextInputLayout
             get => _inputView;
             set
             {
-                _row.Children.Remove(_inputView);
+                if (_inputView != null)
+                {
+                    _row.Children.Remove(_inputView);
+                }
                 _inputView = value;
                 if (value != null)
                 {
@@ -55,7 +58,10 @@ namespace Syncfusion.XForms.TextInputLayout
             get => _trailingView;
             set
             {
-                _row.Children.Remove(_trailingView);
+                if (_trailingView != null)
+                {
+                    _row.Children.Remove(_trailingView);
+                }
                 _trailingView = value;
                 if (value != null)
                 {
