@@ -45,7 +45,7 @@ namespace Host
             var session = new HostSession();
             if (portalUrl == null)
             {
-                session._portal = await Portal.PortalServer.StartAsync();
+                session._portal = await StartPortalAsync(Path.Combine(dataFolder, "portal-port"));
                 portalUrl = session._portal.Url;
             }
             session.PortalUrl = portalUrl;
@@ -61,6 +61,29 @@ namespace Host
             session.Loop.Invoke(() => session.Load(head, dataFolder));
             session.Refresh();
             return session;
+        }
+
+        /// <summary>
+        /// The replacement keeps the port of the last run on this data folder where it is free, so
+        /// the company stored there still points at it.
+        /// </summary>
+        private static async Task<Portal.PortalServer> StartPortalAsync(string portFile)
+        {
+            Portal.PortalServer portal = null;
+            if (File.Exists(portFile))
+            {
+                try
+                {
+                    portal = await Portal.PortalServer.StartAsync(int.Parse(File.ReadAllText(portFile), CultureInfo.InvariantCulture));
+                }
+                catch (IOException)
+                {
+                }
+            }
+            portal = portal ?? await Portal.PortalServer.StartAsync();
+            Directory.CreateDirectory(Path.GetDirectoryName(portFile));
+            File.WriteAllText(portFile, new Uri(portal.Url).Port.ToString(CultureInfo.InvariantCulture));
+            return portal;
         }
 
         private int Load(string head, string dataFolder)

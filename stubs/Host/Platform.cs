@@ -179,7 +179,7 @@ namespace Host
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException();
+            return new Storage(Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? Path.GetTempPath(), "isolated"));
         }
 
         public void OpenUriAction(Uri uri)
@@ -220,6 +220,52 @@ namespace Host
         public IResourceDictionary GetSystemResources()
         {
             return new ResourceDictionary();
+        }
+
+        /// <summary>
+        /// The app's isolated storage (Forms keeps its image cache there): a folder of the phone's
+        /// storage.
+        /// </summary>
+        private sealed class Storage : IIsolatedStorageFile
+        {
+            private readonly string _root;
+
+            public Storage(string root)
+            {
+                _root = root;
+                Directory.CreateDirectory(root);
+            }
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Path.Combine(_root, path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Path.Combine(_root, path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Path.Combine(_root, path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(_root, path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                return Task.FromResult<Stream>(new FileStream(Path.Combine(_root, path), mode, access, share));
+            }
         }
 
         private sealed class LoopTicker : Ticker

@@ -103,7 +103,11 @@ namespace Host
             }
         }
 
-        public string Show()
+        /// <summary>
+        /// The current page as numbered lines, then notes and open questions; with details off
+        /// only the numbers are laid out (each command numbers the page as it is then).
+        /// </summary>
+        public string Show(bool details = true)
         {
             var text = new StringBuilder();
             _targets.Clear();
@@ -118,6 +122,10 @@ namespace Host
                 Line(text, item, 0, "toolbar \"" + item.Text + "\"");
             }
             Walk(text, page, 0);
+            if (!details)
+            {
+                return null;
+            }
             lock (_notes)
             {
                 foreach (string note in _notes)
@@ -258,6 +266,7 @@ namespace Host
 
         private object Target(int number)
         {
+            Show(false);
             return number >= 1 && number <= _targets.Count ? _targets[number - 1] : null;
         }
 
