@@ -238,7 +238,7 @@ namespace Portal
                         }
                         user["password"] = S(body["password"]);
                     }
-                    if (body["verification_needed"]?.GetValue<bool>() == true)
+                    if (body["verification_needed"] is JsonValue needed && (needed.TryGetValue(out bool flag) ? flag : needed.TryGetValue(out int number) && number != 0))
                     {
                         user["verification_status"] = "UNVERIFIED";
                     }

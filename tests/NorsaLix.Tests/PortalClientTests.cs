@@ -26,12 +26,13 @@ namespace NorsaLix.Tests
         [Fact]
         public async Task CompanyLoginApplicationsAndUIStructure()
         {
-            await using var host = await Hosts.StartAsync();
-            var client = Resolver.Resolve<ITMatixClient>();
+            await using var portal = await Portal.PortalServer.StartAsync();
+            var client = ClientServices.NewClient(portal.Url);
 
             var company = await client.GetCompanyAsync("demo");
             Assert.False(company.IsError());
-            Assert.Equal(host.PortalUrl, company.Company.CompanyBaseUrl);
+            Assert.Equal(portal.Url, company.Company.CompanyBaseUrl);
+            Resolver.Resolve<ApplicationData>().CurrentCompany = company.Company;
             Assert.False((await client.LoginAsync(Alice())).IsError());
             Assert.False(string.IsNullOrEmpty(client.GetCurrentUser().SessionId));
 
@@ -45,8 +46,8 @@ namespace NorsaLix.Tests
         [Fact]
         public async Task WrongPasswordAndUnknownCompanyKeyGiveErrors()
         {
-            await using var host = await Hosts.StartAsync();
-            var client = Resolver.Resolve<ITMatixClient>();
+            await using var portal = await Portal.PortalServer.StartAsync();
+            var client = ClientServices.NewClient(portal.Url);
 
             var company = await client.GetCompanyAsync("no-such-company");
             Assert.True(company.IsError());
@@ -61,8 +62,8 @@ namespace NorsaLix.Tests
         [Fact]
         public async Task UserDetailsPutThroughThePlaceholderUrlChangeTheNextGet()
         {
-            await using var host = await Hosts.StartAsync();
-            var client = Resolver.Resolve<ITMatixClient>();
+            await using var portal = await Portal.PortalServer.StartAsync();
+            var client = ClientServices.NewClient(portal.Url);
             await client.GetCompanyAsync("demo");
             await client.LoginAsync(Alice());
             Resolver.Resolve<IKeyValueStoreService>().Save(DefaultSettings.UrlPlaceholderUserId, client.GetCurrentUser().UserId.ToString());
