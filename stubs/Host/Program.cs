@@ -12,11 +12,13 @@ namespace Host
         {
             string head = args.Length > 0 && !args[0].StartsWith("--") ? args[0] : "LandaRia";
             string portal = Option(args, "--portal");
+            // --marker ends each answer with a line "<<end>>", for programs that drive the host.
+            string marker = Array.IndexOf(args, "--marker") >= 0 ? "<<end>>\n" : string.Empty;
             string data = Option(args, "--data") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".norsalix-host", head);
             await using (var session = await HostSession.StartAsync(head, portal, data))
             {
                 Console.WriteLine("portal " + session.PortalUrl + ", data " + data);
-                Console.Write(session.Run("show"));
+                Console.Write(session.Run("show") + marker);
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
@@ -26,6 +28,7 @@ namespace Host
                     {
                         Console.Write(output.EndsWith("\n") ? output : output + "\n");
                     }
+                    Console.Write(marker);
                 }
             }
             return 0;

@@ -180,22 +180,30 @@ namespace Portal
                 }
             };
 
+        /// <summary>
+        /// The seed's company, or one of its other companies (all served by this portal).
+        /// </summary>
+        private JsonNode Company(string key)
+        {
+            return new[] { Store.Data["company"] }.Concat(Store.Data["other-companies"]?.AsArray() ?? new JsonArray()).FirstOrDefault(company => S(company["company-key"]) == key);
+        }
+
         private void MapSession(WebApplication app)
         {
             app.MapPost("/", Locked(this, (ctx, body) =>
             {
-                if (S(body["company-key"]) != S(Store.Data["company"]["company-key"]))
+                var company = Company(S(body["company-key"]))?.DeepClone();
+                if (company == null)
                 {
                     return Err(404, "UNKNOWN_COMPANY_KEY");
                 }
-                var company = Store.Data["company"].DeepClone();
                 company["company-base-url"] = Url;
                 return Json(new JsonObject { ["company-info"] = company });
             }));
             var login = Locked(this, (ctx, body) =>
             {
                 var companyKey = S(body["company_key"]);
-                var session = companyKey == null || companyKey == S(Store.Data["company"]["company-key"])
+                var session = companyKey == null || Company(companyKey) != null
                     ? Store.Login(S(body["username"]), S(body["password"]))
                     : null;
                 if (session == null)
@@ -266,7 +274,8 @@ namespace Portal
                 {
                     return Err(404, "UNKNOWN_EMAIL");
                 }
-                Store.CreateResetToken(user["id"].GetValue<long>());
+                // The mail the portal would send: its text goes to the console.
+                Console.Error.WriteLine("portal: mail to " + S(user["email"]) + ": password reset token " + Store.CreateResetToken(user["id"].GetValue<long>()));
                 return Json(new JsonObject { ["data"] = "PASSWORD_RESET_MAIL_SENT" });
             }));
             app.MapPut("/m_usermanager/api/v2/users/password_reset", Locked(this, (ctx, body) =>

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -16,13 +17,38 @@ using Xunit;
 namespace NorsaLix.Tests
 {
     /// <summary>
-    /// Runs a head in the host (stubs/Host) as the user would: a process fed with typed commands,
-    /// against a portal replacement the test started.
+    /// Drives a head in the host (stubs/Host) as the user would: a process fed with typed commands,
+    /// against a portal replacement the test started. Lines are found by their text, as the user
+    /// reads the screen.
     /// </summary>
-    public static class Hosts
+    public sealed class Phone : IDisposable
     {
         private static readonly string HostDll = Path.Combine(RepositoryRoot(), "stubs", "Host", "bin",
-            new DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name, "net10.0", "Host.dll");
+            Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))), "net10.0", "Host.dll");
+
+        private readonly Process _process;
+
+        public string DataFolder { get; }
+
+        public string Screen { get; private set; }
+
+        private Phone(string head, string portalUrl, string dataFolder)
+        {
+            DataFolder = dataFolder;
+            var start = new ProcessStartInfo("dotnet", $"\"{HostDll}\" {head} --portal {portalUrl} --data \"{dataFolder}\" --marker")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            _process = Process.Start(start);
+            Screen = Read();
+        }
+
+        public static Phone Start(string head, string portalUrl, string dataFolder = null)
+        {
+            return new Phone(head, portalUrl, dataFolder ?? NewDataFolder());
+        }
 
         public static string NewDataFolder()
         {
@@ -30,32 +56,90 @@ namespace NorsaLix.Tests
         }
 
         /// <summary>
-        /// The transcript: the start screen, then each command with what it printed.
+        /// Sends one command and gives its answer; after each command the screen is read anew.
         /// </summary>
-        public static async Task<string> RunAsync(string head, string portalUrl, string dataFolder, params string[] commands)
+        public string Send(string command)
         {
-            var start = new ProcessStartInfo("dotnet", $"\"{HostDll}\" {head} --portal {portalUrl} --data \"{dataFolder}\"")
+            _process.StandardInput.WriteLine(command);
+            string answer = Read();
+            if (command != "show")
             {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            };
-            using (var process = Process.Start(start))
-            {
-                var output = process.StandardOutput.ReadToEndAsync();
-                var errors = process.StandardError.ReadToEndAsync();
-                foreach (string command in commands)
-                {
-                    await process.StandardInput.WriteLineAsync(command);
-                }
-                await process.StandardInput.WriteLineAsync("quit");
-                if (!process.WaitForExit(120000))
-                {
-                    process.Kill(true);
-                }
-                return await output + await errors;
+                _process.StandardInput.WriteLine("show");
+                Screen = Read();
             }
+            else
+            {
+                Screen = answer;
+            }
+            return answer;
+        }
+
+        /// <summary>
+        /// Taps the line holding the text or, with kinds given, the first such view at or after it.
+        /// </summary>
+        public void Tap(string text, params string[] kinds)
+        {
+            Send("tap " + Number(text, kinds));
+        }
+
+        /// <summary>
+        /// Types into the first entry at or after the line holding the text (its label or its own
+        /// text).
+        /// </summary>
+        public void Type(string text, string value)
+        {
+            Send("type " + Number(text, "entry", "editor", "search", "date", "time") + " " + value);
+        }
+
+        public void Pick(string text, string item)
+        {
+            Send("pick " + Number(text, "picker") + " " + item);
+        }
+
+        public void Answer(string text)
+        {
+            Send("answer " + text);
+        }
+
+        public int Number(string text, params string[] kinds)
+        {
+            string[] lines = Screen.Split('\n');
+            int at = Array.FindIndex(lines, line => line.Contains(text, StringComparison.OrdinalIgnoreCase) && char.IsDigit(line.TrimStart().FirstOrDefault()));
+            Assert.True(at >= 0, "no line with \"" + text + "\" on\n" + Screen);
+            for (int i = at; i < lines.Length; i++)
+            {
+                string[] words = lines[i].Trim().Split(' ');
+                if (kinds.Length == 0 || (words.Length > 1 && kinds.Contains(words[1])))
+                {
+                    return int.Parse(words[0]);
+                }
+            }
+            Assert.Fail("no " + string.Join("/", kinds) + " at or after \"" + text + "\" on\n" + Screen);
+            return 0;
+        }
+
+        private string Read()
+        {
+            var text = new StringBuilder();
+            string line;
+            while ((line = _process.StandardOutput.ReadLine()) != null && line != "<<end>>")
+            {
+                text.Append(line).Append('\n');
+            }
+            return text.ToString();
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+            {
+                _process.StandardInput.WriteLine("quit");
+                if (!_process.WaitForExit(20000))
+                {
+                    _process.Kill(true);
+                }
+            }
+            _process.Dispose();
         }
 
         private static string RepositoryRoot()
@@ -84,7 +168,7 @@ namespace NorsaLix.Tests
             {
                 if (!_registered)
                 {
-                    string home = Hosts.NewDataFolder();
+                    string home = Phone.NewDataFolder();
                     Directory.CreateDirectory(Path.Combine(home, "Documents"));
                     Environment.SetEnvironmentVariable("HOME", home);
                     var container = new SimpleContainer();
