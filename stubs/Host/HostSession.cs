@@ -167,12 +167,26 @@ namespace Host
             return result;
         }
 
+        private int _reportedErrors;
+
+        /// <summary>
+        /// Lets the app finish what the command started and shows the page on top; errors the app
+        /// reported to its crash reporter go to standard error.
+        /// </summary>
         private void Refresh()
         {
             for (int i = 0; i < 3; i++)
             {
                 Loop.Settle();
                 Loop.Invoke(() => { Screen.Update(); return 0; });
+            }
+            lock (Microsoft.AppCenter.Crashes.Crashes.Errors)
+            {
+                foreach (var report in Microsoft.AppCenter.Crashes.Crashes.Errors.Skip(_reportedErrors))
+                {
+                    Console.Error.WriteLine("crash report: " + report.Error);
+                }
+                _reportedErrors = Microsoft.AppCenter.Crashes.Crashes.Errors.Count;
             }
         }
 

@@ -20,7 +20,7 @@ namespace NorsaLix.BaseKit.Droid.Services
             // Matching ignores case. A null scheme throws, and an unknown scheme returns false.
             if (scheme.ToLower() == "https" || scheme.ToLower() == "http")
             {
-                var uriBuilder = new UriBuilder("https", hostname, port, "api/v1/data");
+                var uriBuilder = new UriBuilder(scheme.ToLower(), hostname, port, "api/v1/data");
                 var responseMessage = new HttpResponseMessage();
                 try
                 {
