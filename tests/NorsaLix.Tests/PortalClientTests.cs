@@ -75,5 +75,25 @@ namespace NorsaLix.Tests
 
             Assert.Equal("Alicia", (await client.GetDataAsync<UserDetailGetResponse>(DefaultSettings.UserDataUrl)).FirstName);
         }
+
+        [Fact]
+        public async Task DevicesLeaveOutDisabledDevicesAndEmptyGroupsUnlessAsked()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            var client = ClientServices.NewClient(portal.Url);
+            Resolver.Resolve<ApplicationData>().CurrentCompany = (await client.GetCompanyAsync("demo")).Company;
+            await client.LoginAsync(Alice());
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Data["devices"][2]["enabled"] = false;
+            }
+
+            var groups = (await client.GetDevicesAsync("app-basic", false)).ResultList;
+            Assert.Equal(new[] { "Trucks" }, groups.Select(group => group.Name));
+            Assert.Equal(2, groups[0].Devices.Count);
+            var all = (await client.GetDevicesAsync("app-basic", false, false, true)).ResultList;
+            Assert.Equal(new[] { "Fleet", "Trucks", "Vans" }, all.Select(group => group.Name).OrderBy(name => name));
+            Assert.Single(all.Single(group => group.Name == "Vans").Devices);
+        }
     }
 }
