@@ -168,6 +168,9 @@ namespace Host
                     row.List.SelectedItem = row.Item;
                     row.List.NotifyRowTapped(row.Index, row.Cell);
                     break;
+                case MapPin pin:
+                    pin.Tap();
+                    break;
                 case View view when Tappable(view) != null:
                     Tappable(view).SendTapped(view);
                     break;
@@ -321,6 +324,10 @@ namespace Host
                 WalkRows(text, list, depth + 1);
                 return;
             }
+            if (element is Xamarin.Forms.Maps.Map map)
+            {
+                WalkPins(text, map, depth + 1);
+            }
             foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
             {
                 Walk(text, child, depth + 1);
@@ -340,6 +347,40 @@ namespace Host
                     Walk(text, viewCell.View, depth + 1);
                 }
             }
+        }
+
+        // A map as its pins and routes: tapping a pin is the marker click, tapping its "info" line
+        // the click on its info window (the long press of the popup).
+        private void WalkPins(StringBuilder text, Xamarin.Forms.Maps.Map map, int depth)
+        {
+            if (map is NorsaLix.BaseKit.Views.EnhancedMap enhanced)
+            {
+                foreach (var poi in enhanced.POIs ?? new List<NorsaLix.BaseKit.DTOs.MapPOI>())
+                {
+                    Line(text, new MapPin { Tap = () => enhanced.OnMarkerClickedFunc?.Invoke(poi) }, depth, "pin \"" + poi.Name + "\" " + Coordinates(poi.Latitude, poi.Longitude) + " " + poi.Details?.Replace('\n', ' ') + " (tap)");
+                    Line(text, new MapPin { Tap = () => enhanced.OnClickPopUp(poi) }, depth + 1, "info \"" + poi.Name + "\" (tap)");
+                }
+                foreach (var route in enhanced.Routes ?? new List<NorsaLix.BaseKit.DTOs.MapRoute>())
+                {
+                    text.Append(new string(' ', Math.Min(depth, 12))).Append("route ").Append(route.Id).Append(": ").Append(route.Points?.Count ?? 0).Append(" points ").Append(route.Color).Append('\n');
+                }
+            }
+            else if (map is NorsaLix.BaseKit.Views.EnhancedMapReportingBase reporting)
+            {
+                foreach (var poi in reporting.POIs.Values.ToList())
+                {
+                    Line(text, new MapPin { Tap = () => reporting.OnClickPopUp(poi) }, depth, "pin \"" + (poi.Title ?? poi.DeviceName) + "\" " + Coordinates(poi.Latitude, poi.Longitude) + " " + poi.MarkerColor + " " + poi.Details?.Replace('\n', ' ') + " (tap)");
+                }
+                foreach (var route in reporting.Routes ?? new List<NorsaLix.BaseKit.DTOs.Reporting.TripRendererDTO>())
+                {
+                    text.Append(new string(' ', Math.Min(depth, 12))).Append("route ").Append(route.TripId).Append(": ").Append(route.Points?.Count ?? 0).Append(" points ").Append(route.Color).Append('\n');
+                }
+            }
+        }
+
+        private static string Coordinates(double latitude, double longitude)
+        {
+            return latitude.ToString("0.###", CultureInfo.InvariantCulture) + "," + longitude.ToString("0.###", CultureInfo.InvariantCulture);
         }
 
         private static string Describe(Element element)
@@ -381,6 +422,9 @@ namespace Host
                     return indicator.IsRunning ? "busy" : null;
                 case ListView list:
                     return "list";
+                case Xamarin.Forms.Maps.Map map:
+                    var you = map.IsShowingUser ? XLabs.Ioc.Resolver.Resolve<LandaRia.RepairKit.Platform.Services.GeoLocation.IGeolocator>()?.GetPositionAsync(0).Result : null;
+                    return "map" + (map.VisibleRegion == null ? "" : " at " + Coordinates(map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude)) + (you == null ? "" : " you at " + Coordinates(you.Latitude, you.Longitude));
                 case View view when Tappable(view) != null:
                     return "tile" + TapHint(view);
                 default:
@@ -440,6 +484,11 @@ namespace Host
         private static string Buttons(params string[] buttons)
         {
             return string.Concat(buttons.Where(button => button != null).Select(button => " [" + button + "]"));
+        }
+
+        private sealed class MapPin
+        {
+            public Action Tap;
         }
 
         private sealed class ListRow
