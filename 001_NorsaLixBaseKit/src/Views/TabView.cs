@@ -34,7 +34,7 @@ namespace NorsaLix.BaseKit.Views
 
         private Dictionary<string, Dictionary<string, IDataAware>> TabDataAwares { get; set; } = new Dictionary<string, Dictionary<string, IDataAware>>();
 
-        private Dictionary<string, IViewLifecycle> TabLifeCycleViews { get; set; } = new Dictionary<string, IViewLifecycle>();
+        private Dictionary<string, Dictionary<string, IViewLifecycle>> TabLifeCycleViews { get; set; } = new Dictionary<string, Dictionary<string, IViewLifecycle>>();
         private Dictionary<string, View> SubViews { get; set; } = new Dictionary<string, View>();
 
 
@@ -131,10 +131,7 @@ namespace NorsaLix.BaseKit.Views
                 GlobalDataAwareViews.Add(item.Key, item.Value);
             }
 
-            foreach (var item in lifecycle)
-            {
-                TabLifeCycleViews.Add(item.Key, item.Value);
-            }
+            TabLifeCycleViews[Container.Children[i].Id] = lifecycle;
 
             // When the page already has a scrollable element the content is used as is, so no
             // ScrollView is nested around it.
@@ -195,13 +192,13 @@ namespace NorsaLix.BaseKit.Views
             // so clicking the current tab fires no lifecycle calls.
             if (selectedIndex != SfTabView.SelectedIndex && TabLifeCycleViews.ContainsKey(TabContentMapper[SfTabView.SelectedIndex]))
             {
-                TabLifeCycleViews[TabContentMapper[SfTabView.SelectedIndex]].OnDisappearing();
+                TabLifeCycleViews[TabContentMapper[SfTabView.SelectedIndex]].Values.ToList().ForEach(view => view.OnDisappearing());
             }
 
             if (selectedIndex != SfTabView.SelectedIndex && TabLifeCycleViews.ContainsKey(TabContentMapper[selectedIndex]))
             {
 
-                TabLifeCycleViews[TabContentMapper[selectedIndex]].OnAppearing();
+                TabLifeCycleViews[TabContentMapper[selectedIndex]].Values.ToList().ForEach(view => view.OnAppearing());
             }
             // Setting SelectedIndex raises SelectionChanged, which swaps the active button and
             // reloads the new tab's data.
@@ -319,7 +316,7 @@ namespace NorsaLix.BaseKit.Views
             // every tab.
             if (TabLifeCycleViews != null && TabLifeCycleViews.ContainsKey(TabContentMapper[SfTabView.SelectedIndex]))
             {
-                TabLifeCycleViews[TabContentMapper[SfTabView.SelectedIndex]].OnAppearing();
+                TabLifeCycleViews[TabContentMapper[SfTabView.SelectedIndex]].Values.ToList().ForEach(view => view.OnAppearing());
             }  
         }
 
@@ -332,7 +329,7 @@ namespace NorsaLix.BaseKit.Views
                     // A failing view is skipped so the remaining tabs are still notified.
                     try
                     {
-                        TabLifeCycleViews[key].OnDisappearing();
+                        TabLifeCycleViews[key].Values.ToList().ForEach(view => view.OnDisappearing());
                     }
                     catch (Exception)
                     {
