@@ -85,8 +85,9 @@ namespace NorsaLix.BaseKit
 
         public static string TmdcDefaultUsername = "arena";
         public static string TmdcDefaultPassword = "<tmdc-password>";
-        public static readonly string TmdcDefaultHostname = "tmdc.vendor.example";
-        public static readonly int TmdcDefaultPort = 30054;
+        public static string TmdcDefaultHostname = "tmdc.vendor.example";
+        public static int TmdcDefaultPort = 30054;
+        public static string TmdcScheme = "https";
         public static readonly string TmdcRelativeUri = "api/v1/data";
 
         public static readonly string PushNotificationSenderIdAndroid = "<push-sender-id>";

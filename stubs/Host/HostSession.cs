@@ -56,6 +56,8 @@ namespace Host
             var uri = new Uri(portalUrl);
             DefaultSettings.MasterServerUrl = portalUrl;
             DefaultSettings.MasterServerHost = uri.Host + ":" + uri.Port;
+            // The TMDC collector is the portal replacement's POST /api/v1/data.
+            (DefaultSettings.TmdcScheme, DefaultSettings.TmdcDefaultHostname, DefaultSettings.TmdcDefaultPort) = (uri.Scheme, uri.Host, uri.Port);
 
             session.Loop = new MainLoop();
             session.Loop.Invoke(() => session.Load(head, dataFolder));

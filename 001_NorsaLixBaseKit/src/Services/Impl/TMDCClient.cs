@@ -26,7 +26,7 @@ namespace NorsaLix.BaseKit.Services.Impl
             try
             {
                 var relativePath = DefaultSettings.TmdcRelativeUri;
-                var builder = new UriBuilder("https", hostname, port, relativePath);
+                var builder = new UriBuilder(DefaultSettings.TmdcScheme, hostname, port, relativePath);
 
                 // A new client is created and disposed for each call, so no connection or timeout
                 // state carries over between sends.

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using NorsaLix.BaseKit.Elements.Reporting.Renderers;
+using NorsaLix.BaseKit.Reporting.Utils;
+using NorsaLix.BaseKit.Services.Impl.Requests;
+using NorsaLix.BaseKit.Services.Impl.Requests.Reporting;
+using Xunit;
+
+namespace NorsaLix.Tests
+{
+    /// <summary>
+    /// Maps and reporting through the host, and the reporting payload rules.
+    /// </summary>
+    public class ReportingTests
+    {
+        private static Phone OpenApp(Portal.PortalServer portal, string app)
+        {
+            var phone = Phone.Start("LandaRia", portal.Url);
+            phone.Type("Company key", "demo");
+            phone.Tap("button \"OK\"");
+            phone.Type("User name", "alice");
+            phone.Type("Password", "alice-pass");
+            if (phone.Screen.Contains("switch off"))
+            {
+                phone.Tap("switch off");
+            }
+            phone.Tap("button \"Login\"");
+            phone.Send("tap " + (phone.Number("label \"" + app + "\"") - 1));
+            phone.Send("wait 2");
+            return phone;
+        }
+
+        [Fact]
+        public async Task MapShowsPoisRoutesAndUserPinTapOpensPopupAndLongPressSelectsTheDevice()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Basic");
+            phone.Tap("button \"Maps\"");
+            phone.Send("wait 1");
+            Assert.Contains("you at 48.137,11.575", phone.Screen);
+            Assert.Contains("pin \"Truck 2\" 52.52,13.405 At the Berlin depot", phone.Screen);
+            Assert.Contains("route 1: 2 points #0000FF", phone.Screen);
+            phone.Tap("pin \"Truck 1\"");
+            phone.Send("wait 1");
+            Assert.Contains("label \"Depot Munich, open 6-22\"", phone.Screen);
+            phone.Tap("info \"Truck 1\"");
+            phone.Send("wait 1");
+            Assert.Contains("label \"Details of Truck 1\"", phone.Screen);
+        }
+
+        [Fact]
+        public async Task SelectedDevicesReachTheTimeseriesTableAndAlarmsShowTheLastValues()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Reporting");
+            Assert.DoesNotContain("could not be built", phone.Screen);
+            phone.Tap("label \"Trucks\"", "switch");
+            phone.Tap("button \"Charts\"");
+            phone.Tap("button \"Tables\"");
+            phone.Send("wait 1");
+            // Truck 1's and Truck 2's first speed and fuel values; Van 1 is not selected.
+            Assert.Contains("label \"40.0\"", phone.Screen);
+            Assert.Contains("label \"85\"", phone.Screen);
+            Assert.DoesNotContain("label \"80\"", phone.Screen);
+            phone.Tap("label \"Alarm\"", "tile");
+            phone.Send("pick " + (phone.Number("button \"X\"") + 3) + " Devices");
+            phone.Send("wait 1");
+            Assert.Matches("label \"Truck 1\"\\n *\\d+ switch off", phone.Screen);
+            Assert.Matches("label \"Truck 2\"\\n *\\d+ switch on", phone.Screen);
+        }
+
+        [Fact]
+        public void TimeseriesPayloadCarriesTimeRangeSelectedDevicesAndPage()
+        {
+            var container = JsonConvert.DeserializeObject<TableReportContainer>(
+                "{\"features\":[{\"id\":\"101\",\"title\":\"Speed\"}],\"from-ts\":\"LAST_2_DAYS\",\"last-ts\":\"now\"}");
+            var devices = new List<string> { "dev-uuid-1", "dev-uuid-2" };
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+
+            PaginatedRequest<TimeSeriesRequestDto> payload = new ReportingRequestPayloadBuilder()
+                .BuildTimeSeriesRequestPayload(3, 50, container, devices, new List<EntityColumns>());
+
+            Assert.Equal(3, payload.Page);
+            Assert.Equal(50, payload.PageSize);
+            Assert.Equal(devices, payload.RequestParams.DeviceUids);
+            Assert.Equal(devices, payload.RequestParams.EntityFilter[0].EntryUidsToFilterBy);
+            Assert.Equal(new[] { "101" }, payload.RequestParams.MeasureNames);
+            Assert.InRange(payload.RequestParams.EndUnixTsMs, now - 5000, now + 5000);
+            Assert.InRange(payload.RequestParams.EndUnixTsMs - payload.RequestParams.StartUnixTsMs, 2 * 86400000L - 5000, 2 * 86400000L + 5000);
+        }
+    }
+}
