@@ -77,6 +77,7 @@ namespace NorsaLix.BaseKit
             settings.Load();
             Container.Register<ApplicationSettings>(settings);
             var onBoarding = new OnBoardingComponentService();
+            onBoarding.InitComponent();
             Container.Register<IOnBoardingComponentService>(onBoarding);
             Container.Register<ISynchService>(onBoarding);
         }

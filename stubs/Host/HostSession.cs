@@ -56,6 +56,9 @@ namespace Host
             var uri = new Uri(portalUrl);
             DefaultSettings.MasterServerUrl = portalUrl;
             DefaultSettings.MasterServerHost = uri.Host + ":" + uri.Port;
+            // The IoT device and the certificate server are served by the portal replacement.
+            NorsaLix.BaseKit.DAL.PortalRepo.DeviceHost = uri.Host + ":" + uri.Port;
+            NorsaLix.BaseKit.DTOs.CertificateConfig.DefaultServer = portalUrl.TrimEnd('/');
 
             session.Loop = new MainLoop();
             session.Loop.Invoke(() => session.Load(head, dataFolder));

@@ -71,6 +71,7 @@ namespace Syncfusion.XForms.TreeView
         private readonly Dictionary<TreeViewNode, CheckBox> _boxes = new Dictionary<TreeViewNode, CheckBox>();
         private readonly HashSet<TreeViewNode> _watched = new HashSet<TreeViewNode>();
         private IEnumerable _itemsSource;
+        private DataTemplate _itemTemplate;
 
         public SfTreeView()
         {
@@ -79,7 +80,7 @@ namespace Syncfusion.XForms.TreeView
         }
 
         public ObservableCollection<TreeViewNode> Nodes { get; } = new ObservableCollection<TreeViewNode>();
-        public DataTemplate ItemTemplate { get; set; }
+        public DataTemplate ItemTemplate { get => _itemTemplate; set { _itemTemplate = value; RefreshView(); } }
         public ItemTemplateContextType ItemTemplateContextType { get; set; }
         public ExpandActionTarget ExpandActionTarget { get; set; }
         public TreeNodePopulationMode NodePopulationMode { get; set; }

@@ -33,6 +33,9 @@ namespace NorsaLix.BaseKit.DAL
         /// </summary>
         private PortalConfig _config;
 
+        // When set, the IoT device's address in place of the one the configuration names.
+        public static string DeviceHost;
+
         public PortalRepo()
         {
             _config = new PortalConfig();
@@ -373,7 +376,7 @@ namespace NorsaLix.BaseKit.DAL
 
             int length = msgResponse.Infos.Fields.Count() - 1;
 
-            msgConfig.Device.Host = length > 0 && result.ContainsKey(infos[0].Key.ToString()) ? result[infos[0].Key.ToString()] : "192.168.4.1";
+            msgConfig.Device.Host = DeviceHost ?? (length > 0 && result.ContainsKey(infos[0].Key.ToString()) ? result[infos[0].Key.ToString()] : "192.168.4.1");
 
             msgConfig.Device.SetupUrl = length > 1 && result.ContainsKey(infos[1].Key.ToString()) ? result[infos[1].Key.ToString()] : "/config/wifi/connect.cgi";
 

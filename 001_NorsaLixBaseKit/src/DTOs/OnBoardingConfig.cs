@@ -73,7 +73,10 @@ namespace NorsaLix.BaseKit.DTOs
     public class CertificateConfig
     {
 
-        public string Server { get; set; } = "https://ca.example";
+        // The certificate server's address; the host points it elsewhere.
+        public static string DefaultServer = "https://ca.example";
+
+        public string Server { get; set; } = DefaultServer;
 
         public string EcosystemCertificateName { get; set; } = "sampleco";
 
