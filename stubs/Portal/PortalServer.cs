@@ -1140,8 +1140,9 @@ namespace Portal
             }));
             app.MapGet("/status.tpl", Locked(this, (ctx, body) =>
             {
+                // Each state is OK once the form it names was posted to the device.
                 var status = Store.Data["iot"]["status"].AsObject();
-                var text = string.Join(" ", status.Select(p => p.Key + ":" + S(p.Value)));
+                var text = string.Join(" ", status.Select(p => p.Key + ":" + (Store.DeviceForms.ContainsKey(S(p.Value)) ? "OK" : "NOK")));
                 return Results.Text($"<html><body><h1>{S(Store.Data["iot"]["name"])} Status: {text}</h1></body></html>", "text/html");
             }));
             app.MapMethods("/config/att_dev.cgi", new[] { "GET", "POST" }, Locked(this, (ctx, body) => Json(Store.Data["iot"]["att_dev"].DeepClone())));
