@@ -1,0 +1,74 @@
+using System.Linq;
+using System.Threading.Tasks;
+using NorsaLix.BaseKit.Utils.Miscellaneous;
+using Xunit;
+
+namespace NorsaLix.Tests
+{
+    /// <summary>
+    /// Device onboarding, web and hybrid views, AR, signature and photo and the background
+    /// services, through the host on the basic application's sub-screens.
+    /// </summary>
+    public class DeviceAndServiceTests
+    {
+        private static Phone OpenBasic(string portalUrl, string screen)
+        {
+            var phone = Phone.Start("LandaRia", portalUrl);
+            phone.Type("Company key", "demo");
+            phone.Tap("button \"OK\"");
+            phone.Type("User name", "alice");
+            phone.Type("Password", "alice-pass");
+            if (phone.Screen.Contains("switch off"))
+            {
+                phone.Tap("switch off");
+            }
+            phone.Tap("button \"Login\"");
+            phone.Tap("app-basic.png", "button");
+            phone.Tap("button \"" + screen + "\"");
+            return phone;
+        }
+
+        [Fact]
+        public void CodeCheckDigitIsTheWeightedSumsLastDigit()
+        {
+            Assert.Equal(2, SimpleCRC.GetChecksum_DigitCode128("AB"));
+            Assert.Equal("GW12345678,secret", SimpleCRC.CheckAndStripChecksum("GW123456781,secret0"));
+            Assert.Null(SimpleCRC.CheckAndStripChecksum("GW123456782,secret0"));
+        }
+
+        [Fact]
+        public async Task GatewayIsAddedThroughItsWifiSetUpPlacedAndTransferredToThePortal()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "Onboarding");
+            Assert.Contains("label \"Trucks\"", phone.Screen);
+            phone.Pick("picker", "Gateway (WiFi)");
+            phone.Type("WiFi name", "GW123456782");
+            Assert.Contains("!! alert \"Error\"", phone.Screen);
+            phone.Answer("OK");
+            phone.Type("WiFi name", "GW123456781");
+            phone.Type("Password", "secret0");
+            phone.Tap("button \"Connect\"");
+            Assert.Contains("(WifiSetupPage)", phone.Screen);
+            Assert.Contains("of DE | AT | CH", phone.Screen);
+            phone.Pick("picker", "DE");
+            phone.Tap("button \"Submit\"");
+            Assert.Contains("The device is ready.", phone.Screen);
+            Assert.True(portal.Store.DeviceForms.ContainsKey("token1.cgi") && portal.Store.DeviceForms.ContainsKey("wifi"));
+            phone.Tap("button \"Location\"");
+            Assert.Contains("(LocationSelectionPage)", phone.Screen);
+            phone.Send("tap " + (phone.Number("label \"Trucks\"") - 1));
+            phone.Send("back");
+            Assert.Contains("label \"Trucks\"", phone.Screen);
+            phone.Tap("button \"Reboot\"");
+            Assert.Equal(1, (long)portal.Store.Data["iot"]["reboots"]);
+            phone.Send("back");
+            phone.Tap("button \"Onboarding\"");
+            Assert.Contains("label \"GW12345678\"", phone.Screen);
+            phone.Tap("button \"Send\"");
+            Assert.Contains("2 devices sent", phone.Screen);
+            Assert.Contains(portal.Store.Arr("devices"), d => (string)d["name"] == "GW12345678");
+            Assert.Contains(portal.Store.CertificateRequests, r => (string)r["name"] == "GW12345678");
+        }
+    }
+}
