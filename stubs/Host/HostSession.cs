@@ -36,6 +36,8 @@ namespace Host
 
         public string PortalUrl { get; private set; }
 
+        public ArEngine Ar { get; } = new ArEngine();
+
         /// <summary>
         /// portalUrl null starts the portal replacement on a free loopback port. The data folder
         /// is the phone's storage (it becomes HOME, where the app keeps its files).
@@ -121,6 +123,7 @@ namespace Host
             container.Register<IWifiService>(Phone);
             container.Register<IDeviceSettingsService>(Phone);
             Plugin.Media.CrossMedia.Current = new Camera(dataFolder);
+            container.Register<IARService>(Ar);
 
             Type appType = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(head + "." + head)).FirstOrDefault(type => type != null)
                 ?? Type.GetType(head + "." + head + ", " + head, true);
@@ -159,12 +162,15 @@ namespace Host
                 case "answer":
                     result = Screen.Answer(command.Trim().Length > 7 ? command.Trim().Substring(7) : string.Empty);
                     break;
+                case "track":
+                    result = Loop.Invoke(() => Ar.Track(Screen.CurrentPage, words.Length > 1 ? words[1] : string.Empty));
+                    break;
                 case "wait":
                     Thread.Sleep(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
                     result = null;
                     break;
                 default:
-                    return "unknown command: " + words[0] + " (show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, wait SECONDS, quit)";
+                    return "unknown command: " + words[0] + " (show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, track TARGET, wait SECONDS, quit)";
             }
             Refresh();
             return result;

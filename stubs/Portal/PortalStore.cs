@@ -58,6 +58,12 @@ namespace Portal
             {
                 log["time"] = Abs(log["time"].GetValue<long>());
             }
+            // Files the portal serves under /media (text, or base64 for binary ones).
+            foreach (var file in Data["media"]?.AsObject() ?? new JsonObject())
+            {
+                string text = file.Value.GetValue<string>();
+                Uploads[file.Key] = file.Key.EndsWith(".dat") ? Convert.FromBase64String(text) : System.Text.Encoding.UTF8.GetBytes(text);
+            }
         }
 
         public long Abs(long t) => t <= 0 ? NowSeconds + t : t;
