@@ -313,7 +313,7 @@ namespace Portal
                 return Json(new JsonObject { ["applications"] = apps, ["start-options"] = Store.Data["start-options"]?.DeepClone() });
             }));
             app.MapGet("/m_appbuilder/get-app/{appId}", Locked(this, (ctx, body) =>
-                App(ctx) is JsonObject a ? Json(new JsonObject { ["ui"] = a["ui"].DeepClone() }) : Err(404, "UNKNOWN_APPLICATION")));
+                App(ctx) is JsonObject a ? Json(new JsonObject { ["ui"] = Collector(a["ui"].DeepClone()) }) : Err(404, "UNKNOWN_APPLICATION")));
             app.MapGet("/m_appbuilder/get-app/version/{appId}", Locked(this, (ctx, body) =>
                 App(ctx) is JsonObject a ? Json(new JsonObject { ["app-version"] = a["app-version"].DeepClone() }) : Err(404, "UNKNOWN_APPLICATION")));
             app.MapGet("/get-app/partial/{id}", Locked(this, (ctx, body) =>
@@ -337,6 +337,16 @@ namespace Portal
 
         private JsonObject DeviceByAny(string key) =>
             Store.Find("devices", "id", key) ?? Store.Find("devices", "uuid", key) ?? Store.Find("devices", "name", key);
+
+        // A background sender url without a port (":0") means this portal's own collector.
+        private JsonNode Collector(JsonNode ui)
+        {
+            if (ui["backgroundsender"]?["url"] is JsonNode url && new Uri(url.GetValue<string>()).Port == 0)
+            {
+                ui["backgroundsender"]["url"] = Url.TrimEnd('/');
+            }
+            return ui;
+        }
 
         private static JsonObject Detail(JsonObject d)
         {

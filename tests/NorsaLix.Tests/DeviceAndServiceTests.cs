@@ -70,5 +70,17 @@ namespace NorsaLix.Tests
             Assert.Contains(portal.Store.Arr("devices"), d => (string)d["name"] == "GW12345678");
             Assert.Contains(portal.Store.CertificateRequests, r => (string)r["name"] == "GW12345678");
         }
+
+        [Fact]
+        public async Task TrackedTargetOfTheDownloadedDatabaseShowsItsOverlayAndSendsTheWorkflowKey()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "AR");
+            Assert.Contains("no target valve2", phone.Send("track valve2"));
+            Assert.DoesNotContain("Pump P-1", phone.Screen);
+            phone.Send("track pump");
+            Assert.Contains("label \"Pump P-1: pressure ok\"", phone.Screen);
+            Assert.Contains(portal.Store.CollectedData, data => data.ToJsonString().Contains("\"seen\"") && data.ToJsonString().Contains("pump"));
+        }
     }
 }
