@@ -377,6 +377,8 @@ namespace Host
                     return "image " + Source(image.Source) + TapHint(image);
                 case WebView webView:
                     return "web " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? "html: " + html.Html : "");
+                case NorsaLix.BaseKit.Views.HybridWebViewer hybrid:
+                    return "hybrid web " + hybrid.Uri;
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "busy" : null;
                 case ListView list:

@@ -82,5 +82,14 @@ namespace NorsaLix.Tests
             Assert.Contains("label \"Pump P-1: pressure ok\"", phone.Screen);
             Assert.Contains(portal.Store.CollectedData, data => data.ToJsonString().Contains("\"seen\"") && data.ToJsonString().Contains("pump"));
         }
+
+        [Fact]
+        public async Task WebPageShowsTheHybridAndThePlainWebViewsAddresses()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "Web");
+            Assert.Contains("hybrid web cockpit/", phone.Screen);
+            Assert.Contains("web https://127.0.0.1/help.html", phone.Screen);
+        }
     }
 }
