@@ -313,7 +313,7 @@ namespace Portal
                 return Json(new JsonObject { ["applications"] = apps, ["start-options"] = Store.Data["start-options"]?.DeepClone() });
             }));
             app.MapGet("/m_appbuilder/get-app/{appId}", Locked(this, (ctx, body) =>
-                App(ctx) is JsonObject a ? Json(new JsonObject { ["ui"] = a["ui"].DeepClone() }) : Err(404, "UNKNOWN_APPLICATION")));
+                App(ctx) is JsonObject a ? Json(new JsonObject { ["ui"] = Collector(a["ui"].DeepClone()) }) : Err(404, "UNKNOWN_APPLICATION")));
             app.MapGet("/m_appbuilder/get-app/version/{appId}", Locked(this, (ctx, body) =>
                 App(ctx) is JsonObject a ? Json(new JsonObject { ["app-version"] = a["app-version"].DeepClone() }) : Err(404, "UNKNOWN_APPLICATION")));
             app.MapGet("/get-app/partial/{id}", Locked(this, (ctx, body) =>
@@ -337,6 +337,16 @@ namespace Portal
 
         private JsonObject DeviceByAny(string key) =>
             Store.Find("devices", "id", key) ?? Store.Find("devices", "uuid", key) ?? Store.Find("devices", "name", key);
+
+        // A background sender url without a port (":0") means this portal's own collector.
+        private JsonNode Collector(JsonNode ui)
+        {
+            if (ui["backgroundsender"]?["url"] is JsonNode url && new Uri(url.GetValue<string>()).Port == 0)
+            {
+                ui["backgroundsender"]["url"] = Url.TrimEnd('/');
+            }
+            return ui;
+        }
 
         private static JsonObject Detail(JsonObject d)
         {
@@ -1140,8 +1150,9 @@ namespace Portal
             }));
             app.MapGet("/status.tpl", Locked(this, (ctx, body) =>
             {
+                // Each state is OK once the form it names was posted to the device.
                 var status = Store.Data["iot"]["status"].AsObject();
-                var text = string.Join(" ", status.Select(p => p.Key + ":" + S(p.Value)));
+                var text = string.Join(" ", status.Select(p => p.Key + ":" + (Store.DeviceForms.ContainsKey(S(p.Value)) ? "OK" : "NOK")));
                 return Results.Text($"<html><body><h1>{S(Store.Data["iot"]["name"])} Status: {text}</h1></body></html>", "text/html");
             }));
             app.MapMethods("/config/att_dev.cgi", new[] { "GET", "POST" }, Locked(this, (ctx, body) => Json(Store.Data["iot"]["att_dev"].DeepClone())));
