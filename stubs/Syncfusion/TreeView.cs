@@ -208,7 +208,7 @@ namespace Syncfusion.XForms.TreeView
                     }
                 };
             }
-            var view = Items.Create(ItemTemplate, node, this, ItemTemplateContextType == ItemTemplateContextType.Node ? node : node.Content);
+            var view = Items.Create(ItemTemplate, node, this, ItemTemplateContextType == ItemTemplateContextType.Node || _itemsSource == null ? node : node.Content); // unbound mode: the node
             view.HorizontalOptions = LayoutOptions.FillAndExpand;
             row.Children.Add(view);
             row.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnTapped(node)) });
