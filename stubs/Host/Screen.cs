@@ -89,7 +89,7 @@ namespace Host
                 return;
             }
             Enable(main);
-            Enable(page);
+            bool added = EnableTree(page);
             if (page != _shown)
             {
                 if (_shown != null)
@@ -100,6 +100,10 @@ namespace Host
                 main.Layout(new Rectangle(0, 0, Width, Height));
                 page.Layout(new Rectangle(0, 0, Width, Height));
                 page.SendAppearing();
+            }
+            else if (added)
+            {
+                page.ForceLayout();
             }
         }
 
@@ -297,6 +301,20 @@ namespace Host
             {
                 element.IsPlatformEnabled = true;
             }
+        }
+
+        /// <summary>
+        /// As the renderers do for each view they draw: Forms lays out only platform-enabled views.
+        /// </summary>
+        private static bool EnableTree(Element element)
+        {
+            bool added = element is VisualElement visual && !visual.IsPlatformEnabled;
+            Enable(element as VisualElement);
+            foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                added |= EnableTree(child);
+            }
+            return added;
         }
 
         private void Line(StringBuilder text, object target, int depth, string description)

@@ -746,11 +746,17 @@ namespace Portal
                 var kept = selected.GroupBy(x => byDevice ? x.Device : "")
                     .SelectMany(g => g.GroupBy(x => x.Ts).Skip(offset).Take(limit).SelectMany(t => t));
                 var p = new JsonObject();
+                // The data source's time feature holds no samples: it answers each row's time.
+                string time = features.Contains(S(ds["time-feature"])) ? S(ds["time-feature"]) : null;
                 foreach (var x in kept.OrderBy(x => x.Ts))
                 {
                     var dev = (p[dbIds[x.Device]] ??= new JsonObject()).AsObject();
                     var feat = (dev[x.Feature] ??= new JsonObject()).AsObject();
                     feat[x.Ts.ToString()] = S(x.Value);
+                    if (time != null)
+                    {
+                        ((dev[time] ??= new JsonObject()).AsObject())[x.Ts.ToString()] = DateTimeOffset.FromUnixTimeSeconds(x.Ts).UtcDateTime.ToString("dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+                    }
                 }
                 return Json(new JsonObject
                 {

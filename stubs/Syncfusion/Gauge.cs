@@ -98,7 +98,8 @@ namespace Syncfusion.SfGauge.XForms
 
         public SfCircularGauge()
         {
-            Content = _lines;
+            // The lines become the content once there is something to show, so a fresh gauge has no
+            // child pointing back at it (the app serializes one).
             Scales = new ObservableCollection<Scale>();
             Headers.CollectionChanged += (s, e) => Refresh();
         }
@@ -133,6 +134,10 @@ namespace Syncfusion.SfGauge.XForms
                     label.SetBinding(Label.TextProperty, new Binding(nameof(Pointer.Value), stringFormat: scale.LabelPrefix + "{0}" + scale.LabelPostfix + " (" + scale.StartValue + " - " + scale.EndValue + ")"));
                     _lines.Children.Add(label);
                 }
+            }
+            if (_lines.Children.Count > 0)
+            {
+                Content = _lines;
             }
         }
     }
