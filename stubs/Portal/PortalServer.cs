@@ -145,7 +145,6 @@ namespace Portal
                 try
                 {
                     await next();
-                    if (Environment.GetEnvironmentVariable("PORTAL_LOG") != null) Console.Error.WriteLine("PORTAL " + ctx.Request.Method + " " + ctx.Request.Path + ctx.Request.QueryString + " -> " + ctx.Response.StatusCode); // DEBUGLOG
                 }
                 catch (JsonException)
                 {

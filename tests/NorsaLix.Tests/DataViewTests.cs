@@ -1,0 +1,127 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace NorsaLix.Tests
+{
+    /// <summary>
+    /// The basic application's profile, chart, table and device selection screens, through the host.
+    /// </summary>
+    public class DataViewTests
+    {
+        private static Phone OpenBasic(Portal.PortalServer portal)
+        {
+            var phone = Phone.Start("LandaRia", portal.Url);
+            phone.Type("Company key", "demo");
+            phone.Tap("button \"OK\"");
+            phone.Type("User name", "alice");
+            phone.Type("Password", "alice-pass");
+            if (phone.Screen.Contains("switch off"))
+            {
+                phone.Tap("switch off");
+            }
+            phone.Tap("button \"Login\"");
+            phone.Send("tap " + (phone.Number("label \"Basic\"") - 1));
+            return phone;
+        }
+
+        [Fact]
+        public async Task ProfileSavesTheUserAndTheDevicesNameAndPhotoAndBackLinksReturnHome()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Profile and device\"");
+            Assert.Contains("entry \"alice@demo.test\"", phone.Screen);
+            Assert.Contains("entry \"Truck 1\"", phone.Screen);
+
+            phone.Type("First name", "Alicia");
+            phone.Type("label \"Password\"", "newpass123");
+            phone.Type("Repeat password", "newpass123");
+            phone.Tap("button \"Save\"");
+            Assert.Contains("The data was updated.", phone.Screen);
+            phone.Answer("OK");
+            var user = portal.Store.Find("users", "id", "1");
+            Assert.Equal("Alicia", user["firstname"].ToString());
+            Assert.Equal("newpass123", user["password"].ToString());
+            phone.Send("back");
+            Assert.Contains("button \"Charts and gauges\"", phone.Screen);
+            phone.Tap("button \"Profile and device\"");
+            Assert.Contains("entry \"Alicia\"", phone.Screen);
+
+            phone.Type("label \"Name\"", "Truck One");
+            phone.Tap("media/device.png");
+            phone.Tap("button \"Save device\"");
+            phone.Answer("OK");
+            var device = portal.Store.Find("devices", "id", "1");
+            Assert.Equal("Truck One", device["name"].ToString());
+            Assert.Contains("/media/", device["image"].ToString());
+            Assert.Single(portal.Store.Uploads);
+        }
+
+        [Fact]
+        public async Task ChartsShowTheSelectedDevicesSeriesAndGaugesTheirValues()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Charts and gauges\"");
+
+            Assert.DoesNotContain("could not be built", phone.Screen);
+            // Line and bar chart: Truck 1's speed and fuel, the last sample 53.1 km/h and 48 %.
+            Assert.Equal(2, phone.Screen.Split("label \"Speed: (").Length - 1);
+            Assert.Contains("; 53.1)\"", phone.Screen);
+            Assert.Contains("; 48)\"", phone.Screen);
+            // Both circular gauges point at the speed KPI, the linear gauge shows the fuel KPI.
+            Assert.Equal(2, phone.Screen.Split("label \"57 (0 - 200)\"").Length - 1);
+            Assert.Contains("label \"73\"", phone.Screen);
+        }
+
+        [Fact]
+        public async Task DeviceSelectionPicksTheDeviceThatFillsTheTexts()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            Assert.Contains("button \"Device: Truck 1\"", phone.Screen);
+
+            phone.Tap("Device: Truck 1");
+            Assert.Contains("== Device selection (DeviceSelectionPage)", phone.Screen);
+            Assert.Contains("label \"Trucks\"", phone.Screen);
+            phone.Send("tap " + (phone.Number("label \"Truck 2\"") - 1));
+            phone.Send("back");
+            Assert.Contains("button \"Device: Truck 2\"", phone.Screen);
+        }
+
+        [Fact]
+        public async Task TablesShowRowsAndTheDeviceGridSearchesAndFollowsTheTappedDevice()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Tables and grids\"");
+
+            Assert.DoesNotContain("could not be built", phone.Screen);
+            // The table, by speed descending; the drivers grid from client data.
+            Assert.True(phone.Screen.IndexOf("label \"58.2\"") < phone.Screen.IndexOf("label \"20.8\""));
+            Assert.Contains("label \"B-123\"", phone.Screen);
+            // The device grid: a row per device, the speed cell from each device's callback.
+            Assert.Contains("label \"59.8\"", phone.Screen);
+
+            phone.Type("Search devices", "van");
+            Assert.DoesNotContain("label \"Truck 2\"", phone.Screen);
+            phone.Send("tap " + (phone.Number("label \"Van 1\"") - 1));
+            Assert.Contains("label \"Details of Van 1\"", phone.Screen);
+        }
+
+        [Fact]
+        public async Task ClientDataGridCreatesTheDevicesRelationFromTheTemplate()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Tables and grids\"");
+
+            var relation = portal.Store.Find("relations", "name", "checklist-dev-uuid-1");
+            Assert.NotNull(relation);
+            Assert.Equal(new[] { "item", "done" }, relation["fields"].AsArray().Select(f => f["name"].ToString()));
+            Assert.Equal(2, relation["rows"].AsArray().Count);
+            Assert.Contains("entry \"Tyres\"", phone.Screen);
+        }
+    }
+}
