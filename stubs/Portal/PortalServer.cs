@@ -560,16 +560,18 @@ namespace Portal
                     return Err(404, "UNKNOWN_RELATION");
                 }
                 var fields = Fields(r);
+                // A row is keyed by field index (the field's "key" in meta), the row id last.
                 var rows = r["rows"].AsArray().OfType<JsonObject>().Select(row =>
                 {
                     var values = row["row_data"].AsArray();
-                    var dict = new JsonObject { ["id"] = row["id"].ToString() };
+                    var dict = new JsonObject();
                     for (int i = 0; i < fields.Count; i++)
                     {
-                        dict[S(fields[i]["name"])] = i < values.Count ? S(values[i]) : null;
+                        dict[i.ToString()] = i < values.Count ? S(values[i]) : null;
                     }
+                    dict[fields.Count.ToString()] = row["id"].ToString();
                     return dict;
-                }).Where(d => ctx.Request.Query.All(q => q.Key == "limit" || q.Key == "page" || !d.ContainsKey(q.Key) || S(d[q.Key]) == q.Value.ToString())).ToList();
+                }).Where(d => ctx.Request.Query.All(q => fields.FindIndex(f => S(f["name"]) == q.Key) is int i && (i < 0 || S(d[i.ToString()]) == q.Value.ToString()))).ToList();
                 int limit = Math.Max(1, Int(ctx.Request, "limit", 50)), page = Math.Max(1, Int(ctx.Request, "page", 1));
                 int pages = Math.Max(1, (rows.Count + limit - 1) / limit);
                 var path = ctx.Request.Path.Value;
@@ -583,7 +585,8 @@ namespace Portal
                     ["meta"] = new JsonObject
                     {
                         ["limit"] = limit, ["page-number"] = page, ["count"] = rows.Count, ["number-of-pages"] = pages,
-                        ["fields"] = new JsonArray(fields.Select(f => (JsonNode)new JsonObject { ["key"] = S(f["name"]), ["label"] = S(f["label"] ?? f["name"]) }).ToArray())
+                        ["fields"] = new JsonArray(fields.Select((f, i) => (JsonNode)new JsonObject { ["key"] = i, ["label"] = S(f["label"] ?? f["name"]) })
+                            .Append(new JsonObject { ["key"] = fields.Count, ["label"] = "id" }).ToArray())
                     },
                     ["results"] = new JsonArray(rows.Skip((page - 1) * limit).Take(limit).Select(d => (JsonNode)d).ToArray()),
                     ["data"] = S(r["name"])
@@ -755,11 +758,17 @@ namespace Portal
                 var kept = selected.GroupBy(x => byDevice ? x.Device : "")
                     .SelectMany(g => g.GroupBy(x => x.Ts).Skip(offset).Take(limit).SelectMany(t => t));
                 var p = new JsonObject();
+                // The data source's time feature holds no samples: it answers each row's time.
+                string time = features.Contains(S(ds["time-feature"])) ? S(ds["time-feature"]) : null;
                 foreach (var x in kept.OrderBy(x => x.Ts))
                 {
                     var dev = (p[dbIds[x.Device]] ??= new JsonObject()).AsObject();
                     var feat = (dev[x.Feature] ??= new JsonObject()).AsObject();
                     feat[x.Ts.ToString()] = S(x.Value);
+                    if (time != null)
+                    {
+                        ((dev[time] ??= new JsonObject()).AsObject())[x.Ts.ToString()] = DateTimeOffset.FromUnixTimeSeconds(x.Ts).UtcDateTime.ToString("dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+                    }
                 }
                 return Json(new JsonObject
                 {
