@@ -54,8 +54,7 @@ namespace NorsaLix.Tests
             phone.Answer("OK");
             var device = portal.Store.Find("devices", "id", "1");
             Assert.Equal("Truck One", device["name"].ToString());
-            Assert.Contains("/media/", device["image"].ToString());
-            Assert.Single(portal.Store.Uploads);
+            Assert.Contains(portal.Store.Uploads.Keys, name => device["image"].ToString().EndsWith("/media/" + name));
         }
 
         [Fact]
