@@ -381,6 +381,9 @@ namespace Host
                     return indicator.IsRunning ? "busy" : null;
                 case ListView list:
                     return "list";
+                case BoxView box when box.Parent is ContentView sized:
+                    // A separator, with the size the app asked for (this host lays out no native views).
+                    return "separator " + Math.Round(sized.WidthRequest) + "x" + Math.Round(sized.HeightRequest);
                 case View view when Tappable(view) != null:
                     return "tile" + TapHint(view);
                 default:

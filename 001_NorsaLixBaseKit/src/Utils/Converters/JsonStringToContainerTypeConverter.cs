@@ -31,7 +31,7 @@ namespace NorsaLix.BaseKit.Utils.Converters
 
             // Lowercased before lookup, so mapping keys must be lower case.
             s = s.ToLower();
-            string invalidType = "invalid";
+            string invalidType = s;
 
             // Any exception from the factory is swallowed and an InvalidContainer returned.
             try
