@@ -550,16 +550,20 @@ namespace Portal
                     return Err(404, "UNKNOWN_RELATION");
                 }
                 var fields = Fields(r);
+                // A row's values are keyed by field position, its id comes last (as the last field).
+                var col = fields.Select((f, i) => (S(f["name"]), i.ToString())).ToDictionary(x => x.Item1, x => x.Item2);
                 var rows = r["rows"].AsArray().OfType<JsonObject>().Select(row =>
                 {
                     var values = row["row_data"].AsArray();
-                    var dict = new JsonObject { ["id"] = row["id"].ToString() };
+                    var dict = new JsonObject();
                     for (int i = 0; i < fields.Count; i++)
                     {
-                        dict[S(fields[i]["name"])] = i < values.Count ? S(values[i]) : null;
+                        dict[i.ToString()] = i < values.Count ? S(values[i]) : null;
                     }
+                    dict["id"] = row["id"].ToString();
                     return dict;
-                }).Where(d => ctx.Request.Query.All(q => q.Key == "limit" || q.Key == "page" || !d.ContainsKey(q.Key) || S(d[q.Key]) == q.Value.ToString())).ToList();
+                }).Where(d => ctx.Request.Query.All(q => q.Key == "limit" || q.Key == "page" || !d.ContainsKey(col.GetValueOrDefault(q.Key, q.Key))
+                    || S(d[col.GetValueOrDefault(q.Key, q.Key)]) == q.Value.ToString())).ToList();
                 int limit = Math.Max(1, Int(ctx.Request, "limit", 50)), page = Math.Max(1, Int(ctx.Request, "page", 1));
                 int pages = Math.Max(1, (rows.Count + limit - 1) / limit);
                 var path = ctx.Request.Path.Value;
@@ -573,7 +577,8 @@ namespace Portal
                     ["meta"] = new JsonObject
                     {
                         ["limit"] = limit, ["page-number"] = page, ["count"] = rows.Count, ["number-of-pages"] = pages,
-                        ["fields"] = new JsonArray(fields.Select(f => (JsonNode)new JsonObject { ["key"] = S(f["name"]), ["label"] = S(f["label"] ?? f["name"]) }).ToArray())
+                        ["fields"] = new JsonArray(fields.Select((f, i) => (JsonNode)new JsonObject { ["key"] = i, ["label"] = S(f["label"] ?? f["name"]) })
+                            .Append(new JsonObject { ["key"] = fields.Count, ["label"] = "id" }).ToArray())
                     },
                     ["results"] = new JsonArray(rows.Skip((page - 1) * limit).Take(limit).Select(d => (JsonNode)d).ToArray()),
                     ["data"] = S(r["name"])
