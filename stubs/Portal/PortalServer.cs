@@ -313,7 +313,19 @@ namespace Portal
                 return Json(new JsonObject { ["applications"] = apps, ["start-options"] = Store.Data["start-options"]?.DeepClone() });
             }));
             app.MapGet("/m_appbuilder/get-app/{appId}", Locked(this, (ctx, body) =>
-                App(ctx) is JsonObject a ? Json(new JsonObject { ["ui"] = a["ui"].DeepClone() }) : Err(404, "UNKNOWN_APPLICATION")));
+            {
+                if (App(ctx) is not JsonObject a)
+                {
+                    return Err(404, "UNKNOWN_APPLICATION");
+                }
+                var ui = a["ui"].DeepClone();
+                // The background sender posts to this portal's form-data collector.
+                if (ui["backgroundsender"] is JsonObject sender)
+                {
+                    sender["url"] = Url;
+                }
+                return Json(new JsonObject { ["ui"] = ui });
+            }));
             app.MapGet("/m_appbuilder/get-app/version/{appId}", Locked(this, (ctx, body) =>
                 App(ctx) is JsonObject a ? Json(new JsonObject { ["app-version"] = a["app-version"].DeepClone() }) : Err(404, "UNKNOWN_APPLICATION")));
             app.MapGet("/get-app/partial/{id}", Locked(this, (ctx, body) =>

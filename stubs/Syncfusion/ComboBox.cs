@@ -31,7 +31,7 @@ namespace Syncfusion.XForms.ComboBox
 
     public class SfComboBox : ContentView
     {
-        public static readonly BindableProperty DataSourceProperty = BindableProperty.Create(nameof(DataSource), typeof(IEnumerable<object>), typeof(SfComboBox), null, propertyChanged: (b, o, n) => ((SfComboBox)b).Fill());
+        public static readonly BindableProperty DataSourceProperty = BindableProperty.Create(nameof(DataSource), typeof(IEnumerable<object>), typeof(SfComboBox), null, propertyChanged: (b, o, n) => ((SfComboBox)b).Observe(o, n));
         public static readonly BindableProperty ComboBoxSourceProperty = BindableProperty.Create(nameof(ComboBoxSource), typeof(List<string>), typeof(SfComboBox), null, propertyChanged: (b, o, n) => ((SfComboBox)b).Fill());
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfComboBox), -1, BindingMode.TwoWay, propertyChanged: (b, o, n) => ((SfComboBox)b).Select((int)n));
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfComboBox), null, BindingMode.TwoWay, propertyChanged: (b, o, n) => ((SfComboBox)b).Select(((SfComboBox)b).Source.IndexOf(n)));
@@ -81,6 +81,22 @@ namespace Syncfusion.XForms.ComboBox
         private IList Source => (IList)ComboBoxSource ?? DataSource?.ToList() ?? new List<object>();
 
         private static object Read(object item, string path) => string.IsNullOrEmpty(path) || item == null ? item : item.GetType().GetProperty(path)?.GetValue(item);
+
+        // A data source that is a changing collection refills the list on each change.
+        private void Observe(object oldSource, object newSource)
+        {
+            if (oldSource is System.Collections.Specialized.INotifyCollectionChanged o)
+            {
+                o.CollectionChanged -= Refill;
+            }
+            if (newSource is System.Collections.Specialized.INotifyCollectionChanged n)
+            {
+                n.CollectionChanged += Refill;
+            }
+            Fill();
+        }
+
+        private void Refill(object sender, EventArgs e) => Fill();
 
         private void Fill()
         {

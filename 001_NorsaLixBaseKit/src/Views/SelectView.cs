@@ -96,11 +96,11 @@ namespace NorsaLix.BaseKit.Views
 
         private void SetSelecteditem()
         {
-            // Matches by Value but selects by item, while the picker items hold Text; with no
+            // Matches by Value and selects the option's Text (what the picker items hold); with no
             // match it falls back to the first item.
             if (Data.Exists((SelectOption s) => s.Value.Equals(SingleSelectionValue)))
             {
-                SingleSelectionPicker.SelectedItem = SingleSelectionValue;
+                SingleSelectionPicker.SelectedItem = Data.Find((SelectOption s) => s.Value.Equals(SingleSelectionValue)).Text;
             }
             else
             {
