@@ -106,7 +106,7 @@ namespace NorsaLix.BaseKit.Views
                 {
                     returnValue &= Entry.Text != Container.DefaultValue;
                 }
-                if (returnValue &= Container.Formcheck.MustContainAny != null &&
+                if (returnValue && Container.Formcheck.MustContainAny != null &&
                     Container.Formcheck.MustContainAny != null &&
                     Container.Formcheck.MustContainAny.FilterValue != null &&
                     !string.IsNullOrEmpty(Container.Formcheck.MustContainAny.FilterValue.ColumnName) &&
