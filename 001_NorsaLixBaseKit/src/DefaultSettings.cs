@@ -103,7 +103,7 @@ namespace NorsaLix.BaseKit
         /// Filled by string.Format: {0} is the key, {1} and {2} the two location coordinates, and
         /// {3} the thumbMaps value.
         /// </summary>
-        public static readonly string ReverseGeocodeUrl = "http://www.mapquestapi.com/geocoding/v1/reverse?key={0}&location={1},{2}&thumbMaps={3}";
+        public static string ReverseGeocodeUrl = "http://www.mapquestapi.com/geocoding/v1/reverse?key={0}&location={1},{2}&thumbMaps={3}";
         public static readonly string ReverseGeocodeHeaderLanguage = "accept-language";
         public static readonly string ReverseGeocodeLanguageGB = "GB";
 

@@ -56,6 +56,8 @@ namespace Host
             var uri = new Uri(portalUrl);
             DefaultSettings.MasterServerUrl = portalUrl;
             DefaultSettings.MasterServerHost = uri.Host + ":" + uri.Port;
+            // The reverse geocoder is the portal replacement's.
+            DefaultSettings.ReverseGeocodeUrl = portalUrl.TrimEnd('/') + "/geocoding/v1/reverse?key={0}&location={1},{2}&thumbMaps={3}";
 
             session.Loop = new MainLoop();
             session.Loop.Invoke(() => session.Load(head, dataFolder));
