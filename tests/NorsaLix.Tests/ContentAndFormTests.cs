@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace NorsaLix.Tests
+{
+    /// <summary>
+    /// The basic application's content, live-value and form screens, through the host.
+    /// </summary>
+    public class ContentAndFormTests
+    {
+        // Logs alice in, opens "Basic", selects Truck 1 by name when asked, then the sub-screen.
+        private static Phone Open(Portal.PortalServer portal, string screen, bool selectDevice = false)
+        {
+            var phone = Phone.Start("LandaRia", portal.Url);
+            phone.Type("Company key", "demo");
+            phone.Tap("button \"OK\"");
+            phone.Type("User name", "alice");
+            phone.Type("Password", "alice-pass");
+            phone.Tap("switch off");
+            phone.Tap("button \"Login\"");
+            phone.Tap("app-basic.png", "button");
+            if (selectDevice)
+            {
+                phone.Type("(Device name)", "Truck 1");
+            }
+            phone.Tap("button \"" + screen + "\"");
+            return phone;
+        }
+
+        [Fact]
+        public async Task ContentShowsTextMailImagesSizedLayoutTabsAndNamesAnUnsupportedType()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Open(portal, "Content", selectDevice: true);
+
+            Assert.Contains("label \"Static content\"", phone.Screen);
+            Assert.Contains("image https://127.0.0.1/logo.png", phone.Screen);
+            Assert.Contains("image https://127.0.0.1/truck-1.png", phone.Screen);
+            Assert.Contains("separator 360x6", phone.Screen);
+            Assert.Contains("separator 180x6", phone.Screen);
+            Assert.Contains("label \"Container type not supported: hologram\"", phone.Screen);
+            phone.Tap("support@demo.test");
+            Assert.Contains("-- opened mailto:support@demo.test", phone.Screen);
+            Assert.Contains("label \"Info tab text\"", phone.Screen);
+            phone.Tap("button \"More\"");
+            Assert.Contains("label \"More tab text\"", phone.Screen);
+            Assert.DoesNotContain("Info tab text", phone.Screen);
+        }
+
+        [Fact]
+        public async Task LiveValuesShowThePortalsValuesAndReloadOnTheirInterval()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Open(portal, "Live values");
+
+            Assert.Contains("label \"57\"", phone.Screen);
+            Assert.Contains("image https://127.0.0.1/status-ok.png", phone.Screen);
+            Assert.Contains("entry \"Alice\"", phone.Screen);
+            Assert.Contains("entry \"B-123\"", phone.Screen);
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Data["values"]["speed"]["data"] = "88";
+                portal.Store.Data["values"]["status-image"]["data"] = "80";
+            }
+            phone.Send("wait 4");
+            Assert.Contains("label \"88\"", phone.Screen);
+            Assert.Contains("image https://127.0.0.1/status-alert.png", phone.Screen);
+        }
+
+        [Fact]
+        public async Task ASubmittedFormReachesTheCollectorWithEveryInput()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Open(portal, "Forms", selectDevice: true);
+
+            Assert.Contains("entry \"Alice Archer\" (Driver)", phone.Screen);
+            Assert.Contains("entry \"Location: Marienplatz 1, Munich\" (Place)", phone.Screen);
+            Assert.Contains("entry \"Truck 1\" (Device)", phone.Screen);
+            Assert.Contains("= \"Eco\" of Eco | Sport", phone.Screen);
+            Assert.Contains("= \"Bob\" of Alice | Bob", phone.Screen);
+            phone.Type("(Mileage)", "12345");
+            phone.Send("type " + phone.Number("date 20") + " 2024-05-06");
+            phone.Type("(Device)", "Truck One");
+            phone.Pick("of Eco", "Sport");
+            phone.Tap("button \"Submit\"");
+            phone.Send("wait 10");
+
+            Assert.Contains("!! alert \"Form sent\": Sent", phone.Screen);
+            var sent = portal.Store.CollectedData.Single().ToJsonString();
+            foreach (var pair in new[] { "\"driver\":\"Alice Archer\"", "\"mileage\":\"12345\"", "\"mode\":\"sport\"", "\"driver-id\":\"Bob\"",
+                "\"submitted\":\"1\"", "\"place\":\"Location: Marienplatz 1, Munich\"", "\"date\":\"2024-05-06" })
+            {
+                Assert.Contains(pair, sent);
+            }
+            Assert.Equal("Truck One", portal.Store.Find("devices", "id", "1")["name"].ToString());
+        }
+
+        [Fact]
+        public async Task AnEmptyRequiredFieldShowsItsMessageAndSendsNothing()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Open(portal, "Forms");
+
+            phone.Type("(Driver)", "");
+            phone.Tap("button \"Submit\"");
+            // The form waits for the background sender (up to a minute) before it reports.
+            phone.Send("wait 63");
+            Assert.Contains("!! alert \"Error\": Driver required", phone.Screen);
+            Assert.Empty(portal.Store.CollectedData);
+        }
+
+        [Fact]
+        public async Task ToggleTimerClockRefreshAndButtonsActOnThePortalAndTheScreen()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Open(portal, "Forms");
+
+            Assert.Contains("label \"" + DateTime.Now.ToString("yyyy-MM-dd"), phone.Screen);
+            Assert.Contains("label \"00:00:00\"", phone.Screen);
+            phone.Tap("label \"Light off\"", "button");
+            Assert.Contains("label \"Light on\"", phone.Screen);
+            Assert.True(portal.Store.Data["values"]["light"]["enabled"].GetValue<bool>());
+            phone.Send("wait 2");
+            Assert.DoesNotContain("label \"00:00:00\"", phone.Screen);
+
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Data["values"]["driver"]["data"] = "Carol Cooper";
+            }
+            phone.Tap("button \"Refresh\"");
+            Assert.Contains("entry \"Carol Cooper\" (Driver)", phone.Screen);
+
+            phone.Tap("button \"Validate\"");
+            Assert.Contains("== Details (ApplicationSubPage)", phone.Screen);
+            phone.Send("back");
+            phone.Tap("button \"Home\"");
+            Assert.Contains("button \"Live values\"", phone.Screen);
+        }
+    }
+}
