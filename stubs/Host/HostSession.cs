@@ -63,6 +63,8 @@ namespace Host
             // The IoT device and the certificate server are served by the portal replacement.
             NorsaLix.BaseKit.DAL.PortalRepo.DeviceHost = uri.Host + ":" + uri.Port;
             NorsaLix.BaseKit.DTOs.CertificateConfig.DefaultServer = portalUrl.TrimEnd('/');
+            // The reverse geocoder is the portal replacement's.
+            DefaultSettings.ReverseGeocodeUrl = portalUrl.TrimEnd('/') + "/geocoding/v1/reverse?key={0}&location={1},{2}&thumbMaps={3}";
 
             session.Loop = new MainLoop();
             session.Loop.Invoke(() => session.Load(head, dataFolder));

@@ -445,6 +445,9 @@ namespace Host
                 case Xamarin.Forms.Maps.Map map:
                     var you = map.IsShowingUser ? XLabs.Ioc.Resolver.Resolve<LandaRia.RepairKit.Platform.Services.GeoLocation.IGeolocator>()?.GetPositionAsync(0).Result : null;
                     return "map" + (map.VisibleRegion == null ? "" : " at " + Coordinates(map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude)) + (you == null ? "" : " you at " + Coordinates(you.Latitude, you.Longitude));
+                case BoxView box when box.Parent is ContentView sized:
+                    // A separator, with the size the app asked for (this host lays out no native views).
+                    return "separator " + Math.Round(sized.WidthRequest) + "x" + Math.Round(sized.HeightRequest);
                 case View view when Tappable(view) != null:
                     return "tile" + TapHint(view);
                 default:
