@@ -49,7 +49,7 @@ namespace NorsaLix.Tests
             Assert.Contains("entry \"Alicia\"", phone.Screen);
 
             phone.Type("label \"Name\"", "Truck One");
-            phone.Tap("media/device.png");
+            phone.Send("tap " + (phone.Number("Tap the image to change it.") - 1));
             phone.Tap("button \"Save device\"");
             phone.Answer("OK");
             var device = portal.Store.Find("devices", "id", "1");
