@@ -115,7 +115,7 @@ namespace Syncfusion.SfDataGrid.XForms
         public static double GetRowHeight(SfDataGrid dataGrid, int rowIndex)
         {
             var row = dataGrid.RowViews.ElementAtOrDefault(rowIndex);
-            return row == null ? dataGrid.RowHeight : row.Children.Max(c => c.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Height);
+            return row == null || row.Children.Count == 0 ? dataGrid.RowHeight : row.Children.Max(c => c.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Height);
         }
     }
 
