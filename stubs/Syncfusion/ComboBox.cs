@@ -111,6 +111,23 @@ namespace Syncfusion.XForms.ComboBox
                 index = -1;
             }
             var item = index < 0 ? null : items[index];
+            if (MultiSelectMode != MultiSelectMode.None && item != null)
+            {
+                // Multi-select: each pick adds a token; SelectedItem is the tokens, SelectedValue their values as text (as on Android).
+                var tokens = SelectedItem as System.Collections.ObjectModel.ObservableCollection<object> ?? new System.Collections.ObjectModel.ObservableCollection<object>();
+                if (!tokens.Contains(item))
+                {
+                    tokens.Add(item);
+                }
+                _selecting = true;
+                _picker.SelectedIndex = index;
+                SelectedIndex = index;
+                SelectedItem = tokens;
+                SelectedValue = tokens.Select(t => Convert.ToString(Read(t, SelectedValuePath))).ToList();
+                _selecting = false;
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { Value = tokens });
+                return;
+            }
             var changed = index != _picker.SelectedIndex || !Equals(item, SelectedItem) || SelectedIndex != index;
             _selecting = true;
             _picker.SelectedIndex = index;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Elements.Reporting.Renderers;
@@ -89,6 +90,42 @@ namespace NorsaLix.Tests
             Assert.Equal(new[] { "101" }, payload.RequestParams.MeasureNames);
             Assert.InRange(payload.RequestParams.EndUnixTsMs, now - 5000, now + 5000);
             Assert.InRange(payload.RequestParams.EndUnixTsMs - payload.RequestParams.StartUnixTsMs, 2 * 86400000L - 5000, 2 * 86400000L + 5000);
+        }
+        [Fact]
+        public async Task CostCenterOfTheSelectedDeviceEditsAddsAttachesAndRemovesContacts()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Basic");
+            phone.Tap("button \"Cost centers\"");
+            phone.Send("wait 1");
+            // Truck 1's asset belongs to "Logistics" with Carol and Dan.
+            Assert.Contains("entry \"Dan Drake\" (Name)", phone.Screen);
+            phone.Type("Mobile number", "+49 999");
+            phone.Tap("button \"Save\"");
+            Assert.Equal("+49 999", (string)portal.Store.Find("contacts", "id", "1")["mobilephone_number"]);
+
+            phone.Tap("button \"New contact\"");
+            phone.Type("(Name)", "Frank Fox");
+            phone.Type("(Mobile number)", "+49 5");
+            phone.Type("(E-mail)", "frank@demo.test");
+            phone.Tap("button \"New contact\"");
+            phone.Send("wait 1");
+            Assert.Contains("entry \"Frank Fox\" (Name)", phone.Screen);
+
+            phone.Tap("button \"New contact\"");
+            phone.Tap("button \"Add contact\"");
+            phone.Send("wait 1");
+            phone.Pick("picker", "Eve Evans");
+            phone.Tap("button \"Attach\"");
+            phone.Send("wait 1");
+            // Dan's row: Save, then Remove.
+            phone.Send("tap " + (phone.Number("entry \"Dan Drake\"", "button") + 1));
+            phone.Answer("OK");
+            phone.Send("wait 1");
+            Assert.DoesNotContain("Dan Drake", phone.Screen);
+            Assert.Contains("entry \"Eve Evans\" (Name)", phone.Screen);
+            var contacts = portal.Store.Find("cost-centers", "id", "1")["contacts"].AsArray().Select(c => (int)c).ToList();
+            Assert.Equal(new[] { 1, 3, 4 }, contacts.OrderBy(c => c));
         }
     }
 }

@@ -606,7 +606,7 @@ namespace NorsaLix.BaseKit.Views.CostCenters
                 IsEditableMode = true,
                 AllowFiltering = true,
                 SuggestionMode = SuggestionMode.Contains,
-                MultiSelectMode = MultiSelectMode.None,
+                MultiSelectMode = MultiSelectMode.Token,
                 TokenSettings = new TokenSettings
                 {
                     FontSize = 16,
