@@ -440,6 +440,8 @@ namespace Host
                     return "hybrid web " + hybrid.Uri;
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "busy" : null;
+                case NorsaLix.BaseKit.Views.MapSnapshotView snapshot:
+                    return "map snapshot " + snapshot.SnapshotStoreKey;
                 case ListView list:
                     return "list";
                 case Xamarin.Forms.Maps.Map map:

@@ -843,7 +843,7 @@ namespace Portal
             var types = new JsonObject();
             foreach (var c in columns)
             {
-                types[c] = table.OfType<JsonObject>().Select(r => r[c]).FirstOrDefault(v => v != null) is JsonValue v && v.GetValueKind() == JsonValueKind.Number ? "DECIMAL" : "STRING";
+                types[c] = c.EndsWith("_ts") ? "TIMESTAMP" : table.OfType<JsonObject>().Select(r => r[c]).FirstOrDefault(v => v != null) is JsonValue v && v.GetValueKind() == JsonValueKind.Number ? "DECIMAL" : "TEXT";
             }
             var items = capped.Skip((int)((Math.Max(1, page) - 1) * perPage)).Take((int)perPage)
                 .Select(r => (JsonNode)new JsonObject

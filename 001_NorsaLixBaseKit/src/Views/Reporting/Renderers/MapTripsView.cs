@@ -91,6 +91,8 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 
         public void OnConfigChanged(BaseReportingConfiguration config)
         {
+            TripsReportingConfiguration = config as TripsReportingConfiguration;
+            SetMapSelectedTrips();
         }
 
         public string RendererId => Container.Id;
