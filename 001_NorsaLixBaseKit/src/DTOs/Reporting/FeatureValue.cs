@@ -3,9 +3,9 @@ using Newtonsoft.Json;
 namespace NorsaLix.BaseKit.DTOs.Reporting
 {
     /// <summary>
-    /// Marked as a JSON array container even though it holds fields of one value.
+    /// One feature value of a device, as a JSON object.
     /// </summary>
-    [JsonArray]
+    [JsonObject]
     public class FeatureValue
     {
         [JsonProperty("featureId")]
