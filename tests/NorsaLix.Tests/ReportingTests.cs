@@ -127,5 +127,90 @@ namespace NorsaLix.Tests
             var contacts = portal.Store.Find("cost-centers", "id", "1")["contacts"].AsArray().Select(c => (int)c).ToList();
             Assert.Equal(new[] { 1, 3, 4 }, contacts.OrderBy(c => c));
         }
+        [Fact]
+        public async Task SelectedDeviceFillsDeviceDataTripTableAndChartAndTheChosenTripIsDrawn()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Reporting");
+            // Truck 1 is the selected device: its device data row and its trips, newest first.
+            Assert.Matches("label \"Truck 1\"\n.*label \"OK\"\n.*label \"10000\"", phone.Screen);
+            Assert.DoesNotContain("label \"20000\"", phone.Screen);
+            Assert.Matches("label \"12.5\"[\\s\\S]*label \"33.5\"", phone.Screen);
+            Assert.DoesNotContain("label \"19.5\"", phone.Screen);
+            phone.Tap("button \"Charts\"");
+            phone.Send("wait 1");
+            Assert.Contains("label \"Speed: (", phone.Screen);
+            Assert.Contains("; 53.1)\"", phone.Screen);
+
+            phone.Tap("button \"Trips\"");
+            phone.Send("wait 1");
+            Assert.Contains("label \"0 / 2\"", phone.Screen);
+            phone.Tap("(1 h), 12.5\"", "switch");
+            phone.Send("wait 1");
+            Assert.Contains("label \"1 / 2\"", phone.Screen);
+            Assert.Contains("pin \"Start\" 48.137,11.575", phone.Screen);
+            Assert.Contains("pin \"Finish\" 48.152,11.596", phone.Screen);
+            Assert.Contains("route trip-1: 4 points", phone.Screen);
+            Assert.Contains("map snapshot trips", phone.Screen);
+        }
+        [Fact]
+        public async Task LiveStreamPutsTheDevicesOnTheReportingMap()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Reporting");
+            phone.Send("wait 1");
+            // The streamed positions of the three devices (they move with each message).
+            Assert.Matches("pin \"[^\"]*\" 48\\.1\\d*,11\\.\\d+", phone.Screen);
+            Assert.Matches("pin \"[^\"]*\" 52\\.5\\d*,13\\.4\\d*", phone.Screen);
+            Assert.Matches("pin \"[^\"]*\" 53\\.\\d+,10\\.\\d+", phone.Screen);
+            Assert.NotEmpty(portal.Store.SseRegistrations);
+        }
+
+        [Fact]
+        public void StreamDataLineGivesEachDeviceItsFeatureValues()
+        {
+            const string line = "data: {\"deviceUidFeatureIdUnixTsFeatureValueMap\":{\"dev-uuid-1\":[{\"featureId\":103,\"unixTs\":1700000000000,\"featureValue\":48.137},"
+                + "{\"featureId\":105,\"unixTs\":1700000000000,\"featureValue\":\"True\"}],\"dev-uuid-2\":[{\"featureId\":103,\"unixTs\":1700000000000,\"featureValue\":52.52}]}}";
+            var data = JsonConvert.DeserializeObject<NorsaLix.BaseKit.DTOs.Reporting.DevicesLiveLocation>(line.Substring(line.IndexOf(':') + 1).Trim());
+
+            Assert.Equal(new[] { "dev-uuid-1", "dev-uuid-2" }, data.deviceFeatures.Keys);
+            var first = data.deviceFeatures["dev-uuid-1"];
+            Assert.Equal(103, first[0].featureId);
+            Assert.Equal(1700000000000, first[0].unixTs);
+            Assert.Equal("48.137", Convert.ToString(first[0].featureValue, System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal("True", first[1].featureValue.ToString());
+        }
+
+        [Fact]
+        public void DeviceDataAndTripPayloadsCarryPagingTimeRangeOrderAndTheSelectedDevice()
+        {
+            ClientServices.NewClient("http://127.0.0.1:1/");
+            XLabs.Ioc.Resolver.Resolve<NorsaLix.BaseKit.Services.IKeyValueStoreService>().Save(NorsaLix.BaseKit.DefaultSettings.UrlPlaceholderDeviceUUID, "dev-uuid-2");
+            var container = JsonConvert.DeserializeObject<TableReportContainer>(
+                "{\"datasource-uuid\":\"ds\",\"features\":[{\"id\":\"name\"},{\"id\":\"odometer\",\"show-if-null\":true}],\"from-ts\":\"LAST_7_DAYS\",\"last-ts\":\"now\",\"order-by\":\"start_ts\",\"sort-type\":\"DESC\",\"result-max-count\":20}");
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), week = 7 * 86400000L;
+            var builder = new ReportingRequestPayloadBuilder();
+
+            var deviceData = builder.BuildDeviceDataRequestPayload(2, 25, container, new List<string> { "dev-uuid-1" });
+            Assert.Equal(2, deviceData.Page);
+            Assert.Equal(25, deviceData.PageSize);
+            Assert.Equal(new[] { "dev-uuid-1" }, deviceData.RequestParams.DeviceUids);
+            Assert.Equal(new[] { "name", "odometer" }, deviceData.RequestParams.ColumnNames);
+            // Only columns not shown when empty are filtered on.
+            Assert.Equal(new[] { "name" }, deviceData.RequestParams.ColumnFilters.Select(f => f.ColumnName));
+            Assert.Equal("DESC", deviceData.RequestParams.SortOrder.Single().Order);
+            Assert.InRange(deviceData.RequestParams.EndUnixTsMs - deviceData.RequestParams.StartUnixTsMs, week - 5000, week + 5000);
+
+            var trips = builder.BuildTripsRequestPayload(container);
+            Assert.Equal(new[] { "name", "odometer" }, trips.TripPropertiesToSelect.Select(c => c.ColumnName));
+            Assert.Equal("DESC", trips.OrderingFilters.Single().OrderingFilterType);
+            var conditions = trips.ConditionPlaceholders.Single().ConditionsHolder;
+            Assert.Equal(new object[] { "dev-uuid-2" }, conditions.MultiDimensionConditions.Single().value);
+            Assert.InRange(conditions.TimestampConditions[1].value, now - 5000, now + 5000);
+            Assert.InRange(conditions.TimestampConditions[1].value - conditions.TimestampConditions[0].value, week - 5000, week + 5000);
+            Assert.Equal(1, trips.PagingRequestParams.Page);
+            Assert.Equal(20, trips.PagingRequestParams.ResultsPerPage);
+            Assert.Equal(20, trips.MaxResultCount.MaxCount);
+        }
     }
 }
