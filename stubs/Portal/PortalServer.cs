@@ -764,7 +764,7 @@ namespace Portal
                 {
                     var dev = (p[dbIds[x.Device]] ??= new JsonObject()).AsObject();
                     var feat = (dev[x.Feature] ??= new JsonObject()).AsObject();
-                    feat[x.Ts.ToString()] = S(x.Value);
+                    feat[x.Ts.ToString()] = x.Value is JsonArray ? x.Value.DeepClone() : S(x.Value);
                     if (time != null)
                     {
                         ((dev[time] ??= new JsonObject()).AsObject())[x.Ts.ToString()] = DateTimeOffset.FromUnixTimeSeconds(x.Ts).UtcDateTime.ToString("dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
