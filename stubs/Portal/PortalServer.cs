@@ -767,7 +767,7 @@ namespace Portal
                 {
                     var dev = (p[dbIds[x.Device]] ??= new JsonObject()).AsObject();
                     var feat = (dev[x.Feature] ??= new JsonObject()).AsObject();
-                    feat[x.Ts.ToString()] = S(x.Value);
+                    feat[x.Ts.ToString()] = x.Value is JsonArray ? x.Value.DeepClone() : S(x.Value);
                     if (time != null)
                     {
                         ((dev[time] ??= new JsonObject()).AsObject())[x.Ts.ToString()] = DateTimeOffset.FromUnixTimeSeconds(x.Ts).UtcDateTime.ToString("dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
@@ -846,7 +846,7 @@ namespace Portal
             var types = new JsonObject();
             foreach (var c in columns)
             {
-                types[c] = table.OfType<JsonObject>().Select(r => r[c]).FirstOrDefault(v => v != null) is JsonValue v && v.GetValueKind() == JsonValueKind.Number ? "DECIMAL" : "STRING";
+                types[c] = c.EndsWith("_ts") ? "TIMESTAMP" : table.OfType<JsonObject>().Select(r => r[c]).FirstOrDefault(v => v != null) is JsonValue v && v.GetValueKind() == JsonValueKind.Number ? "DECIMAL" : "TEXT";
             }
             var items = capped.Skip((int)((Math.Max(1, page) - 1) * perPage)).Take((int)perPage)
                 .Select(r => (JsonNode)new JsonObject
