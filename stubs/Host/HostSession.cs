@@ -152,6 +152,9 @@ namespace Host
                 case "tap":
                     result = Loop.Invoke(() => Screen.Tap(Number(words)));
                     break;
+                case "hold":
+                    result = Loop.Invoke(() => Screen.Hold(Number(words)));
+                    break;
                 case "type":
                     result = Loop.Invoke(() => Screen.Type(Number(words), words.Length > 2 ? words[2] : string.Empty));
                     break;
@@ -172,7 +175,7 @@ namespace Host
                     result = null;
                     break;
                 default:
-                    return "unknown command: " + words[0] + " (show, tap N, type N TEXT, pick N ITEM, back, answer TEXT, track TARGET, wait SECONDS, quit)";
+                    return "unknown command: " + words[0] + " (show, tap N, hold N, type N TEXT, pick N ITEM, back, answer TEXT, track TARGET, wait SECONDS, quit)";
             }
             Refresh();
             return result;

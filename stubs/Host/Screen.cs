@@ -1,5 +1,5 @@
 // Stand-in for the phone's screen and touch input: shows the current page as numbered lines of
-// text and carries out the typed commands (show, tap, type, pick, back, answer, wait).
+// text and carries out the typed commands (show, tap, hold, type, pick, back, answer, wait).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -182,6 +182,22 @@ namespace Host
                     return "nothing to tap at " + number;
             }
             return null;
+        }
+
+        /// <summary>
+        /// A long press: a tree row (or a view in it) raises the tree's ItemHolding.
+        /// </summary>
+        public string Hold(int number)
+        {
+            var target = Target(number) as Element;
+            for (var element = target; element != null; element = element.Parent)
+            {
+                if (element is Syncfusion.XForms.TreeView.SfTreeView tree && tree.RaiseItemHolding(target))
+                {
+                    return null;
+                }
+            }
+            return "nothing to hold at " + number;
         }
 
         public string Type(int number, string text)

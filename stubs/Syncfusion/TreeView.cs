@@ -69,6 +69,7 @@ namespace Syncfusion.XForms.TreeView
     {
         private readonly StackLayout _stack = new StackLayout { Spacing = 0 };
         private readonly Dictionary<TreeViewNode, CheckBox> _boxes = new Dictionary<TreeViewNode, CheckBox>();
+        private readonly Dictionary<Element, TreeViewNode> _rows = new Dictionary<Element, TreeViewNode>();
         private readonly HashSet<TreeViewNode> _watched = new HashSet<TreeViewNode>();
         private IEnumerable _itemsSource;
         private DataTemplate _itemTemplate;
@@ -100,7 +101,7 @@ namespace Syncfusion.XForms.TreeView
                     oldSource.CollectionChanged -= OnSourceChanged;
                 }
                 _itemsSource = value;
-                if (value is INotifyCollectionChanged newSource && NotificationSubscriptionMode.HasFlag(NotificationSubscriptionMode.CollectionChange))
+                if (value is INotifyCollectionChanged newSource)
                 {
                     newSource.CollectionChanged += OnSourceChanged;
                 }
@@ -163,6 +164,7 @@ namespace Syncfusion.XForms.TreeView
         {
             _stack.Children.Clear();
             _boxes.Clear();
+            _rows.Clear();
             foreach (var node in Nodes.ToList())
             {
                 AddRow(node);
@@ -171,21 +173,52 @@ namespace Syncfusion.XForms.TreeView
 
         private void OnSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            TreeViewNode Make(object item)
+            if (sender == null)
             {
-                var node = new TreeViewNode { Content = item };
-                var children = string.IsNullOrEmpty(ChildPropertyName) ? null : item?.GetType().GetProperty(ChildPropertyName)?.GetValue(item) as IEnumerable;
-                foreach (var child in children?.Cast<object>() ?? Enumerable.Empty<object>())
+                Nodes.Clear();
+                foreach (var item in _itemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
                 {
-                    node.ChildNodes.Add(Make(child));
+                    Nodes.Add(Make(item));
                 }
-                return node;
+                return;
             }
-            Nodes.Clear();
-            foreach (var item in _itemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
+            Apply(Nodes, e);
+        }
+
+        private TreeViewNode Make(object item)
+        {
+            var node = new TreeViewNode { Content = item };
+            var children = string.IsNullOrEmpty(ChildPropertyName) ? null : item?.GetType().GetProperty(ChildPropertyName)?.GetValue(item) as IEnumerable;
+            foreach (var child in children?.Cast<object>() ?? Enumerable.Empty<object>())
             {
-                Nodes.Add(Make(item));
+                node.ChildNodes.Add(Make(child));
             }
+            if (children is INotifyCollectionChanged notifying)
+            {
+                notifying.CollectionChanged += (s, e) => Apply(node.ChildNodes, e);
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// With collection notifications on (checked when they come), a source collection's
+        /// changes add and remove its nodes.
+        /// </summary>
+        private void Apply(ObservableCollection<TreeViewNode> nodes, NotifyCollectionChangedEventArgs e)
+        {
+            if (!NotificationSubscriptionMode.HasFlag(NotificationSubscriptionMode.CollectionChange))
+            {
+                return;
+            }
+            foreach (var old in e.OldItems?.Cast<object>() ?? Enumerable.Empty<object>())
+            {
+                nodes.Remove(nodes.FirstOrDefault(node => node.Content == old));
+            }
+            foreach (var added in e.NewItems?.Cast<object>() ?? Enumerable.Empty<object>())
+            {
+                nodes.Add(Make(added));
+            }
+            RefreshView();
         }
 
         private void AddRow(TreeViewNode node)
@@ -213,6 +246,7 @@ namespace Syncfusion.XForms.TreeView
             view.HorizontalOptions = LayoutOptions.FillAndExpand;
             row.Children.Add(view);
             row.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnTapped(node)) });
+            _rows[row] = node;
             _stack.Children.Add(row);
             if (node.IsExpanded)
             {
@@ -221,6 +255,22 @@ namespace Syncfusion.XForms.TreeView
                     AddRow(child);
                 }
             }
+        }
+
+        /// <summary>
+        /// A long press on a row, or on a view inside it, raises ItemHolding for its node.
+        /// </summary>
+        public bool RaiseItemHolding(Element view)
+        {
+            for (; view != null && view != this; view = view.Parent)
+            {
+                if (_rows.TryGetValue(view, out var node))
+                {
+                    ItemHolding?.Invoke(this, new ItemHoldingEventArgs { Node = node });
+                    return true;
+                }
+            }
+            return false;
         }
 
         private void OnChecked(TreeViewNode node, bool value)

@@ -91,5 +91,35 @@ namespace NorsaLix.Tests
             Assert.Contains("hybrid web cockpit/", phone.Screen);
             Assert.Contains("web https://127.0.0.1/help.html", phone.Screen);
         }
+
+        private static void GroupAction(Phone phone, string group, string action, string name)
+        {
+            phone.Send("hold " + phone.Number("label \"" + group + "\""));
+            phone.Tap("button \"" + action + "\"");
+            if (name != null)
+            {
+                phone.Type("entry", name);
+            }
+            phone.Tap("button \"OK\"");
+        }
+
+        [Fact]
+        public async Task LongPressedGroupGetsAChildASiblingANewNameAndIsDeletedOnThePortal()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "Onboarding");
+            System.Text.Json.Nodes.JsonObject Group(string name) => portal.Store.Arr("groups").OfType<System.Text.Json.Nodes.JsonObject>().FirstOrDefault(g => (string)g["name"] == name);
+            GroupAction(phone, "Trucks", "Add sublocation", "Dock");
+            Assert.Contains("label \"Dock\"", phone.Screen);
+            Assert.Equal(2, (long)Group("Dock")["parent_id"]);
+            GroupAction(phone, "Dock", "Rename", "Dock A");
+            Assert.Contains("label \"Dock A\"", phone.Screen);
+            Assert.NotNull(Group("Dock A"));
+            GroupAction(phone, "Vans", "Add location", "Cars");
+            Assert.Equal(1, (long)Group("Cars")["parent_id"]);
+            GroupAction(phone, "Dock A", "Delete", null);
+            Assert.DoesNotContain("Dock A", phone.Screen);
+            Assert.Null(Group("Dock A"));
+        }
     }
 }
