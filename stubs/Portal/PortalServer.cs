@@ -497,7 +497,7 @@ namespace Portal
                 replacement["enabled"] = true;
                 old["groups"] = new JsonArray();
                 old["enabled"] = false;
-                return Json(new JsonObject { ["old"] = old["id"].DeepClone(), ["new"] = replacement["id"].DeepClone() });
+                return Json(new JsonObject { ["old"] = old["id"].DeepClone(), ["new"] = replacement["id"].DeepClone(), ["message"] = "DATA_SUCCESSFULLY_UPDATED" });
             }));
             app.MapGet(ControlData + "/tcus", Locked(this, (ctx, body) => Json(Store.Arr("tcus").DeepClone())));
         }

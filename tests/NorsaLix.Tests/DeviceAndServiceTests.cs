@@ -121,5 +121,22 @@ namespace NorsaLix.Tests
             Assert.DoesNotContain("Dock A", phone.Screen);
             Assert.Null(Group("Dock A"));
         }
+
+        [Fact]
+        public async Task OldDeviceTypedAndNewDeviceScannedAreReplacedOnThePortal()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "Onboarding");
+            phone.Type("Old Device", "Truck 29");
+            Assert.Contains("entry \"Truck 2\" (disabled)", phone.Screen);
+            phone.Send("tap " + phone.Number("New Device", "button"));
+            phone.Answer("1TR123450,28");
+            phone.Tap("button \"Replace\"");
+            Assert.Contains("!! alert \"Info\": The data was updated.", phone.Screen);
+            var devices = portal.Store.Arr("devices").OfType<System.Text.Json.Nodes.JsonObject>().ToList();
+            var replacement = devices.Single(d => (string)d["name"] == "TR12345");
+            Assert.Equal("[2]", replacement["groups"].ToJsonString());
+            Assert.False((bool)devices.Single(d => (string)d["name"] == "Truck 2")["enabled"]);
+        }
     }
 }
