@@ -48,7 +48,10 @@ namespace Portal
             Store = store;
         }
 
-        public static async Task<PortalServer> StartAsync(int port = 0, string seedPath = null)
+        /// <summary>
+        /// A store given is served again (a portal that was stopped comes back with its data).
+        /// </summary>
+        public static async Task<PortalServer> StartAsync(int port = 0, string seedPath = null, PortalStore store = null)
         {
             seedPath ??= Path.Combine(Path.GetDirectoryName(typeof(PortalServer).Assembly.Location), "seed.json");
             var builder = WebApplication.CreateSlimBuilder();
@@ -56,7 +59,7 @@ namespace Portal
             builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
-            var server = new PortalServer(app, new PortalStore(seedPath));
+            var server = new PortalServer(app, store ?? new PortalStore(seedPath));
             server.Map(app);
             await app.StartAsync();
             server.Url = new Uri(app.Urls.First()).GetLeftPart(UriPartial.Authority) + "/";
@@ -167,6 +170,7 @@ namespace Portal
             MapReporting(app);
             MapCostCenters(app);
             MapOutside(app);
+            MapCockpit(app);
         }
 
         // Writes a handler that gets the parsed body and runs under the store lock.
@@ -1115,6 +1119,13 @@ namespace Portal
                 }
                 return Json(c.DeepClone());
             }));
+        }
+
+        // The company's cockpit: a plain page for a signed-in user.
+        private void MapCockpit(WebApplication app)
+        {
+            app.MapGet("/cockpit/", Locked(this, (ctx, body) =>
+                Results.Content("<html><body><h1>" + S(Store.Data["company"]["company-name"]) + " cockpit</h1></body></html>", "text/html")));
         }
 
         // Endpoints that in the real world live on other hosts: collectors, geocoding, the IoT device, the CA.
