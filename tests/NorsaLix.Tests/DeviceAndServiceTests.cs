@@ -24,7 +24,10 @@ namespace NorsaLix.Tests
             }
             phone.Tap("button \"Login\"");
             phone.Tap("app-basic.png", "button");
-            phone.Tap("button \"" + screen + "\"");
+            if (screen != null)
+            {
+                phone.Tap("button \"" + screen + "\"");
+            }
             return phone;
         }
 
@@ -137,6 +140,71 @@ namespace NorsaLix.Tests
             var replacement = devices.Single(d => (string)d["name"] == "TR12345");
             Assert.Equal("[2]", replacement["groups"].ToJsonString());
             Assert.False((bool)devices.Single(d => (string)d["name"] == "Truck 2")["enabled"]);
+        }
+
+        [Fact]
+        public async Task CockpitEntryOfTheDrawerShowsTheCompanysCockpitPage()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, null);
+            phone.Send("tap 1");
+            phone.Tap("label \"Cockpit\"", "button");
+            Assert.Contains("(CockpitPage)", phone.Screen);
+            Assert.Contains("web " + portal.Url + "cockpit/", phone.Screen);
+        }
+
+        private static string[] Positions(Portal.PortalServer portal) =>
+            portal.Store.CollectedData.Select(data => data.ToJsonString()).Where(data => data.Contains("\"latitude\":\"48.137\"")).ToArray();
+
+        // The drawer's switch of the background sender (the drawer stays open after it).
+        private static void Switch(Phone phone)
+        {
+            if (!phone.Screen.Contains("Position sending"))
+            {
+                phone.Send("tap 1");
+            }
+            phone.Tap("label \"Position sending\"", "button");
+        }
+
+        [Fact]
+        public async Task SenderQueuesPositionsOnItsIntervalKeepsThemWhileTheCollectorIsDownAndSendsThemWhenItIsBack()
+        {
+            var portal = await Portal.PortalServer.StartAsync();
+            string data = Phone.NewDataFolder();
+            string queue = System.IO.Path.Combine(data, "Documents", "backgroundsenderqueue.json");
+            int sent;
+            using (var phone = Phone.Start("LandaRia", portal.Url, data))
+            {
+                phone.Type("Company key", "demo");
+                phone.Tap("button \"OK\"");
+                phone.Type("User name", "alice");
+                phone.Type("Password", "alice-pass");
+                phone.Tap("switch off");
+                phone.Tap("button \"Login\"");
+                phone.Tap("app-reporting.png", "button");
+                phone.Send("wait 3");
+                Assert.Contains(Positions(portal), p => p.Contains("\"dev-uuid-1\"") && p.Contains("\"app-id\":\"app-reporting\"") && p.Contains("\"longitude\":\"11.575\"") && !p.Contains("altitude"));
+                Switch(phone);
+                sent = Positions(portal).Length;
+                phone.Send("wait 3");
+                Assert.Equal(sent, Positions(portal).Length);
+                await portal.DisposeAsync();
+                Switch(phone);
+                phone.Send("wait 5");
+                Assert.Contains("48.137", System.IO.File.ReadAllText(queue));
+                Assert.Equal(sent, Positions(portal).Length);
+            }
+            int queued = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(queue)).AsArray().Count;
+            Assert.True(queued >= 2);
+            int port = new System.Uri(portal.Url).Port;
+            await using var back = await Portal.PortalServer.StartAsync(port, null, portal.Store);
+            using (var phone = Phone.Start("LandaRia", back.Url, data))
+            {
+                phone.Tap("app-reporting.png", "button");
+                phone.Send("wait 3");
+                Assert.True(Positions(back).Length >= sent + queued + 1);
+                Assert.DoesNotContain("48.137", System.IO.File.ReadAllText(queue));
+            }
         }
     }
 }
