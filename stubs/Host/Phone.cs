@@ -41,7 +41,37 @@ namespace Host
 
         public Position Position { get; set; } = new Position(48.137, 11.575) { Accuracy = 5, Altitude = 520, Heading = 0, Speed = 0 };
 
-        public event Action<NetworkStatus> ReachabilityChanged;
+        private Action<NetworkStatus> _reachabilityChanged;
+        private System.Threading.Timer _watch;
+        private NetworkStatus _status = NetworkStatus.Reachable;
+
+        /// <summary>
+        /// As the platform does, the portal's reachability is watched (each second) while someone
+        /// listens, and a change is raised on the main thread.
+        /// </summary>
+        public event Action<NetworkStatus> ReachabilityChanged
+        {
+            add
+            {
+                _reachabilityChanged += value;
+                _watch = _watch ?? new System.Threading.Timer(_ => Watch(), null, 1000, System.Threading.Timeout.Infinite);
+            }
+            remove
+            {
+                _reachabilityChanged -= value;
+            }
+        }
+
+        private void Watch()
+        {
+            NetworkStatus status = InternetConnectionStatus();
+            if (status != _status)
+            {
+                _status = status;
+                Device.BeginInvokeOnMainThread(() => _reachabilityChanged?.Invoke(status));
+            }
+            _watch.Change(1000, System.Threading.Timeout.Infinite);
+        }
 
         public event EventHandler<PositionEventArgs> PositionChanged;
 

@@ -206,5 +206,31 @@ namespace NorsaLix.Tests
                 Assert.DoesNotContain("48.137", System.IO.File.ReadAllText(queue));
             }
         }
+
+        [Fact]
+        public async Task WithThePortalDownTheBannerShowsAndOnboardingReadsItsCopiesAndWhenItIsBackTheNextLoadSendsTheOfflineGroup()
+        {
+            var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "Onboarding");
+            await portal.DisposeAsync();
+            phone.Send("wait 2");
+            Assert.Contains("label \"No Internet connection\"", phone.Screen);
+            phone.Send("back");
+            phone.Tap("button \"Onboarding\"");
+            Assert.Contains("label \"Vans\"", phone.Screen);
+            phone.Pick("picker", "Gateway (WiFi)");
+            Assert.Contains("label \"WiFi name (SSID)\"", phone.Screen);
+            GroupAction(phone, "Trucks", "Add sublocation", "Dock");
+            Assert.Contains("label \"Dock\"", phone.Screen);
+            await using var back = await Portal.PortalServer.StartAsync(new System.Uri(portal.Url).Port, null, portal.Store);
+            phone.Send("wait 2");
+            Assert.DoesNotContain("No Internet connection", phone.Screen);
+            Assert.DoesNotContain(back.Store.Arr("groups"), g => (string)g["name"] == "Dock");
+            phone.Send("back");
+            phone.Tap("button \"Onboarding\"");
+            Assert.Contains(back.Store.Arr("groups"), g => (string)g["name"] == "Dock" && (long)g["parent_id"] == 2);
+            phone.Send("tap " + (phone.Number("label \"Trucks\"") - 2));
+            Assert.Contains("label \"Dock\"", phone.Screen);
+        }
     }
 }
