@@ -175,6 +175,10 @@ namespace Host
                 case MapPin pin:
                     pin.Tap();
                     break;
+                case SignaturePad.Forms.SignaturePadView pad:
+                    double y = 20 + 10 * pad.Strokes.Count;
+                    pad.Strokes.Add(new[] { new Point(20, y), new Point(120, y + 5) });
+                    break;
                 case View view when Tappable(view) != null:
                     Tappable(view).SendTapped(view);
                     break;
@@ -454,6 +458,8 @@ namespace Host
                     return "web " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? "html: " + html.Html : "");
                 case NorsaLix.BaseKit.Views.HybridWebViewer hybrid:
                     return "hybrid web " + hybrid.Uri;
+                case SignaturePad.Forms.SignaturePadView pad:
+                    return "signature pad, " + pad.Strokes.Count + " strokes (tap draws one)";
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "busy" : null;
                 case ListView list:

@@ -232,5 +232,27 @@ namespace NorsaLix.Tests
             phone.Send("tap " + (phone.Number("label \"Trucks\"") - 2));
             Assert.Contains("label \"Dock\"", phone.Screen);
         }
+
+        [Fact]
+        public async Task SignatureDrawnOnItsPadAndCameraPhotoAreSentAsBase64ImagesToTheCollector()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, "Web");
+            phone.Tap("button \"Sign\"");
+            Assert.Contains("(SignaturePage)", phone.Screen);
+            phone.Tap("button \"OK\"");
+            Assert.Contains("(SignaturePage)", phone.Screen);
+            phone.Tap("signature pad");
+            Assert.Contains("signature pad, 1 strokes", phone.Screen);
+            phone.Tap("button \"OK\"");
+            phone.Send("wait 2");
+            Assert.Contains("button \"Photo\"", phone.Screen);
+            phone.Tap("button \"Photo\"");
+            phone.Answer("Camera");
+            phone.Send("wait 2");
+            var sent = portal.Store.CollectedData.Select(data => data["dev-uuid-1"]).ToList();
+            Assert.Contains(sent, update => ((string)update["signature"])?.StartsWith("iVBORw0KGgo") == true);
+            Assert.Contains(sent, update => (string)update["photo"] == Host.Camera.BlankPng);
+        }
     }
 }

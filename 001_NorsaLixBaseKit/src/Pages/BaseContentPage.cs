@@ -38,7 +38,9 @@ namespace NorsaLix.BaseKit.Pages {
         protected static bool IsDeviceSelectionPage;
 
         private INetwork Network { get; set; }
-        private bool isOnlineMode;
+        // The app's state, read through whichever page is current (a page that never checked,
+        // such as the signature page, sees the last check).
+        private static bool isOnlineMode;
 
         private double SavedWidth { get; set; }
         private double SavedHeight { get; set; }
