@@ -126,6 +126,7 @@ namespace Host
             container.Register<IDeviceSettingsService>(Phone);
             Plugin.Media.CrossMedia.Current = new Camera(dataFolder);
             container.Register<IARService>(Ar);
+            ((Plugin.PushNotification.PushNotificationManager)Plugin.PushNotification.CrossPushNotification.Current).Token = "push-" + Phone.GetUniqueDeviceId();
 
             Type appType = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(head + "." + head)).FirstOrDefault(type => type != null)
                 ?? Type.GetType(head + "." + head + ", " + head, true);
@@ -170,12 +171,16 @@ namespace Host
                 case "track":
                     result = Loop.Invoke(() => Ar.Track(Screen.CurrentPage, words.Length > 1 ? words[1] : string.Empty));
                     break;
+                case "push":
+                    var payload = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, object>>(command.Trim().Substring(4));
+                    result = Loop.Invoke(() => { ((Plugin.PushNotification.PushNotificationManager)Plugin.PushNotification.CrossPushNotification.Current).RaiseNotificationReceived(payload); return (string)null; });
+                    break;
                 case "wait":
                     Thread.Sleep(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
                     result = null;
                     break;
                 default:
-                    return "unknown command: " + words[0] + " (show, tap N, hold N, type N TEXT, pick N ITEM, back, answer TEXT, track TARGET, wait SECONDS, quit)";
+                    return "unknown command: " + words[0] + " (show, tap N, hold N, type N TEXT, pick N ITEM, back, answer TEXT, track TARGET, push JSON, wait SECONDS, quit)";
             }
             Refresh();
             return result;

@@ -1,4 +1,4 @@
-// Stand-in for Plugin.PushNotification, not served by any registry here: only the members this project calls. Nothing reaches a push service: registration only sets a flag, and a host raises tokens and notifications through PushNotificationManager.
+// Stand-in for Plugin.PushNotification, not served by any registry here: only the members this project calls. Nothing reaches a push service: registration answers with the token a host set (as the service does), and a host raises tokens and notifications through PushNotificationManager.
 using System;
 using System.Collections.Generic;
 
@@ -56,9 +56,18 @@ namespace Plugin.PushNotification
 
         public bool IsRegistered { get; private set; }
 
+        /// <summary>
+        /// The phone's token at the push service, handed out on registration.
+        /// </summary>
+        public string Token { get; set; }
+
         public void RegisterForPushNotifications()
         {
             IsRegistered = true;
+            if (Token != null)
+            {
+                RaiseTokenRefresh(Token);
+            }
         }
 
         public void UnregisterForPushNotifications()

@@ -254,5 +254,45 @@ namespace NorsaLix.Tests
             Assert.Contains(sent, update => ((string)update["signature"])?.StartsWith("iVBORw0KGgo") == true);
             Assert.Contains(sent, update => (string)update["photo"] == Host.Camera.BlankPng);
         }
+
+        [Fact]
+        public async Task PushTokenIsRegisteredAndPayloadsRunTheirCommandShowAndConfirmToTheCollector()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal.Url, null);
+            Assert.Contains(portal.Store.PushRegistrations, r => ((string)r["token"]).StartsWith("push-host-") && (long)r["user"] == 1);
+            string callback = ",\"callback\":\"" + portal.Url + "\"";
+            phone.Send("push {\"type\":\"Info\",\"key\":\"job-7\"" + callback + ",\"message\":\"{\\\"cmd\\\":\\\"CGPS\\\",\\\"lat\\\":\\\"52.52\\\",\\\"lng\\\":\\\"13.405\\\",\\\"distance\\\":\\\"1000\\\",\\\"msg\\\":\\\"Far from Berlin\\\"}\"}");
+            Assert.Contains("!! choose \"Far from Berlin\"", phone.Screen);
+            Assert.Contains("!! alert \"Info\": Far from Berlin", phone.Screen);
+            phone.Answer("OK");
+            phone.Answer("OK");
+            phone.Send("push {\"type\":\"YesNo\",\"key\":\"job-8\"" + callback + ",\"message\":\"Start the tour?\"}");
+            phone.Answer("Cancel");
+            phone.Send("push {\"type\":\"Silent\",\"key\":\"job-9\"" + callback + "}");
+            Assert.DoesNotContain("!!", phone.Screen);
+            var confirmations = portal.Store.CollectedData.Select(data => data.AsObject().First().Value).ToList();
+            Assert.Contains(confirmations, c => (string)c["identifier"] == "job-7" && (string)c["accepted"] == "True");
+            Assert.Contains(confirmations, c => (string)c["identifier"] == "job-8" && (string)c["accepted"] == "False");
+            Assert.DoesNotContain(confirmations, c => (string)c["identifier"] == "job-9");
+        }
+
+        [Fact]
+        public async Task NewAppVersionClearsTheCachedFilesAtStart()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            string data = Phone.NewDataFolder(), documents = System.IO.Path.Combine(data, "Documents");
+            System.IO.Directory.CreateDirectory(documents);
+            foreach (string file in new[] { "applications_info_OLD", "0123456789ABCDEF0123456789ABCDEF", "notes" })
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(documents, file), "{}");
+            }
+            System.IO.File.WriteAllText(System.IO.Path.Combine(documents, "app_version"), "\"0.9\"");
+            using (Phone.Start("LandaRia", portal.Url, data))
+            {
+            }
+            Assert.Equal(new[] { "app_version", "notes" }, System.IO.Directory.GetFiles(documents).Select(System.IO.Path.GetFileName).Where(f => f != "data.db").OrderBy(f => f, System.StringComparer.Ordinal));
+            Assert.Equal("\"1.0\"", System.IO.File.ReadAllText(System.IO.Path.Combine(documents, "app_version")));
+        }
     }
 }

@@ -176,7 +176,7 @@ namespace NorsaLix.BaseKit.Services.Impl
 
                 var handshakePort = new Uri(payload.DataUrl);
 
-                await Resolver.Resolve<ITcpClient>().SendData(handshakePort.Scheme, handshakePort.Host, handshakePort.Port, payload);
+                await Resolver.Resolve<ITcpClient>().SendData(handshakePort.Scheme, handshakePort.Host, handshakePort.Port, request);
             }
         }
     }
