@@ -1,5 +1,5 @@
 // Stand-in for the phone's screen and touch input: shows the current page as numbered lines of
-// text and carries out the typed commands (show, tap, type, pick, back, answer, wait).
+// text and carries out the typed commands (show, tap, hold, type, pick, back, answer, wait).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -175,6 +175,10 @@ namespace Host
                 case MapPin pin:
                     pin.Tap();
                     break;
+                case SignaturePad.Forms.SignaturePadView pad:
+                    double y = 20 + 10 * pad.Strokes.Count;
+                    pad.Strokes.Add(new[] { new Point(20, y), new Point(120, y + 5) });
+                    break;
                 case View view when Tappable(view) != null:
                     Tappable(view).SendTapped(view);
                     break;
@@ -182,6 +186,22 @@ namespace Host
                     return "nothing to tap at " + number;
             }
             return null;
+        }
+
+        /// <summary>
+        /// A long press: a tree row (or a view in it) raises the tree's ItemHolding.
+        /// </summary>
+        public string Hold(int number)
+        {
+            var target = Target(number) as Element;
+            for (var element = target; element != null; element = element.Parent)
+            {
+                if (element is Syncfusion.XForms.TreeView.SfTreeView tree && tree.RaiseItemHolding(target))
+                {
+                    return null;
+                }
+            }
+            return "nothing to hold at " + number;
         }
 
         public string Type(int number, string text)
@@ -438,6 +458,8 @@ namespace Host
                     return "web " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? "html: " + html.Html : "");
                 case NorsaLix.BaseKit.Views.HybridWebViewer hybrid:
                     return "hybrid web " + hybrid.Uri;
+                case SignaturePad.Forms.SignaturePadView pad:
+                    return "signature pad, " + pad.Strokes.Count + " strokes (tap draws one)";
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "busy" : null;
                 case NorsaLix.BaseKit.Views.MapSnapshotView snapshot:
