@@ -212,5 +212,58 @@ namespace NorsaLix.Tests
             Assert.Equal(20, trips.PagingRequestParams.ResultsPerPage);
             Assert.Equal(20, trips.MaxResultCount.MaxCount);
         }
+        [Fact]
+        public async Task MapOptionsTimeFrameAndDeviceSwitchReachTheBoundMap()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Basic");
+            phone.Tap("button \"Maps\"");
+            phone.Send("wait 1");
+            // "Manual" from the last two days: Truck 1's two stored positions.
+            Assert.Contains("pin \"Truck 1\" 48.167,11.605", phone.Screen);
+            Assert.Contains("pin \"Truck 1\" 48.207,11.645", phone.Screen);
+            phone.Tap("button \"Time\"");
+            phone.Pick("= \"Manual\"", "Last Hour");
+            phone.Send("wait 1");
+            // The last hour holds only the newest position, drawn as a track.
+            Assert.DoesNotContain("48.167,11.605", phone.Screen);
+            Assert.Contains("48.207,11.645", phone.Screen);
+            phone.Tap("button \"Devices\"");
+            phone.Tap("label \"Trucks\"", "switch");
+            phone.Send("wait 1");
+            Assert.Contains("52.59,13.475", phone.Screen);
+            Assert.DoesNotContain("53.621,10.063", phone.Screen);
+        }
+
+        [Fact]
+        public async Task MapShareShowsItsHeaderAndTheSnapshotOfItsMapOptions()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Basic");
+            phone.Tap("button \"Maps\"");
+            phone.Send("wait 1");
+            Assert.Matches("image https://127.0.0.1/h.png\n *\\d+ map snapshot map-opts\n", phone.Screen);
+        }
+
+        [Fact]
+        public async Task StreamConfigurationFeedsTheLiveValueUntilTheStreamEnds()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Basic");
+            phone.Tap("button \"Maps\"");
+            // Truck 1's speeds arrive oldest first; the stream ends with the newest, 53.1.
+            for (int i = 0; i < 10 && !phone.Screen.Contains("label \"40\""); i++)
+            {
+                phone.Send("wait 1");
+            }
+            Assert.Contains("label \"40\"", phone.Screen);
+            for (int i = 0; i < 20 && !phone.Screen.Contains("label \"53.1\""); i++)
+            {
+                phone.Send("wait 2");
+            }
+            Assert.Contains("label \"53.1\"", phone.Screen);
+            var registration = portal.Store.SseRegistrations.Values.Single(r => r["datasourceUid"].ToString() == "ds-uuid-1" && r["featureIds"].ToJsonString() == "[101]");
+            Assert.Equal("[\"dev-uuid-1\"]", registration["deviceUids"].ToJsonString());
+        }
     }
 }
