@@ -1,5 +1,6 @@
 // Stand-in for the phone's screen and touch input: shows the current page as numbered lines of
-// text and carries out the typed commands (show, tap, type, pick, back, answer, wait).
+// text and carries out the typed commands (show, tap, type, pick, back, answer, wait); lists
+// raise ItemAppearing for the rows they show.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +22,7 @@ namespace Host
         private readonly List<Question> _questions = new List<Question>();
         private readonly List<string> _notes = new List<string>();
         private readonly List<object> _targets = new List<object>();
+        private readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>> _appeared = new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>>();
         private Page _shown;
 
         private sealed class Question
@@ -104,6 +106,36 @@ namespace Host
             else if (added)
             {
                 page.ForceLayout();
+            }
+            Appear(page);
+        }
+
+        /// <summary>
+        /// As a list draws its rows: this screen shows every row, so each row raises ItemAppearing
+        /// the first time it is shown.
+        /// </summary>
+        private void Appear(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            if (element is ListView list)
+            {
+                var shown = _appeared.GetOrCreateValue(list);
+                var items = list.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                for (int i = 0; i < items.Count && i < list.TemplatedItems.Count; i++)
+                {
+                    if (items[i] != null && shown.Add(items[i]))
+                    {
+                        list.SendCellAppearing(list.TemplatedItems[i]);
+                    }
+                }
+                return;
+            }
+            foreach (Element child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                Appear(child);
             }
         }
 

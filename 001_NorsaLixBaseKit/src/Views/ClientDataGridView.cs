@@ -191,6 +191,7 @@ namespace NorsaLix.BaseKit.Views
             _clientRowSelectionComboBox.HeightRequest = 40;
             _clientRowSelectionComboBox.MaximumDropDownHeight = 200;
             _clientRowSelectionComboBox.IsEditableMode = false;       
+            _clientRowSelectionComboBox.DisplayMemberPath = "Label";
             _clientRowSelectionComboBox.TextColor = Color.FromHex(Container.TextColor);
             _clientRowSelectionComboBox.TextSize = DefaultFonts.Size + Container.FontSize;
             _clientRowSelectionComboBox.DropDownTextSize = DefaultFonts.Size + Container.FontSize;

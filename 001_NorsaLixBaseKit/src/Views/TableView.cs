@@ -300,13 +300,8 @@ namespace NorsaLix.BaseKit.Views
             }
             else
             {
-                // The URL range here comes straight from the container's codes and does not depend
-                // on PageCount. Only the query parameters set in SetQueryParamsForPage change per
-                // page.
-                long start = DateTimeTools.LocalDateTimeToUnixTimeStamp(DateTimeCodeConverter.CodeToDateTime(Container.FromTimeStamp));
-                long end = DateTimeTools.LocalDateTimeToUnixTimeStamp(DateTimeCodeConverter.CodeToDateTime(Container.LastTimeStamp));
-
-                string url = string.Format(dataUrl, start, end);
+                // The URL range is the current page's window, set in SetQueryParamsForPage.
+                string url = string.Format(dataUrl, DataQueryParameters.Parameters[PARAM_FROM], DataQueryParameters.Parameters[PARAM_TO]);
 
                 return await NorsaLixClient.GetDataAsync<CandyStoreResponse<string>>(url, null, null);
             }
@@ -358,9 +353,11 @@ namespace NorsaLix.BaseKit.Views
 
         protected override async Task OnDataReloaded(CandyStoreResponse<string> data)
         {
-            // This runs for every load, including LoadMore. So the next page replaces the rows on
-            // screen rather than being appended to them.
-            UIData.Clear();
+            // A further page (LoadMore) is appended to the rows on screen.
+            if (!IsLoadingMoreData)
+            {
+                UIData.Clear();
+            }
 
             // With no data or no columns, the header stays as it was and the list is left empty.
             if (data == null || Container.Columns == null)
