@@ -552,6 +552,7 @@ namespace Portal
                 if (HttpMethods.IsDelete(ctx.Request.Method))
                 {
                     Store.Arr("relations").Remove(r);
+                    return Deleted();
                 }
                 return Json(RelationInfo(r));
             }));
@@ -652,6 +653,7 @@ namespace Portal
                 if (HttpMethods.IsDelete(ctx.Request.Method))
                 {
                     r["rows"].AsArray().Remove(row);
+                    return Deleted();
                 }
                 else if (HttpMethods.IsPut(ctx.Request.Method))
                 {
@@ -660,6 +662,9 @@ namespace Portal
                 return Json(row.DeepClone());
             }));
         }
+
+        // The client-data API answers a delete with the code 204 in the body.
+        private static IResult Deleted() => Json(new JsonObject { ["code"] = 204, ["msg"] = "DELETED" });
 
         // Row data comes as a list in field order or as a field-name map; stored as a list of strings.
         private static JsonArray RowData(JsonObject r, JsonNode data)

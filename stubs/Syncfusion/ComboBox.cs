@@ -93,6 +93,10 @@ namespace Syncfusion.XForms.ComboBox
             {
                 n.CollectionChanged += Refill;
             }
+            // A new source keeps the selected item only where it holds it.
+            _selecting = true;
+            SelectedIndex = Source.IndexOf(SelectedItem);
+            _selecting = false;
             Fill();
         }
 

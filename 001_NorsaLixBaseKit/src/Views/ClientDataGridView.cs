@@ -290,9 +290,8 @@ namespace NorsaLix.BaseKit.Views
 
                 if (Container.IsTransposed)
                 {
-                    // A new collection is built on each reload, but the combo box DataSource is
-                    // assigned only once. Later reloads therefore leave the drop-down showing the
-                    // first collection, while Rename and Delete edit the new one.
+                    // A new collection is built on each reload and becomes the drop-down's source,
+                    // the one Rename and Delete edit.
                     _comboxEntries = new ObservableCollection<ComboxDataInfoModel>();
                     for (int i = 0; i < _clientData.Results.Count; i++)
                     {
@@ -302,10 +301,7 @@ namespace NorsaLix.BaseKit.Views
                         _comboxEntries.Add(new ComboxDataInfoModel(_clientData.Results[i][Container.SelectionBehavior.FilterColumn], _clientData.Results[i][Container.SelectionBehavior.FilterColumn]));
                     }
 
-                    if (_clientRowSelectionComboBox.DataSource == null)
-                    {
-                        _clientRowSelectionComboBox.DataSource = _comboxEntries;
-                    }
+                    _clientRowSelectionComboBox.DataSource = _comboxEntries;
 
                     // The two columns are added only on the first load. Reloads reuse them, so the
                     // font and label settings apply only as they were when the columns were built.
