@@ -122,5 +122,118 @@ namespace NorsaLix.Tests
             Assert.Equal(2, relation["rows"].AsArray().Count);
             Assert.Contains("entry \"Tyres\"", phone.Screen);
         }
+
+        [Fact]
+        public async Task TableLoadsTheNextPageWhenItsLastRowAppears()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Tables and grids\"");
+
+            // Page 1 is the last day (down to 20.8), page 2 the day before (61.5, 12.3), appended.
+            Assert.True(phone.Screen.IndexOf("label \"20.8\"") < phone.Screen.IndexOf("label \"61.5\""));
+            Assert.True(phone.Screen.IndexOf("label \"61.5\"") < phone.Screen.IndexOf("label \"12.3\""));
+        }
+
+        [Fact]
+        public async Task ClientDataGridAddsRenamesAndDeletesRows()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Tables and grids\"");
+            Assert.Contains("picker \"\" = \"Tyres\" of Tyres | Lights", phone.Screen);
+            var rows = portal.Store.Find("relations", "name", "checklist-dev-uuid-1")["rows"].AsArray();
+
+            void Act(string action, string name)
+            {
+                phone.Send("tap " + (phone.Number("picker \"\" = ") - 1));
+                phone.Tap("button \"" + action + "\"");
+                if (name != null)
+                {
+                    phone.Type("entry", name);
+                }
+                phone.Tap("button \"OK\"");
+            }
+
+            Act("Add checklist", "Brakes");
+            Assert.Contains("picker \"\" = \"Brakes\" of Tyres | Lights | Brakes", phone.Screen);
+            Assert.Equal("Brakes", rows[2]["row_data"][0].ToString());
+            Act("Rename", "Pads");
+            Assert.Contains("picker \"\" = \"Pads\" of Tyres | Lights | Pads", phone.Screen);
+            Assert.Equal("Pads", rows[2]["row_data"][0].ToString());
+            Act("Delete", null);
+            Assert.Contains("of Tyres | Lights\n", phone.Screen);
+            Assert.Equal(2, rows.Count);
+        }
+
+        [Fact]
+        public async Task AppGrepListsTheTcusAndTheirLogLinesInTheDateRange()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            phone.Tap("button \"Tables and grids\"");
+            phone.Tap("button \"TCU list\"");
+            Assert.Contains("label \"TCU-0003\"", phone.Screen);
+            phone.Send("tap " + (phone.Number("label \"TCU 1\"") - 1));
+            Assert.Contains("entry \"TCU-0001\"", phone.Screen);
+
+            string Day(int days) => System.DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
+            phone.Type("Date from", Day(-10));
+            phone.Type("Date to", Day(-5));
+            phone.Tap("button \"Load TCU data\"");
+            Assert.Contains("label \"No data\"", phone.Screen);
+
+            phone.Type("Date from", Day(-2));
+            phone.Type("Date to", Day(1));
+            phone.Tap("button \"Load TCU data\"");
+            // TCU 1's two log lines, not those of TCU 2.
+            Assert.Contains("label \"{\"101\":40,\"102\":80}\"", phone.Screen);
+            Assert.Contains("label \"{\"101\":43,\"102\":77}\"", phone.Screen);
+            Assert.DoesNotContain("\"101\":41", phone.Screen);
+        }
+
+        [Fact]
+        public async Task MenuEntriesShowAppInfoRefreshReloadOpenPagesAndLogOut()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenBasic(portal);
+            void Menu(string entry)
+            {
+                // The menu stays open after entries that leave the page as it is.
+                if (!phone.Screen.Contains("label \"" + entry + "\""))
+                {
+                    phone.Tap("toolbar \"☰\"");
+                }
+                phone.Tap("label \"" + entry + "\"", "button");
+            }
+
+            Menu("App info");
+            Assert.Contains("!! choose \"App details\"", phone.Screen);
+            phone.Answer("OK");
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Data["values"]["odometer"]["data"] = "1300 km";
+            }
+            Assert.Contains("label \"1200 km\"", phone.Screen);
+            Menu("Refresh data");
+            Assert.Contains("label \"1300 km\"", phone.Screen);
+            lock (portal.Store.Lock)
+            {
+                var app = portal.Store.Find("applications", "id", "app-basic");
+                app["ui"]["gui-content"]["containers"][0]["containers"][0]["i18n"]["en"]["text"] = "Hello ___username___";
+            }
+            Menu("Reload");
+            Assert.Contains("label \"Hello alice\"", phone.Screen);
+            Menu("Device selection");
+            Assert.Contains("(DeviceSelectionPage)", phone.Screen);
+            phone.Send("back");
+            Menu("Cockpit");
+            Assert.Contains("(CockpitPage)", phone.Screen);
+            phone.Send("back");
+            Menu("Logout");
+            Assert.Contains("!! alert \"Logout\"", phone.Screen);
+            phone.Answer("OK");
+            Assert.Contains("(NorsaLixLoginPage)", phone.Screen);
+        }
     }
 }
