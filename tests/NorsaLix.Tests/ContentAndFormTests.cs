@@ -13,14 +13,7 @@ namespace NorsaLix.Tests
         // Logs alice in, opens "Basic", selects Truck 1 by name when asked, then the sub-screen.
         private static Phone Open(Portal.PortalServer portal, string screen, bool selectDevice = false)
         {
-            var phone = Phone.Start("LandaRia", portal.Url);
-            phone.Type("Company key", "demo");
-            phone.Tap("button \"OK\"");
-            phone.Type("User name", "alice");
-            phone.Type("Password", "alice-pass");
-            phone.Tap("switch off");
-            phone.Tap("button \"Login\"");
-            phone.Tap("app-basic.png", "button");
+            var phone = Phone.OpenApp(portal.Url);
             if (selectDevice)
             {
                 phone.Type("(Device name)", "Truck 1");

@@ -9,27 +9,11 @@ namespace NorsaLix.Tests
     /// </summary>
     public class DataViewTests
     {
-        private static Phone OpenBasic(Portal.PortalServer portal)
-        {
-            var phone = Phone.Start("LandaRia", portal.Url);
-            phone.Type("Company key", "demo");
-            phone.Tap("button \"OK\"");
-            phone.Type("User name", "alice");
-            phone.Type("Password", "alice-pass");
-            if (phone.Screen.Contains("switch off"))
-            {
-                phone.Tap("switch off");
-            }
-            phone.Tap("button \"Login\"");
-            phone.Send("tap " + (phone.Number("label \"Basic\"") - 1));
-            return phone;
-        }
-
         [Fact]
         public async Task ProfileSavesTheUserAndTheDevicesNameAndPhotoAndBackLinksReturnHome()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Profile and device\"");
             Assert.Contains("entry \"alice@demo.test\"", phone.Screen);
             Assert.Contains("entry \"Truck 1\"", phone.Screen);
@@ -61,7 +45,7 @@ namespace NorsaLix.Tests
         public async Task ChartsShowTheSelectedDevicesSeriesAndGaugesTheirValues()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Charts and gauges\"");
 
             Assert.DoesNotContain("could not be built", phone.Screen);
@@ -78,7 +62,7 @@ namespace NorsaLix.Tests
         public async Task DeviceSelectionPicksTheDeviceThatFillsTheTexts()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             Assert.Contains("button \"Device: Truck 1\"", phone.Screen);
 
             phone.Tap("Device: Truck 1");
@@ -93,7 +77,7 @@ namespace NorsaLix.Tests
         public async Task TablesShowRowsAndTheDeviceGridSearchesAndFollowsTheTappedDevice()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Tables and grids\"");
 
             Assert.DoesNotContain("could not be built", phone.Screen);
@@ -113,7 +97,7 @@ namespace NorsaLix.Tests
         public async Task ClientDataGridCreatesTheDevicesRelationFromTheTemplate()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Tables and grids\"");
 
             var relation = portal.Store.Find("relations", "name", "checklist-dev-uuid-1");
@@ -127,7 +111,7 @@ namespace NorsaLix.Tests
         public async Task TableLoadsTheNextPageWhenItsLastRowAppears()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Tables and grids\"");
 
             // Page 1 is the last day (down to 20.8), page 2 the day before (61.5, 12.3), appended.
@@ -139,7 +123,7 @@ namespace NorsaLix.Tests
         public async Task ClientDataGridAddsRenamesAndDeletesRows()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Tables and grids\"");
             Assert.Contains("picker \"\" = \"Tyres\" of Tyres | Lights", phone.Screen);
             var rows = portal.Store.Find("relations", "name", "checklist-dev-uuid-1")["rows"].AsArray();
@@ -170,7 +154,7 @@ namespace NorsaLix.Tests
         public async Task AppGrepListsTheTcusAndTheirLogLinesInTheDateRange()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Tables and grids\"");
             phone.Tap("button \"TCU list\"");
             Assert.Contains("label \"TCU-0003\"", phone.Screen);
@@ -196,7 +180,7 @@ namespace NorsaLix.Tests
         public async Task MenuEntriesShowAppInfoRefreshReloadOpenPagesAndLogOut()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
-            using var phone = OpenBasic(portal);
+            using var phone = Phone.OpenApp(portal.Url);
             void Menu(string entry)
             {
                 // The menu stays open after entries that leave the page as it is.

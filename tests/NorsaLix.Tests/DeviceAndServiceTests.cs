@@ -13,17 +13,7 @@ namespace NorsaLix.Tests
     {
         private static Phone OpenBasic(string portalUrl, string screen)
         {
-            var phone = Phone.Start("LandaRia", portalUrl);
-            phone.Type("Company key", "demo");
-            phone.Tap("button \"OK\"");
-            phone.Type("User name", "alice");
-            phone.Type("Password", "alice-pass");
-            if (phone.Screen.Contains("switch off"))
-            {
-                phone.Tap("switch off");
-            }
-            phone.Tap("button \"Login\"");
-            phone.Tap("app-basic.png", "button");
+            var phone = Phone.OpenApp(portalUrl);
             if (screen != null)
             {
                 phone.Tap("button \"" + screen + "\"");

@@ -50,6 +50,31 @@ namespace NorsaLix.Tests
             return new Phone(head, portalUrl, dataFolder ?? NewDataFolder());
         }
 
+        /// <summary>
+        /// Starts LandaRia, enters the company "demo", logs alice in and opens the application
+        /// with that icon ("basic" or "reporting").
+        /// </summary>
+        public static Phone OpenApp(string portalUrl, string app = "basic")
+        {
+            var phone = Start("LandaRia", portalUrl);
+            phone.Type("Company key", "demo");
+            phone.Tap("button \"OK\"");
+            phone.LogIn("alice", "alice-pass");
+            phone.Tap("app-" + app + ".png", "button");
+            return phone;
+        }
+
+        public void LogIn(string user, string password)
+        {
+            Type("User name", user);
+            Type("Password", password);
+            if (Screen.Contains("switch off"))
+            {
+                Tap("switch off");
+            }
+            Tap("button \"Login\"");
+        }
+
         public static string NewDataFolder()
         {
             return Path.Combine(Path.GetTempPath(), "norsalix-tests", Guid.NewGuid().ToString("N"));

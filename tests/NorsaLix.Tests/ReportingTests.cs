@@ -18,17 +18,7 @@ namespace NorsaLix.Tests
     {
         private static Phone OpenApp(Portal.PortalServer portal, string app)
         {
-            var phone = Phone.Start("LandaRia", portal.Url);
-            phone.Type("Company key", "demo");
-            phone.Tap("button \"OK\"");
-            phone.Type("User name", "alice");
-            phone.Type("Password", "alice-pass");
-            if (phone.Screen.Contains("switch off"))
-            {
-                phone.Tap("switch off");
-            }
-            phone.Tap("button \"Login\"");
-            phone.Send("tap " + (phone.Number("label \"" + app + "\"") - 1));
+            var phone = Phone.OpenApp(portal.Url, app.ToLowerInvariant());
             phone.Send("wait 2");
             return phone;
         }

@@ -14,17 +14,6 @@ namespace NorsaLix.Tests
             phone.Tap("button \"OK\"");
         }
 
-        private static void LogIn(Phone phone, string user, string password)
-        {
-            phone.Type("User name", user);
-            phone.Type("Password", password);
-            if (phone.Screen.Contains("switch off"))
-            {
-                phone.Tap("switch off");
-            }
-            phone.Tap("button \"Login\"");
-        }
-
         [Fact]
         public async Task LandaRiaStartsOnTheCompanyPageThenTheStoredSessionThenTheLoginPage()
         {
@@ -35,7 +24,7 @@ namespace NorsaLix.Tests
                 Assert.Contains("(NorsaLixCompanyKeyPage)", phone.Screen);
                 EnterCompany(phone, "demo");
                 Assert.Contains("(NorsaLixLoginPage)", phone.Screen);
-                LogIn(phone, "alice", "alice-pass");
+                phone.LogIn("alice", "alice-pass");
                 Assert.Contains("== Demo Company Applications (ApplicationsPage)", phone.Screen);
                 data = phone.DataFolder;
             }
@@ -61,13 +50,13 @@ namespace NorsaLix.Tests
             using (var phone = Phone.Start("LandaRia", portal.Url, data))
             {
                 EnterCompany(phone, "acme");
-                LogIn(phone, "alice", "alice-pass");
+                phone.LogIn("alice", "alice-pass");
                 Assert.Contains("== Acme Company Applications", phone.Screen);
             }
             using (var phone = Phone.Start("WelmeVik", portal.Url, data))
             {
                 Assert.Contains("(ALVAVEXLoginPage)", phone.Screen);
-                LogIn(phone, "alice", "alice-pass");
+                phone.LogIn("alice", "alice-pass");
                 Assert.Contains("== Demo Company Applications", phone.Screen);
             }
         }
@@ -93,20 +82,20 @@ namespace NorsaLix.Tests
             using var phone = Phone.Start("LandaRia", portal.Url);
             EnterCompany(phone, "demo");
 
-            LogIn(phone, "", "");
+            phone.LogIn("", "");
             Assert.Contains("(NorsaLixLoginPage)", phone.Screen);
             Assert.Contains("Wrong user name or password.", phone.Screen);
-            LogIn(phone, "alice", "wrong");
+            phone.LogIn("alice", "wrong");
             Assert.Contains("Wrong user name or password.", phone.Screen);
 
-            LogIn(phone, "bob", "bob-pass");
+            phone.LogIn("bob", "bob-pass");
             Assert.Contains("(BrandedRegisterPage)", phone.Screen);
             phone.Type("e-mail below", "bob@demo.test");
             phone.Tap("switch off");
             phone.Tap("button \"SAVE\"");
             Assert.Contains("A confirmation e-mail has been sent.", phone.Screen);
             phone.Answer("OK");
-            LogIn(phone, "bob", "bob-pass");
+            phone.LogIn("bob", "bob-pass");
             Assert.Contains("(BrandedRegisterPage)", phone.Screen);
             Assert.Contains("button \"Resend the confirmation e-mail\"", phone.Screen);
         }
@@ -129,7 +118,7 @@ namespace NorsaLix.Tests
             phone.Tap("button \"Send\"");
             phone.Answer("OK");
 
-            LogIn(phone, "alice", "new-pass");
+            phone.LogIn("alice", "new-pass");
             Assert.Contains("(ApplicationsPage)", phone.Screen);
         }
 
@@ -139,7 +128,7 @@ namespace NorsaLix.Tests
             await using var portal = await Portal.PortalServer.StartAsync();
             using var phone = Phone.Start("LandaRia", portal.Url);
             EnterCompany(phone, "demo");
-            LogIn(phone, "alice", "alice-pass");
+            phone.LogIn("alice", "alice-pass");
             Assert.Contains("label \"Reporting\"", phone.Screen);
 
             phone.Tap("toolbar \"Reload apps\"");
@@ -170,7 +159,7 @@ namespace NorsaLix.Tests
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             using var phone = Phone.Start("WelmeVik", portal.Url);
-            LogIn(phone, "alice", "alice-pass");
+            phone.LogIn("alice", "alice-pass");
 
             phone.Tap("app-basic.png", "button");
             Assert.Contains("== Home (ApplicationPage)", phone.Screen);
