@@ -219,5 +219,24 @@ namespace NorsaLix.Tests
             phone.Answer("OK");
             Assert.Contains("(NorsaLixLoginPage)", phone.Screen);
         }
+
+        [Fact]
+        public async Task DrawerShowsTheUserAndItsEntriesSwitchesTheLanguageAndFollowsItsLinks()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Phone.OpenApp(portal.Url, "field");
+            phone.Tap("toolbar \"☰\"");
+            Assert.Matches("label \"Logged in as\"\n.*label \"alice\"\n.*picker \"\" = \"English\"", phone.Screen);
+            // Pinned entries stand below the others.
+            Assert.Matches("label \"Jobs today\"[\\s\\S]*label \"App info\"[\\s\\S]*label \"Refresh data\"\n.*\n.*label \"Logout\"", phone.Screen);
+            phone.Pick("picker", "Deutsch");
+            phone.Send("wait 1");
+            Assert.Contains("label \"Guten Morgen\"", phone.Screen);
+            phone.Tap("toolbar \"☰\"");
+            Assert.Contains("label \"Angemeldet als\"", phone.Screen);
+            // Each entry's tile stands just above its label.
+            phone.Send("tap " + (phone.Number("label \"Jobs today\"") - 1));
+            Assert.Contains("label \"Heute keine Auftraege\"", phone.Screen);
+        }
     }
 }
