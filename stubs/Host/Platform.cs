@@ -89,18 +89,10 @@ namespace Host
             SetSynchronizationContext(this);
             foreach (var (callback, state) in _queue.GetConsumingEnumerable())
             {
-                try
-                {
-                    callback(state);
-                }
-                catch (Exception exception)
-                {
-                    Console.Error.WriteLine("main thread: " + exception);
-                }
-                finally
-                {
-                    Interlocked.Decrement(ref _pending);
-                }
+                // As on Android, what escapes a main-thread callback is unhandled: the runtime
+                // raises AppDomain.UnhandledException (the app's crash handlers run) and the app ends.
+                callback(state);
+                Interlocked.Decrement(ref _pending);
             }
         }
     }

@@ -263,6 +263,10 @@ namespace Host
                 case Stepper stepper:
                     stepper.Value = double.Parse(text, CultureInfo.InvariantCulture);
                     break;
+                case NorsaLix.BaseKit.Views.HybridWebViewer hybrid:
+                    // The hybrid page's script hands the text to the app.
+                    hybrid.InvokeAction(text);
+                    break;
                 default:
                     return "nothing to type into at " + number;
             }

@@ -198,6 +198,31 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
+        public async Task AnExceptionTheAppLeavesUnhandledEndsItAndItsCrashReportGoesOutWithTheNextUpdate()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            string data = Phone.NewDataFolder();
+            using (var phone = Phone.Start("LandaRia", portal.Url, data))
+            {
+                phone.Type("Company key", "demo");
+                phone.Tap("button \"OK\"");
+                phone.LogIn("alice", "alice-pass");
+                phone.Tap("app-basic.png", "button");
+                phone.Tap("button \"Forms\"");
+                // The toggle stores its state through Xamarin.Essentials, which throws off a phone.
+                phone.Tap("label \"Engine off\"", "button");
+                Assert.True(phone.Ended);
+            }
+            // The report waits in the sender's queue and goes out with the next update.
+            using var again = Phone.Start("LandaRia", portal.Url, data);
+            again.Tap("app-reporting.png", "button");
+            again.Send("wait 3");
+            var report = portal.Store.CollectedData.Select(d => d.ToJsonString()).Single(d => d.Contains("crashreport-msg"));
+            Assert.Contains("\"crashreport-msg\":\"This functionality is not implemented", report);
+            Assert.Contains("AlarmHelper.SavePreferencesToLocalDevice", report);
+        }
+
+        [Fact]
         public async Task WithThePortalDownTheBannerShowsAndOnboardingReadsItsCopiesAndWhenItIsBackTheNextLoadSendsTheOfflineGroup()
         {
             var portal = await Portal.PortalServer.StartAsync();

@@ -87,7 +87,12 @@ namespace NorsaLix.Tests
         {
             _process.StandardInput.WriteLine(command);
             string answer = Read();
-            if (command != "show")
+            if (Ended)
+            {
+                _process.WaitForExit();
+                Screen = string.Empty;
+            }
+            else if (command != "show")
             {
                 _process.StandardInput.WriteLine("show");
                 Screen = Read();
@@ -143,6 +148,11 @@ namespace NorsaLix.Tests
             return 0;
         }
 
+        /// <summary>
+        /// The app ended (its output closed), as a phone app does after an unhandled exception.
+        /// </summary>
+        public bool Ended { get; private set; }
+
         private string Read()
         {
             var text = new StringBuilder();
@@ -151,6 +161,7 @@ namespace NorsaLix.Tests
             {
                 text.Append(line).Append('\n');
             }
+            Ended = line == null;
             return text.ToString();
         }
 
