@@ -163,15 +163,8 @@ namespace NorsaLix.Tests
             string data = Phone.NewDataFolder();
             string queue = System.IO.Path.Combine(data, "Documents", "backgroundsenderqueue.json");
             int sent;
-            using (var phone = Phone.Start("LandaRia", portal.Url, data))
+            using (var phone = Phone.OpenApp(portal.Url, "reporting", data))
             {
-                phone.Type("Company key", "demo");
-                phone.Tap("button \"OK\"");
-                phone.Type("User name", "alice");
-                phone.Type("Password", "alice-pass");
-                phone.Tap("switch off");
-                phone.Tap("button \"Login\"");
-                phone.Tap("app-reporting.png", "button");
                 phone.Send("wait 3");
                 Assert.Contains(Positions(portal), p => p.Contains("\"dev-uuid-1\"") && p.Contains("\"app-id\":\"app-reporting\"") && p.Contains("\"longitude\":\"11.575\"") && !p.Contains("altitude"));
                 Switch(phone);
@@ -202,12 +195,8 @@ namespace NorsaLix.Tests
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             string data = Phone.NewDataFolder();
-            using (var phone = Phone.Start("LandaRia", portal.Url, data))
+            using (var phone = Phone.OpenApp(portal.Url, "basic", data))
             {
-                phone.Type("Company key", "demo");
-                phone.Tap("button \"OK\"");
-                phone.LogIn("alice", "alice-pass");
-                phone.Tap("app-basic.png", "button");
                 phone.Tap("button \"Forms\"");
                 // The toggle stores its state through Xamarin.Essentials, which throws off a phone.
                 phone.Tap("label \"Engine off\"", "button");

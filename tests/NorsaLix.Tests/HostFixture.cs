@@ -52,11 +52,11 @@ namespace NorsaLix.Tests
 
         /// <summary>
         /// Starts LandaRia, enters the company "demo", logs alice in and opens the application
-        /// with that icon ("basic" or "reporting").
+        /// with that icon ("basic", "reporting" or "field"), on a fresh or the given data folder.
         /// </summary>
-        public static Phone OpenApp(string portalUrl, string app = "basic")
+        public static Phone OpenApp(string portalUrl, string app = "basic", string dataFolder = null)
         {
-            var phone = Start("LandaRia", portalUrl);
+            var phone = Start("LandaRia", portalUrl, dataFolder);
             phone.Type("Company key", "demo");
             phone.Tap("button \"OK\"");
             phone.LogIn("alice", "alice-pass");
