@@ -131,5 +131,43 @@ namespace NorsaLix.Tests
             phone.Tap("button \"Home\"");
             Assert.Contains("button \"Live values\"", phone.Screen);
         }
+
+        [Fact]
+        public async Task WorkflowToggleAsksStaysPendingUntilTheDeviceReportsTheRequestedStateAndRemembersItAcrossARestart()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            const string Pending = "image \\(StreamImageSource\\) \\(tap\\)\\n *\\d+ label \"Engine";
+            string data;
+            using (var phone = Open(portal, "Forms"))
+            {
+                phone.Send("wait 1");
+                phone.Tap("label \"Engine off\"", "button");
+                Assert.Contains("!! alert \"Confirmation\": Switch the engine? [Yes] [No]", phone.Screen);
+                phone.Answer("Yes");
+                phone.Send("wait 1");
+                Assert.Contains(portal.Store.CollectedData, d => d.ToJsonString().Contains("\"engine\":\"True\""));
+                data = phone.DataFolder;
+            }
+            // The device still reports the engine off: after a restart the request is shown pending.
+            using (var phone = Phone.Start("LandaRia", portal.Url, data))
+            {
+                phone.Tap("app-basic.png", "button");
+                phone.Tap("button \"Forms\"");
+                phone.Send("wait 1");
+                Assert.Matches(Pending, phone.Screen);
+                phone.Send("tap " + (phone.Number("label \"Engine on\"") - 1));
+                Assert.Contains("!! alert \"Alarm\": The alarm is not confirmed yet.", phone.Screen);
+                phone.Answer("OK");
+                lock (portal.Store.Lock)
+                {
+                    portal.Store.Arr("datasources")[0]["series"]["dev-uuid-1"]["107"][0][1] = "True";
+                }
+                phone.Send("back");
+                phone.Tap("button \"Forms\"");
+                phone.Send("wait 2");
+                Assert.Contains("label \"Engine", phone.Screen);
+                Assert.DoesNotMatch(Pending, phone.Screen);
+            }
+        }
     }
 }

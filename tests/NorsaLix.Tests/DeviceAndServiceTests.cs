@@ -195,11 +195,18 @@ namespace NorsaLix.Tests
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             string data = Phone.NewDataFolder();
+            // Truck 1's first streamed speed is a text the live gauge cannot read.
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Arr("datasources")[0]["series"]["dev-uuid-1"]["101"][0][1] = "n/a";
+            }
             using (var phone = Phone.OpenApp(portal.Url, "basic", data))
             {
-                phone.Tap("button \"Forms\"");
-                // The toggle stores its state through Xamarin.Essentials, which throws off a phone.
-                phone.Tap("label \"Engine off\"", "button");
+                phone.Tap("button \"Maps\"");
+                for (int i = 0; i < 10 && !phone.Ended; i++)
+                {
+                    phone.Send("wait 1");
+                }
                 Assert.True(phone.Ended);
             }
             // The report waits in the sender's queue and goes out with the next update.
@@ -207,8 +214,8 @@ namespace NorsaLix.Tests
             again.Tap("app-reporting.png", "button");
             again.Send("wait 3");
             var report = portal.Store.CollectedData.Select(d => d.ToJsonString()).Single(d => d.Contains("crashreport-msg"));
-            Assert.Contains("\"crashreport-msg\":\"This functionality is not implemented", report);
-            Assert.Contains("AlarmHelper.SavePreferencesToLocalDevice", report);
+            Assert.Contains("n/a\\u0027 was not in a correct format.\"", report);
+            Assert.Contains("CircularGaugeView", report);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NorsaLix.BaseKit.Elements.Reporting.Renderers;
@@ -24,7 +25,7 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
-        public async Task MapShowsPoisRoutesAndUserPinTapOpensPopupAndLongPressSelectsTheDevice()
+        public async Task MapShowsPoisRoutesNavigateOpensTheTargetAndUserPinTapOpensPopupAndLongPressSelectsTheDevice()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             using var phone = OpenApp(portal, "Basic");
@@ -33,6 +34,8 @@ namespace NorsaLix.Tests
             Assert.Contains("you at 48.137,11.575", phone.Screen);
             Assert.Contains("pin \"Truck 2\" 52.52,13.405 At the Berlin depot", phone.Screen);
             Assert.Contains("route 1: 2 points #0000FF", phone.Screen);
+            phone.Tap("button \"Navigate\"");
+            Assert.Contains("-- opened geo:48.137,11.575", phone.Screen);
             phone.Tap("pin \"Truck 1\"");
             phone.Send("wait 1");
             Assert.Contains("label \"Depot Munich, open 6-22\"", phone.Screen);
@@ -42,7 +45,7 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
-        public async Task SelectedDevicesReachTheTimeseriesTableAndAlarmsShowTheLastValues()
+        public async Task SelectedDevicesReachTheTimeseriesTableAndAlarmsShowTheLastValuesAndSubmitAChange()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             using var phone = OpenApp(portal, "Reporting");
@@ -60,6 +63,10 @@ namespace NorsaLix.Tests
             phone.Send("wait 1");
             Assert.Matches("label \"Truck 1\"\\n *\\d+ switch off", phone.Screen);
             Assert.Matches("label \"Truck 2\"\\n *\\d+ switch on", phone.Screen);
+            phone.Send("tap " + Regex.Match(phone.Screen, "label \"Truck 1\"\\n *(\\d+) switch").Groups[1].Value);
+            phone.Tap("button \"Submit\"");
+            Assert.Contains("!! alert \"Updated\": The data was updated.", phone.Screen);
+            Assert.Contains(portal.Store.CollectedData, d => d.ToJsonString().Contains("\"tcu_id\":\"dev-uuid-1\"") && d.ToJsonString().Contains("\"alarm-devices\":true"));
         }
 
         [Fact]

@@ -167,5 +167,20 @@ namespace NorsaLix.Tests
             Assert.Contains("label \"Refresh data\"", phone.Screen);
             Assert.Contains("label \"Logout\"", phone.Screen);
         }
+
+        [Fact]
+        public async Task LoginPageSupportContactsOpenTheDialerWhatsAppAndTheMailApp()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = Phone.Start("LandaRia", portal.Url);
+            EnterCompany(phone, "demo");
+            phone.Tap("label \"Hotline: ");
+            Assert.Contains("-- opened tel:+00 000 000000", phone.Screen);
+            phone.Tap("label \"WhatsApp: ");
+            Assert.Contains("-- opened whatsapp://send/?phone=+000000000000", phone.Screen);
+            phone.Tap("label \"E-mail: ");
+            Assert.Contains("-- opened mailto://support@demo.example", phone.Screen);
+            Assert.Contains("(NorsaLixLoginPage)", phone.Screen);
+        }
     }
 }
