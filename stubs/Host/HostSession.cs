@@ -133,6 +133,7 @@ namespace Host
             Type appType = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(head + "." + head)).FirstOrDefault(type => type != null)
                 ?? Type.GetType(head + "." + head + ", " + head, true);
             App = (Application)Activator.CreateInstance(appType);
+            new WebViews(App, Screen);
             return 0;
         }
 

@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Portal
 {
-    public sealed class PortalServer : IAsyncDisposable
+    public sealed partial class PortalServer : IAsyncDisposable
     {
         // Leaves Ctrl+C and SIGTERM to the process that hosts the server.
         private sealed class QuietLifetime : IHostLifetime
@@ -34,7 +34,8 @@ namespace Portal
         {
             "/m_usermanager/login", "/m_usermanager/api/v2/users/password_reset", "/api/v1/data", "/geocoding/",
             "/config/", "/reboot.cgi", "/status.tpl", "/api/ecosystem", "/api/ca-certificate", "/api/root-certificate",
-            "/api/certificate-request", "/media/"
+            "/api/certificate-request", "/media/",
+            "/tis/", "/m_appbuilder/aat"
         };
 
         private readonly WebApplication _app;
@@ -171,6 +172,7 @@ namespace Portal
             MapCostCenters(app);
             MapOutside(app);
             MapCockpit(app);
+            MapSignInProvider(app);
         }
 
         // Writes a handler that gets the parsed body and runs under the store lock.
@@ -202,6 +204,7 @@ namespace Portal
                     return Err(404, "UNKNOWN_COMPANY_KEY");
                 }
                 company["company-base-url"] = Url;
+                ProviderUrls(company);
                 return Json(new JsonObject { ["company-info"] = company });
             }));
             var login = Locked(this, (ctx, body) =>
