@@ -443,13 +443,28 @@ namespace Host
             {
                 foreach (var poi in reporting.POIs.Values.ToList())
                 {
-                    Line(text, new MapPin { Tap = () => reporting.OnClickPopUp(poi) }, depth, "pin \"" + (poi.Title ?? poi.DeviceName) + "\" " + Coordinates(poi.Latitude, poi.Longitude) + " " + poi.MarkerColor + " " + poi.Details?.Replace('\n', ' ') + " (tap)");
+                    Line(text, new MapPin { Tap = () => reporting.OnClickPopUp(poi) }, depth, "pin \"" + (poi.Title ?? poi.DeviceName) + "\" " + Coordinates(poi.Latitude, poi.Longitude) + " " + PinColor(poi) + " " + poi.Details?.Replace('\n', ' ') + " (tap)");
                 }
                 foreach (var route in reporting.Routes ?? new List<NorsaLix.BaseKit.DTOs.Reporting.TripRendererDTO>())
                 {
                     text.Append(new string(' ', Math.Min(depth, 12))).Append("route ").Append(route.TripId).Append(": ").Append(route.Points?.Count ?? 0).Append(" points ").Append(route.Color).Append('\n');
                 }
             }
+        }
+
+        // A reporting pin's colour as the platform's map renderer draws it once device status is
+        // known: the status colour while the device is ONLINE, otherwise the offline colour (red if
+        // none).
+        private static string PinColor(NorsaLix.BaseKit.DTOs.Reporting.MapReportingPOI poi)
+        {
+            if (poi.StatusFeatureList.Count == 0 && string.IsNullOrEmpty(poi.PinOfflineColor))
+            {
+                return poi.MarkerColor;
+            }
+            var status = poi.StatusFeatureList.SingleOrDefault(x => x.DeviceUid == poi.Id);
+            return status != null && status.DeviceStatus == "ONLINE" && !string.IsNullOrEmpty(poi.StatusFeatureList.First().PinColor)
+                ? poi.StatusFeatureList.First().PinColor
+                : string.IsNullOrEmpty(poi.PinOfflineColor) ? "#FF0000" : poi.PinOfflineColor;
         }
 
         private static string Coordinates(double latitude, double longitude)

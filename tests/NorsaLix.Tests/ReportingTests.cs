@@ -63,6 +63,42 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
+        public async Task PickedDevicesReachMapTablesAndChartAndPinsTakeTheirStatusColours()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using var phone = OpenApp(portal, "Reporting");
+            phone.Pick("= \"Device groups\"", "Devices");
+            phone.Send("wait 1");
+            phone.Tap("label \"Truck 1\"", "switch");
+            phone.Tap("label \"Van 1\"", "switch");
+            phone.Send("wait 2");
+            // Truck 1 takes its alarm colour, Van 1 is offline; Truck 2 is gone.
+            Assert.Matches("pin \"[^\"]*\" 48\\.1\\d*,11\\.\\d+ #(FF0000|00AA00)", phone.Screen);
+            Assert.Matches("pin \"[^\"]*\" 53\\.\\d+,10\\.\\d+ #808080", phone.Screen);
+            Assert.DoesNotContain(" 52.5", phone.Screen);
+            // Van 1's first speed and fuel, each column once; both device data rows.
+            Assert.Matches("tile \\(tap\\)\n *\\d+ label \"58.2\"\n *\\d+ label \"80\"\n *\\d+ tile", phone.Screen);
+            Assert.Matches("label \"Van 1\"\n.*label \"OK\"\n.*label \"30000\"", phone.Screen);
+            Assert.Contains("label \"10000\"", phone.Screen);
+
+            phone.Tap("button \"Charts\"");
+            phone.Tap("label \"Truck 1\"", "switch");
+            phone.Tap("label \"Truck 2\"", "switch");
+            phone.Send("wait 2");
+            // Truck 2's and Van 1's last speeds end their series; Truck 1's series is gone.
+            Assert.Contains("; 59.8)\"", phone.Screen);
+            Assert.Contains("; 48.2)\"", phone.Screen);
+            Assert.DoesNotContain("; 53.1)\"", phone.Screen);
+            Assert.Matches("pin \"[^\"]*\" 52\\.5\\d*,13\\.4\\d* #(FF0000|00AA00)", phone.Screen);
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Find("devices", "uuid", "dev-uuid-2")["status"] = "OFFLINE";
+            }
+            phone.Send("wait 3");
+            Assert.Matches("pin \"[^\"]*\" 52\\.5\\d*,13\\.4\\d* #808080", phone.Screen);
+        }
+
+        [Fact]
         public void TimeseriesPayloadCarriesTimeRangeSelectedDevicesAndPage()
         {
             var container = JsonConvert.DeserializeObject<TableReportContainer>(

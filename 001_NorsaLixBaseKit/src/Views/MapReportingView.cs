@@ -9,6 +9,7 @@ using NorsaLix.BaseKit.DTOs.Reporting;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Reporting;
 using NorsaLix.BaseKit.Reporting.Configurations;
+using NorsaLix.BaseKit.Reporting.Utils;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Services.Impl.Responses;
@@ -74,6 +75,12 @@ namespace NorsaLix.BaseKit.Views
 
         public void OnConfigChanged(BaseReportingConfiguration config)
         {
+            // The map streams the selector's new devices; the pins of the old stream go.
+            DeviceMapReportingConfiguration = config as DeviceMapReportingConfiguration;
+            StopStreaming();
+            lastReportingMessage = null;
+            Map.POIs = new Dictionary<string, MapReportingPOI>();
+            OnAppearing();
         }
 
         public string RendererId => Container.Id;
@@ -210,15 +217,21 @@ namespace NorsaLix.BaseKit.Views
 
         private void PrepareMapDataForLiveLocation()
         {
+            // A reload replaces the running stream and its status refresh.
+            StopStreaming();
+            CreateNewReportingClientInstance();
+            var reportingClient = ReportingClient;
+            deviceStatusCancellationToken.Cancel();
+            deviceStatusCancellationToken = new System.Threading.CancellationTokenSource();
+            var statusToken = deviceStatusCancellationToken.Token;
+
+            // The handler is attached before the stream starts so no early message is missed.
+            reportingClient.MessageReceived += ProcessNewMessage;
+
             // The setup runs on a background task, so device loading and stream start do not block
             // the UI thread.
             Task.Run(async () =>
             {   
-                CreateNewReportingClientInstance();
-
-                // The handler is attached before the stream starts so no early message is missed.
-                ReportingClient.MessageReceived += ProcessNewMessage;
-
                 List<string> uuids = new List<string>();
 
                 uuids = await PrepareDeviceUUIDsOfInterest();
@@ -251,7 +264,7 @@ namespace NorsaLix.BaseKit.Views
                 // below.
                 try
                 {
-                    await ReportingClient.ValidateReportingClientConfig(config);
+                    await reportingClient.ValidateReportingClientConfig(config);
                 }
                 catch (Exception ex)
                 {
@@ -261,9 +274,14 @@ namespace NorsaLix.BaseKit.Views
                 // The stream is started only when there is at least one device UUID to follow.
                 if (config.DeviceUUIDs != null && config.DeviceUUIDs.Count > 0)
                 {
+                    // The status of the streamed devices colours their pins.
+                    if (Container.DevicePopup.PinStatusFeatures != null)
+                    {
+                        _ = RefreshDeviceStatus(uuids, statusToken);
+                    }
                     try
                     {
-                        await ReportingClient.SetConfigAndStartDataStream(config);
+                        await reportingClient.SetConfigAndStartDataStream(config);
                     }
                     catch(Exception ex)
                     {
@@ -272,6 +290,31 @@ namespace NorsaLix.BaseKit.Views
                 }
 
             });
+        }
+
+        /// <summary>
+        /// Fetches the device status every DeviceStatusRefreshRate seconds and redraws the pins of
+        /// the last message with it, until the token is cancelled or a request fails, as the
+        /// stream ends.
+        /// </summary>
+        private async Task RefreshDeviceStatus(List<string> uuids, System.Threading.CancellationToken token)
+        {
+            var payload = XLabs.Ioc.Resolver.Resolve<ReportingRequestPayloadBuilder>().BuildDeviceStatusRequestPayload(uuids);
+            try
+            {
+                while (!token.IsCancellationRequested)
+                {
+                    DeviceStatusResponse = await NorsaLixClient.PerformReportingRequestPost<DeviceStatusResponse>(DefaultSettings.DeviceStatusUrl, payload);
+                    if (lastReportingMessage != null && !token.IsCancellationRequested)
+                    {
+                        ProcessNewMessage(this, lastReportingMessage);
+                    }
+                    await Task.Delay(TimeSpan.FromSeconds(Container.DevicePopup.PinStatusFeatures.DeviceStatusRefreshRate), token);
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private void CreateNewReportingClientInstance()
@@ -581,6 +624,7 @@ namespace NorsaLix.BaseKit.Views
             {
                 ReportingMessenger.UnbindRenderer(Container.DeviceSelectorContainerId, Container.Id);
             }
+            deviceStatusCancellationToken.Cancel();
             StopStreaming();
         }
 

@@ -50,6 +50,9 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 
         public void OnConfigChanged(BaseReportingConfiguration config)
         {
+            // The selector's new devices are loaded as on appearing.
+            DeviceMapReportingConfiguration = config as DeviceMapReportingConfiguration;
+            OnAppearing();
         }
 
         public string RendererId => Container.Id;
@@ -260,6 +263,7 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
         private void SetTimeSeriesData(List<Dictionary<string, string>> resValues, Dictionary<string, string> resTypes)
         {
             OverlayWithErrorMessage.IsVisible = false;
+            Chart.Series.Clear();
             ErrorMessage.Text = Language.Language.Instance.GetText("LINECHART_NO_DATA");
             // Rows without a device uid are ignored for both counting and drawing, and duplicates
             // collapse to one uid, so the device count is per distinct device.

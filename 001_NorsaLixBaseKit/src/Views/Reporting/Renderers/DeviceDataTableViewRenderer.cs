@@ -66,6 +66,7 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 
             // Columns are created in order: all features first, then entity columns; hidden or
             // evicted ones are skipped.
+            sfDataGrid.Columns.Clear();
             foreach (TableFeature tFeature in Container.Features)
             {
                 if (!EvictedColumnNames.Contains(tFeature.Id) && tFeature.IsVisible)

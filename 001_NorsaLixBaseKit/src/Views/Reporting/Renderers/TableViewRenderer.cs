@@ -69,6 +69,9 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 
         public void OnConfigChanged(BaseReportingConfiguration config)
         {
+            // The selector's new devices are loaded as on appearing.
+            DeviceMapReportingConfiguration = config as DeviceMapReportingConfiguration;
+            OnAppearing();
         }
 
         public string RendererId { get => Container.Id; }

@@ -59,6 +59,7 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
                 timeseriesViewModel = new TimeseriesTableViewModel(jsonData);
             }
 
+            sfDataGrid.Columns.Clear();
             foreach(var item in Container.Features)
             {
                 if (!EvictedFeatureNames.Contains(item.Id))

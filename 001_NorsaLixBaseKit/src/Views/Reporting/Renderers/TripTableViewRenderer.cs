@@ -49,6 +49,7 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
                 tripViewModel = new TripDataViewModel(jsonData, Container);
             }
 
+            sfDataGrid.Columns.Clear();
             foreach (var item in Container.Features)
             {
                
