@@ -43,7 +43,7 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
-        public async Task LiveValuesShowThePortalsValuesAndReloadOnTheirInterval()
+        public async Task LiveValuesShowThePortalsValuesReloadOnTheirIntervalAndTheSingleSelectionSavesItsRow()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             using var phone = Open(portal, "Live values");
@@ -60,6 +60,22 @@ namespace NorsaLix.Tests
             phone.Send("wait 4");
             Assert.Contains("label \"88\"", phone.Screen);
             Assert.Contains("image https://127.0.0.1/status-alert.png", phone.Screen);
+
+            // The single selection writes the edited row back; the next load shows it.
+            phone.Type("entry \"Alice\"", "Alicia");
+            phone.Type("entry \"B-123\"", "B-777");
+            phone.Tap("button \"Save\"");
+            phone.Send("back");
+            phone.Tap("button \"Live values\"");
+            Assert.Contains("entry \"Alicia\"", phone.Screen);
+            Assert.Contains("entry \"B-777\"", phone.Screen);
+            lock (portal.Store.Lock)
+            {
+                Assert.Equal("[\"Alicia\",\"B-777\"]", portal.Store.Find("relations", "id", "1")["rows"][0]["row_data"].ToJsonString());
+                portal.Store.Find("relations", "id", "1")["rows"].AsArray().RemoveAt(0);
+            }
+            phone.Tap("button \"Save\"");
+            Assert.Contains("!! alert \"Request error\": The entry could not be saved.", phone.Screen);
         }
 
         [Fact]

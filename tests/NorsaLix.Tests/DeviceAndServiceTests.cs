@@ -43,11 +43,12 @@ namespace NorsaLix.Tests
             phone.Type("Password", "secret0");
             phone.Tap("button \"Connect\"");
             Assert.Contains("(WifiSetupPage)", phone.Screen);
-            Assert.Contains("of DE | AT | CH", phone.Screen);
-            phone.Pick("picker", "DE");
+            Assert.Contains("= \"DE\" of DE | AT | CH", phone.Screen);
+            phone.Pick("picker", "AT");
             phone.Tap("button \"Submit\"");
             Assert.Contains("The device is ready.", phone.Screen);
-            Assert.True(portal.Store.DeviceForms.ContainsKey("token1.cgi") && portal.Store.DeviceForms.ContainsKey("wifi"));
+            Assert.True(portal.Store.DeviceForms.ContainsKey("token1.cgi"));
+            Assert.Contains("country=AT", portal.Store.DeviceForms["wifi"]);
             phone.Tap("button \"Location\"");
             Assert.Contains("(LocationSelectionPage)", phone.Screen);
             phone.Send("tap " + (phone.Number("label \"Trucks\"") - 1));
@@ -218,6 +219,10 @@ namespace NorsaLix.Tests
             using var phone = OpenBasic(portal.Url, "Onboarding");
             await portal.DisposeAsync();
             phone.Send("wait 2");
+            Assert.Contains("label \"No Internet connection\"", phone.Screen);
+            phone.Send("back");
+            phone.Tap("button \"Live values\"");
+            phone.Send("wait 1");
             Assert.Contains("label \"No Internet connection\"", phone.Screen);
             phone.Send("back");
             phone.Tap("button \"Onboarding\"");

@@ -13,7 +13,9 @@ using NorsaLix.BaseKit.Language;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Services.Impl;
+using NorsaLix.BaseKit.Services.Impl.Requests;
 using NorsaLix.BaseKit.Services.Impl.Responses;
+using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 
 namespace NorsaLix.BaseKit.Views.OnBoarding
@@ -26,6 +28,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         private SfListView _clientDataListView;
         private ObservableCollection<ClientDataEntry> _entries;
         private Field[] _fieldMapping;
+        private Dictionary<string, string> _row;
 
         private OnBoardingButton _btnSave;
 
@@ -86,8 +89,24 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             return layout;
         }
 
-        void _btnSave_Clicked(object sender, EventArgs e)
+        /// <summary>
+        /// Writes the shown row back as the client-data grid updates a row: its values in field
+        /// order, without the id (the row's last entry), with PUT to the relation's row.
+        /// </summary>
+        async void _btnSave_Clicked(object sender, EventArgs e)
         {
+            if (_row == null) return;
+
+            ClientDataDataAddRequest request = new ClientDataDataAddRequest()
+            {
+                RowData = _entries.Where(x => x.Key != _row.Last().Key).Select(x => x.Value).ToList()
+            };
+            string url = string.Format("m_clientdata/api/v2/relations/{0}/rows/{1}", this.Container.TableId, _row.Last().Value);
+            ClientDataGenericResponse response = await NorsaLixClient.PutDataAsync<ClientDataDataAddRequest, ClientDataGenericResponse>(url, request);
+            if (response == null || response.IsError())
+            {
+                await BaseContentPage.Current.DisplayAlert(Language.Language.Instance.GetText("REQUEST_ERROR"), Language.Language.Instance.GetText("CLIENT_DATA_INSTANCE_UPDATE_ERROR"), Language.Language.Instance.GetText("CLOSE"));
+            }
         }
 
         protected override async Task OnDataReloaded(SingleRowSelectionResponse data)
@@ -100,15 +119,15 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         }
 
         /// <summary>
-        /// Async void: load failures are not seen by the caller, and if the response carries Errors
-        /// the list is left empty.
+        /// Async void: load failures are not seen by the caller, and if the response carries an
+        /// Error the list is left empty.
         /// </summary>
         private async void PrepareClientData()
         {
             _entries.Clear();
 
             ClientDataResponse result = await NorsaLixClient.GetDataAsync<ClientDataResponse>(this.Container.DataContext.Url);
-            if (result.Errors != null) return;
+            if (result.Error != null) return;
 
             _fieldMapping = result.Infos.Fields;
 
@@ -131,7 +150,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             {
                 _entries.Clear();
                 // Only the first matching row is shown, one entry per field except "id".
-                foreach (KeyValuePair<string, string> e in mapping.ToArray()[0])
+                _row = mapping.ToArray()[0];
+                foreach (KeyValuePair<string, string> e in _row)
                 {
                     if (!string.Equals(e.Key, "id"))
                     {

@@ -160,7 +160,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         /// <summary>
         /// The first entry of _setup.Setup is taken to be the country. The picker shows it, so it
         /// is left out of the rows. This depends on the enumeration order of Setup. Row edits reach
-        /// _setup only on submit.
+        /// _setup only on submit; the picker writes the country at once.
         /// </summary>
         private void InitSetup()
         {
@@ -188,6 +188,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             // Preselects the value of the first setup entry. First() throws
             // InvalidOperationException when Setup is empty.
             combobox.SelectedItem = _setup.Setup.First().Value;
+            // The pick is written back into that first pair, which is sent with the setup.
+            combobox.SelectionChanged += (sender, e) => _setup.Setup[_setup.Setup.First().Key] = combobox.SelectedItem as string;
 
             //compose
             var grid = new Grid();
@@ -289,7 +291,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             #endregion generate tokens
 
             // Edited values are copied back only for keys still present in Setup. The country
-            // entry is not among the rows, so it is left unchanged here.
+            // entry is not among the rows; the country picker has already written it.
             _progressBar.Progress = 0.66;
             //update entries
             foreach (var entry in _entries)
