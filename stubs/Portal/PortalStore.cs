@@ -37,9 +37,15 @@ namespace Portal
                 {
                     foreach (var feature in dev.Value.AsObject())
                     {
+                        // The values of a data source's "time-values" features are times as well.
+                        bool times = ds["time-values"]?.AsArray().Any(f => f.ToString() == feature.Key) == true;
                         foreach (var sample in feature.Value.AsArray())
                         {
                             sample[0] = Abs(sample[0].GetValue<long>());
+                            if (times)
+                            {
+                                sample[1] = Abs(sample[1].GetValue<long>());
+                            }
                         }
                     }
                 }

@@ -226,6 +226,43 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
+        public async Task TripFilterListsTheRoutesOfTheTripKindAndTimeFrameAndTheBoundMapDrawsTheSelectedOne()
+        {
+            await using var portal = await Portal.PortalServer.StartAsync();
+            using (var phone = Phone.Start("WelmeVik", portal.Url))
+            {
+                phone.LogIn("alice", "alice-pass");
+                phone.Tap("app-basic.png", "button");
+                phone.Tap("button \"Trip routes\"");
+                phone.Send("wait 1");
+                // The last two days: both drives of Truck 1, newest first.
+                Assert.Matches("label \"City loop\"[\\s\\S]*label \"Airport run\"", phone.Screen);
+                phone.Pick("= \"Drives\"", "Deliveries");
+                phone.Send("wait 1");
+                Assert.DoesNotContain("City loop", phone.Screen);
+                phone.Tap("label \"Freising parcels\"", "switch");
+                phone.Send("wait 1");
+                Assert.Contains("route : 3 points", phone.Screen);
+                Assert.Contains("pin \"Finish\" 48.354,11.786", phone.Screen);
+                phone.Pick("= \"Manual\"", "Last Hour");
+                phone.Send("wait 1");
+                Assert.DoesNotContain("Freising parcels", phone.Screen);
+                Assert.DoesNotContain("route ", phone.Screen);
+                phone.Pick("= \"Deliveries\"", "Drives");
+                phone.Send("wait 1");
+                Assert.Contains("label \"City loop\"", phone.Screen);
+                Assert.DoesNotContain("Airport run", phone.Screen);
+            }
+            // LandaRia shows the same container through its own view.
+            using var landaRia = OpenApp(portal, "Basic");
+            landaRia.Tap("button \"Trip routes\"");
+            landaRia.Send("wait 1");
+            landaRia.Tap("label \"City loop\"", "switch");
+            landaRia.Send("wait 1");
+            Assert.Contains("pin \"Finish\" 48.16,11.62", landaRia.Screen);
+        }
+
+        [Fact]
         public async Task MapShareShowsItsHeaderAndTheSnapshotOfItsMapOptions()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
