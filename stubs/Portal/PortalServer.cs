@@ -217,8 +217,7 @@ namespace Portal
                 {
                     return Err(401, "LOGIN_FAILED");
                 }
-                ctx.Response.Cookies.Append("sessionid", session.Id, new CookieOptions { Path = "/", HttpOnly = true });
-                ctx.Response.Cookies.Append("csrftoken", session.CsrfToken, new CookieOptions { Path = "/" });
+                SetSessionCookies(ctx, session);
                 return Json(new JsonObject { ["user"] = session.UserId });
             });
             app.MapPost("/m_usermanager/login", login);
@@ -668,6 +667,12 @@ namespace Portal
                 }
                 return Json(row.DeepClone());
             }));
+        }
+
+        private static void SetSessionCookies(HttpContext ctx, PortalStore.Session session)
+        {
+            ctx.Response.Cookies.Append("sessionid", session.Id, new CookieOptions { Path = "/", HttpOnly = true });
+            ctx.Response.Cookies.Append("csrftoken", session.CsrfToken, new CookieOptions { Path = "/" });
         }
 
         // The client-data API answers a delete with the code 204 in the body.

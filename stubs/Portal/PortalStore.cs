@@ -91,7 +91,12 @@ namespace Portal
             {
                 return null;
             }
-            var session = new Session { Id = Token(), CsrfToken = Token(), UserId = user["id"].GetValue<long>() };
+            return OpenSession(user["id"].GetValue<long>());
+        }
+
+        public Session OpenSession(long userId)
+        {
+            var session = new Session { Id = Token(), CsrfToken = Token(), UserId = userId };
             Sessions[session.Id] = session;
             return session;
         }

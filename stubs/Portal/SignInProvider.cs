@@ -69,10 +69,8 @@ namespace Portal
                 {
                     return Err(401, "NOT_AUTHENTICATED");
                 }
-                var session = new PortalStore.Session { Id = PortalStore.Token(), CsrfToken = PortalStore.Token(), UserId = userId };
-                Store.Sessions[session.Id] = session;
-                ctx.Response.Cookies.Append("sessionid", session.Id, new CookieOptions { Path = "/", HttpOnly = true });
-                ctx.Response.Cookies.Append("csrftoken", session.CsrfToken, new CookieOptions { Path = "/" });
+                var session = Store.OpenSession(userId);
+                SetSessionCookies(ctx, session);
                 return Json(new JsonObject { ["token"] = PortalStore.Token(), ["user_id"] = userId, ["session_id"] = session.Id });
             }));
         }
