@@ -392,8 +392,12 @@ namespace NorsaLix.BaseKit
             {
                 foreach (DeviceGroup group in deviceGroups)
                 {
-                    // Unlike the fallback loop, this assumes every group has a non-null Devices
-                    // list.
+                    // Like the fallback loop, groups with a null Devices list are skipped.
+                    if (group.Devices == null)
+                    {
+                        continue;
+                    }
+
                     foreach (DeviceDto device in group.Devices)
                     {
                         if (device.Id == selectedDeviceDbId)
@@ -482,8 +486,13 @@ namespace NorsaLix.BaseKit
             UserEmail = null;
             ApplicationsInfo = null;
             
-            // Deletes the bare prefix key, not the per-company hashed key that Save writes.
+            // Deletes the bare prefix key and, when a company is known, the per-company hashed key
+            // that Save writes.
             DataPersistenceService.Delete(pathApplicationsInfo);
+            if (CurrentCompany != null)
+            {
+                DataPersistenceService.Delete(GetApplicationsInfoPath());
+            }
             DataPersistenceService.Delete(pathCredentials);
             DataPersistenceService.Delete(pathUserEmail);
             DataPersistenceService.Delete(pathSSOCredentials);
