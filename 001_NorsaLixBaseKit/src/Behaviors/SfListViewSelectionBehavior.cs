@@ -24,6 +24,9 @@ namespace NorsaLix.BaseKit.Behaviors
 		#region Overrides
 		protected override void OnAttachedTo(SfListView bindable)
 		{
+			ListView = bindable;
+			ListView.ItemHolding += ListView_ItemHolding;
+			ListView.SelectionChanged += ListView_SelectionChanged;
 			base.OnAttachedTo(bindable);
 		}
 
@@ -94,22 +97,23 @@ namespace NorsaLix.BaseKit.Behaviors
 		/// <summary>
 		/// A selection or a visible edit image switches the list to multiple mode, clears the
 		/// selection and hides the image. Otherwise it goes back to no selection with a grey
-		/// highlight. Needs ListView and selectionEditImageParent to be set first.
+		/// highlight. Needs ListView to be set first. Without an edit image, a long-press switches
+		/// to multiple mode.
 		/// </summary>
 		public void UpdateSelectionTempate()
 		{
-			if (ListView.SelectedItems.Count > 0 || selectionEditImageParent.IsVisible)
+			if (ListView.SelectedItems.Count > 0 || selectionEditImageParent?.IsVisible != false)
 			{
 				ListView.SelectionMode = SelectionMode.Multiple;
 				ListView.SelectionBackgroundColor = Color.Transparent;
                 ListView.SelectedItems.Clear();
-                selectionEditImageParent.IsVisible = false;
+                if (selectionEditImageParent != null) selectionEditImageParent.IsVisible = false;
 			}
 			else
 			{
                 ListView.SelectionMode = SelectionMode.None;
 				ListView.SelectionBackgroundColor = Color.FromRgb(228, 228, 228);
-				selectionEditImageParent.IsVisible = true;
+				if (selectionEditImageParent != null) selectionEditImageParent.IsVisible = true;
 			}
 		}
 		#endregion
