@@ -24,9 +24,12 @@ namespace NorsaLix.BaseKit.DTOs
         public string Message { get; set; }
 
         /// <summary>
-        /// No parameterless constructor exists, so Json.NET passes JSON values whose names match
-        /// the parameters into this constructor.
+        /// Json.NET uses the parameterless constructor below and fills each property from its own
+        /// JSON name.
         /// </summary>
+        [JsonConstructor]
+        private Error() { }
+
         public Error(int code, string description)
         {
             this.ErrorCode = code;
