@@ -15,7 +15,7 @@ namespace NorsaLix.BaseKit
         public static bool DebugAutoLogin = false;
         public static string DebugCompanyKey = "workshop1";
         public static string DebugLoginUser ="superadmin";
-        public static string DebugLoginPass ="<debug-password>";
+        public static string DebugLoginPass ="";
         public static string DebugFontFamily = null;
 
         public static bool UseDebugWorkflowServer = false;
