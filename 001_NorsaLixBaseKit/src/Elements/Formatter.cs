@@ -48,10 +48,9 @@ namespace NorsaLix.BaseKit.Elements
             {
                 foreach (var formatter in formatters)
                 {
-                    // For a numeric value, any condition holding "=" and the value text anywhere
-                    // in it wins before range checks. For example, "=5" matches "5". Case is
-                    // folded with ToLower.
-                    if(formatter.conditions.Exists(mn=>mn.ToLower().Contains("=") && mn.ToLower().Contains(featureValue.ToLower())))
+                    // For a numeric value, any condition with a "=" token whose number equals the
+                    // value wins before range checks. For example, "=5" or "<=5" matches "5".
+                    if(formatter.conditions.Exists(mn=>new List<string>(mn.Split(' ')).Exists(token=>token.Contains("=") && double.TryParse(token.Substring(token.IndexOf('=') + 1), out double eqValue) && eqValue == featureDoubleValue)))
                     {
                         return formatter.color;
                     }
