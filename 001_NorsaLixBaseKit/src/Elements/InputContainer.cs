@@ -57,7 +57,7 @@ namespace NorsaLix.BaseKit.Elements
             {
                 // The datatype's star images take precedence over the container-level ones
                 // whenever they are non-null. An empty string still counts as set.
-                if (DataType.ImageUrlRatingStarOutline != null) {
+                if (DataType != null && DataType.ImageUrlRatingStarOutline != null) {
                     return DataType.ImageUrlRatingStarOutline;
                 }
 
@@ -70,7 +70,7 @@ namespace NorsaLix.BaseKit.Elements
         {
             get
             {
-                if (DataType.ImageUrlRatingStarSelected != null)
+                if (DataType != null && DataType.ImageUrlRatingStarSelected != null)
                 {
                     return DataType.ImageUrlRatingStarSelected;
                 }
