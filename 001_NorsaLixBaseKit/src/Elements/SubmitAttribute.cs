@@ -63,7 +63,7 @@ namespace NorsaLix.BaseKit.Elements
 
 
         private Size size;
-        [JsonProperty("size")]
+        [JsonProperty("size", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public Size Size
         {
             // Without a "size" entry the shared DefaultSizes.Button object is returned, not a
