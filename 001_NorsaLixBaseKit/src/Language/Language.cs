@@ -72,7 +72,7 @@ namespace NorsaLix.BaseKit.Language
 
     public string GetLanguageTagFromNativeName(string name)
     {
-      var code = CultureInfo.GetCultureInfoByIetfLanguageTag(name).IetfLanguageTag;
+      var code = CultureInfo.GetCultures(CultureTypes.AllCultures).First(c => c.NativeName == name).IetfLanguageTag;
       return code;
     }
 
@@ -261,7 +261,7 @@ namespace NorsaLix.BaseKit.Language
 
           // Writes the field directly, so the mapping is not cleared as the DefaultLanguage setter
           // would do, and earlier files stay merged.
-          if (config.Dictionaries.ContainsKey(config.DefaultLanguage))
+          if (config.DefaultLanguage != null && config.Dictionaries.ContainsKey(config.DefaultLanguage))
             _instance._defaultLanguage = config.DefaultLanguage;
           else
             _instance._defaultLanguage = config.Dictionaries.FirstOrDefault().Key;
