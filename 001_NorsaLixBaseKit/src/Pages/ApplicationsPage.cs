@@ -515,7 +515,7 @@ namespace NorsaLix.BaseKit.Pages {
 
                     List<DeviceGroup> filteredDeviceGroups = null;
                     // We check here, wether we have to filter the returned devices
-                    if (uiStructureResponse.UIBase.DeviceSelection.Container != null) {
+                    if (!devicesResponse.IsError() && uiStructureResponse.UIBase.DeviceSelection.Container != null) {
                         // When the UI structure names a selection container, only the root device
                         // groups whose IDs are listed in DisplayedRootDeviceGroups are kept.
                         filteredDeviceGroups = devicesResponse.ResultList.Where(list => uiStructureResponse.UIBase.DeviceSelection.Container.DisplayedRootDeviceGroups.Contains(list.Id)).ToList();
@@ -536,9 +536,9 @@ namespace NorsaLix.BaseKit.Pages {
                         ApplicationDataObj.Load();
                         ApplicationDataObj.CurrentApp = application;
                         ApplicationDataObj.Save();
-                        // The page receives the unfiltered device list, while the selection was
-                        // initialised with the filtered one.
-                        ApplicationPage appPage = new ApplicationPage(application, uiStructureResponse.UIBase, OnButtonLogoutClickedAsync, LoadApplication, hasBackButton, devicesResponse.ResultList);
+                        // The page receives the same filtered device list that the selection was
+                        // initialised with.
+                        ApplicationPage appPage = new ApplicationPage(application, uiStructureResponse.UIBase, OnButtonLogoutClickedAsync, LoadApplication, hasBackButton, filteredDeviceGroups);
                         appPage.InitPage();
                         await Navigation.PushAsync(appPage);
                         if (!loadFromCache) {
@@ -672,7 +672,7 @@ namespace NorsaLix.BaseKit.Pages {
             layout.Children.Add(button = new Button {
                 Text = string.Empty,
                 TextColor = Color.FromHex(DefaultColors.ApplicationButtonText),
-                BackgroundColor = (hasApplicationIconUrl ? Color.Transparent : Color.FromHex(DefaultColors.ApplicationButtonBackground)),
+                BackgroundColor = (!string.IsNullOrWhiteSpace(imageUri) ? Color.Transparent : Color.FromHex(DefaultColors.ApplicationButtonBackground)),
                 FontSize = DefaultFonts.Size,
                 CommandParameter = application
             }, Constraint.Constant(marginX), Constraint.Constant(marginY), Constraint.Constant(width), Constraint.Constant(height));
