@@ -41,6 +41,9 @@ namespace NorsaLix.BaseKit.Pages {
         // The app's state, read through whichever page is current (a page that never checked,
         // such as the signature page, sees the last check).
         private static bool isOnlineMode;
+        // The last status the platform reported, shown again by a page that was hidden when it
+        // changed.
+        private static NetworkStatus? lastNetworkStatus;
 
         private double SavedWidth { get; set; }
         private double SavedHeight { get; set; }
@@ -162,13 +165,25 @@ namespace NorsaLix.BaseKit.Pages {
             var device = Resolver.Resolve<IDevice>();
             Network = device.Network;
 
-            // The handler is attached once per page and is never detached. Each page built adds
-            // one more subscriber to the shared Network object.
+            // The handler is attached here, detached while the page is hidden and attached again
+            // when the page reappears.
             Network.ReachabilityChanged += OnNetworkReachabilityChanged;
+        }
+
+        protected override void OnDisappearing() {
+            base.OnDisappearing();
+
+            Network.ReachabilityChanged -= OnNetworkReachabilityChanged;
         }
 
         protected override void OnAppearing() {
             base.OnAppearing();
+
+            Network.ReachabilityChanged -= OnNetworkReachabilityChanged;
+            Network.ReachabilityChanged += OnNetworkReachabilityChanged;
+            if (lastNetworkStatus.HasValue) {
+                UpdateOfflineBanner(lastNetworkStatus.Value);
+            }
 
             Current = this;
 
@@ -220,6 +235,7 @@ namespace NorsaLix.BaseKit.Pages {
         /// service.
         /// </summary>
         private void OnNetworkReachabilityChanged(NetworkStatus networkStatus) {
+            lastNetworkStatus = networkStatus;
             UpdateOfflineBanner(networkStatus);
         }
 
@@ -387,10 +403,10 @@ namespace NorsaLix.BaseKit.Pages {
                 var emailService = Resolver.Resolve<IEmailService>();
 
                 if (emailService.CanSend) {
-                    // Assumes a current company and stored credentials. Without them, this line
-                    // throws a NullReferenceException.
-                    string subject = $"[Phone_TCU] [{ApplicationDataObj.CurrentCompany.CompanyName}]";
-                    string text = $"Device Id: {deviceId}\nUser: {ApplicationDataObj.Credentials.UserName}\nApp Version: {BuildInfo.FullVersion}";
+                    // Without a current company or stored credentials, those fields are left
+                    // empty.
+                    string subject = $"[Phone_TCU] [{ApplicationDataObj?.CurrentCompany?.CompanyName}]";
+                    string text = $"Device Id: {deviceId}\nUser: {ApplicationDataObj?.Credentials?.UserName}\nApp Version: {BuildInfo.FullVersion}";
                     emailService.ShowDraft(subject, text, false, DefaultSettings.EmailDefaultRecipient);
                 }
                 else {
