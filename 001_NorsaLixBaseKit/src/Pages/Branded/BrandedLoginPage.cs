@@ -488,7 +488,7 @@ namespace NorsaLix.BaseKit.Pages.Branded
                 BottomGrid.Children.Add(LabelTelephone, 0, 0);
             }
 
-            if (DefaultSettings.ShowWhatsappNumber)
+            if (DefaultSettings.ShowWhatsappNumber && DefaultSettings.ShowPhoneNumber && !DefaultSettings.ShowSupportMail)
             {
                 BottomGrid.Children.Add(LabelWhatsapp, 0, 1);
             }
@@ -513,6 +513,12 @@ namespace NorsaLix.BaseKit.Pages.Branded
             {
                 BottomGrid.Children.Add(LabelWhatsapp, 0, 1);
                 BottomGrid.Children.Add(LabelEmail, 0, 2);
+            }
+            else if (DefaultSettings.ShowSupportMail && !DefaultSettings.ShowPhoneNumber &&
+                     DefaultSettings.ShowWhatsappNumber)
+            {
+                BottomGrid.Children.Add(LabelWhatsapp, 0, 0);
+                BottomGrid.Children.Add(LabelEmail, 0, 1);
             }
 
             BottomLayout.Children.Add(BottomGrid);
