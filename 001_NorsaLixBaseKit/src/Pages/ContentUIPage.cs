@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
+using System.Collections.Concurrent;
 
 using Xamarin.Forms;
 using NorsaLix.BaseKit.Layouts;
@@ -141,6 +142,8 @@ namespace NorsaLix.BaseKit.Pages
         private Dictionary<string, IViewLifecycle> LifecycleViews { get; set; }
 
         private Dictionary<string, ReportingClientSSE> SSEReportingClients { get; set; }
+
+        private ConcurrentDictionary<string, Task> StreamProcessTasks { get; } = new ConcurrentDictionary<string, Task>();
 
         private ToolbarItem ContextMenuToolbarItem { get; set; }
 
@@ -1032,8 +1035,10 @@ namespace NorsaLix.BaseKit.Pages
                 return;
             }
 
-            // The new layout replaces the container, but navigation id mappings are not rebuilt.
+            // The new layout replaces the container, and navigation id mappings are rebuilt.
             this.Container = newContainer;
+            this.IdToContainerMapping.Clear();
+            this.InitContainerViewMappings();
             Device.BeginInvokeOnMainThread(() =>
             {
                 DataAwareViews.Clear();
@@ -1166,9 +1171,15 @@ namespace NorsaLix.BaseKit.Pages
             {
                 StreamData streamData = JsonConvert.DeserializeObject<StreamData>(message.jsonRawData);
                 var streamConfig = rcli.StreamConfigKey;
+                if (streamData.deviceFeatures == null || !streamData.deviceFeatures.Any())
+                {
+                    return;
+                }
 
                 Task processTask = null;
-                foreach (KeyValuePair<string, IDataAware> entry in this.DataAwareViews)
+                var viewsSnapshot = new TaskCompletionSource<List<KeyValuePair<string, IDataAware>>>();
+                Device.BeginInvokeOnMainThread(() => viewsSnapshot.SetResult(this.DataAwareViews.ToList()));
+                foreach (KeyValuePair<string, IDataAware> entry in await viewsSnapshot.Task)
                 {
                     StreamDataConfig viewStreamConfig = entry.Value.GetStreamConfig();
                     // Messages are routed by the stream config key of the client that raised them;
@@ -1177,17 +1188,18 @@ namespace NorsaLix.BaseKit.Pages
                     {
                         // A view whose previous ProcessStreamData task is still running is skipped
                         // for this message, so a slow view drops updates instead of queueing them.
+                        StreamProcessTasks.TryGetValue(entry.Key, out processTask);
                         if (processTask == null || processTask.IsCompleted || processTask.IsFaulted || processTask.IsCanceled)
                         {
                                     var reducedDeviceFeatures = new Dictionary<string, List<FeatureValue>>();
                                     // Only the first device in the message is read (ElementAt(0)),
                                     // and only when the container shows the selected device only;
                                     // its features are cut to those the view's stream config
-                                    // lists. An empty deviceFeatures throws here, inside an async
-                                    // void handler.
+                                    // lists. Messages without device features were skipped above.
                                     var listFeatureValues = streamData.deviceFeatures.ElementAt(0).Value.Where((FeatureValue f) => viewStreamConfig.Features.Contains(f.featureId)).ToList();
                                     reducedDeviceFeatures.Add(streamData.deviceFeatures.Keys.ElementAt(0), listFeatureValues);
                                     processTask = entry.Value.ProcessStreamData(reducedDeviceFeatures);
+                                    StreamProcessTasks[entry.Key] = processTask;
                                     // The short delay yields between views so one message does not
                                     // hold the thread for every view in turn.
                                     await Task.Delay(10);
