@@ -95,9 +95,16 @@ namespace NorsaLix.BaseKit.Pages
         {
             // This runs after the chained constructor, so a non-null container passed here
             // replaces DeviceSelection.Container. If the settings had no container,
-            // _deviceSelectionView is still null while _container is set, and CreateUI would then
-            // fail.
+            // _deviceSelectionView is built here so CreateUI can return it.
             _container = container;
+            if (_container != null && _deviceSelectionView == null)
+            {
+                NavigationPage.SetHasNavigationBar(this, true);
+                NavigationPage.SetHasBackButton(this, true);
+                _deviceSelectionView = new DeviceSelectionView(_container, deviceSelection, ApplicationDataObj.GetSelectedDevice(appId));
+                _deviceSelectionView.OnSelectedDeviceChangeCallback = OnDeviceSelectionViewDeviceChanges;
+                _deviceSelectionView.Init(true);
+            }
         }
 
         /// <summary>
