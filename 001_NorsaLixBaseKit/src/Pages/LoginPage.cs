@@ -274,7 +274,7 @@ namespace NorsaLix.BaseKit.Pages
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await Navigation.PushAsync(companyPage);
-                    for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++)
+                    for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--)
                     {
                         Navigation.RemovePage(Navigation.NavigationStack[i]);
                     }
@@ -485,7 +485,7 @@ namespace NorsaLix.BaseKit.Pages
             Device.BeginInvokeOnMainThread(async () =>
             {
                 await Navigation.PushAsync(nextPage);
-                for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++)
+                for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--)
                 {
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
                 }
@@ -496,9 +496,12 @@ namespace NorsaLix.BaseKit.Pages
         protected virtual void SetBottomLayoutForLoginToggle()
         {
             BottomLayout.Children.Add(ForgotPasswordButton);
-            BottomLayout.Children.Add(LabelTelephone);
-            BottomLayout.Children.Add(LabelWhatsapp);
-            BottomLayout.Children.Add(LabelEmail);
+            if (LabelTelephone != null)
+                BottomLayout.Children.Add(LabelTelephone);
+            if (LabelWhatsapp != null)
+                BottomLayout.Children.Add(LabelWhatsapp);
+            if (LabelEmail != null)
+                BottomLayout.Children.Add(LabelEmail);
         }
 
 
