@@ -45,10 +45,15 @@ namespace NorsaLix.BaseKit.Pages {
 				// A blank pad is ignored, so nothing is uploaded and the page stays open.
 				if (!SignaturePadView.IsBlank) {
 					IsUploading = true;
-					var image = await SignaturePadView.GetImageStreamAsync(SignatureImageFormat.Png);
-					// If the upload throws, the page remains in the uploading state with the back
-					// button hidden.
-					await uploadFunc(workFlowKey, image);
+					try {
+						var image = await SignaturePadView.GetImageStreamAsync(SignatureImageFormat.Png);
+						await uploadFunc(workFlowKey, image);
+					} catch (Exception) {
+						// If the upload throws, the page leaves the uploading state and stays open
+						// so the user can try again.
+						IsUploading = false;
+						return;
+					}
 					IsUploading = false;
 					await Navigation.PopAsync();
 				}
