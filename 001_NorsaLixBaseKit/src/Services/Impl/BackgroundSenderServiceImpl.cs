@@ -40,6 +40,7 @@ namespace NorsaLix.BaseKit.Services.Impl
         /// have run first.
         /// </summary>
         private Queue<PositionUpdateRequest> PositionUpdates { get; set; }
+        private readonly object queueLock = new object();
         private UTF8Encoding Encoding { get; set; }
         private bool IsSendingUpdates { get; set; }
         private IDataPersistenceService DataPersistenceService { get; set; }
@@ -63,7 +64,24 @@ namespace NorsaLix.BaseKit.Services.Impl
 
         private void SaveQueueToDisk()
         {
-            DataPersistenceService.Save<Queue<PositionUpdateRequest>>(pathPersistedQueue, PositionUpdates);
+            lock (queueLock)
+            {
+                DataPersistenceService.Save<Queue<PositionUpdateRequest>>(pathPersistedQueue, PositionUpdates);
+            }
+        }
+
+        private bool TryDequeueUpdate(out PositionUpdateRequest request)
+        {
+            lock (queueLock)
+            {
+                if (PositionUpdates.Count > 0)
+                {
+                    request = PositionUpdates.Dequeue();
+                    return true;
+                }
+                request = null;
+                return false;
+            }
         }
 
         public void Configure(BackgroundSenderConfig config)
@@ -129,11 +147,22 @@ namespace NorsaLix.BaseKit.Services.Impl
                     // Wait
                     await Task.Delay(Config.IntervalSeconds * 1000, CancelToken.Token);
 
-                    // Get Position
-                    var position = await LocationService.GetPosition();
+                    try
+                    {
+                        // Get Position
+                        var position = await LocationService.GetPosition();
 
-                    // Send
-                    SendPosition(position);
+                        // Send
+                        SendPosition(position);
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        throw;
+                    }
+                    catch (Exception)
+                    {
+                        // Skip this cycle and try again after the next interval
+                    }
                 }
             }
             catch (TaskCanceledException)
@@ -260,7 +289,10 @@ namespace NorsaLix.BaseKit.Services.Impl
             // Finally add to queue
             var request = new PositionUpdateRequest();
             request.Add(deviceId, posUpdate);
-            PositionUpdates.Enqueue(request);
+            lock (queueLock)
+            {
+                PositionUpdates.Enqueue(request);
+            }
             // Saved before the upload, so a crash during sending keeps the update on disk.
             SaveQueueToDisk();
 
@@ -295,10 +327,9 @@ namespace NorsaLix.BaseKit.Services.Impl
         {
             var failedRequests = new List<PositionUpdateRequest>();
 
-            while (PositionUpdates.Count > 0)
+            PositionUpdateRequest request;
+            while (TryDequeueUpdate(out request))
             {
-                var request = PositionUpdates.Dequeue();
-
                 try
                 {
                     var success = await PerformDataUpload(Config.Url, request);
@@ -318,7 +349,10 @@ namespace NorsaLix.BaseKit.Services.Impl
 
             foreach (var failedRequest in failedRequests)
             {
-                PositionUpdates.Enqueue(failedRequest);
+                lock (queueLock)
+                {
+                    PositionUpdates.Enqueue(failedRequest);
+                }
             }
 
             if (failedRequests.Count > 0)
