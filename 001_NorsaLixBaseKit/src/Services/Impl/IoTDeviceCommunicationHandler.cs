@@ -217,11 +217,12 @@ namespace NorsaLix.BaseKit.Services.Impl
             {
                 if (cert != null)
                 {
-                    HttpRequestMessage msg = CreateCertificateRequest(cert.Key, cert.Value);
+                    HttpRequestMessage msg = null;
                     try
                     {
                         if (!string.IsNullOrEmpty(cert.Value))
                         {
+                            msg = CreateCertificateRequest(cert.Key, cert.Value);
                             await Client.SendAsync(msg);
 
                             if (!string.IsNullOrEmpty(cert.PrivateKey))
@@ -234,7 +235,7 @@ namespace NorsaLix.BaseKit.Services.Impl
                     catch (Exception ex)
                     {
                         MessagingCenter.Send<InformationMessage>(new InformationMessage { Data = "Deploy of certificates failed " + cert.Key, Title = "Info" }, "Notify");
-                        throw new Exception(string.Format("Error during certificate deployment:\n{0}\n{1}", msg.RequestUri, ex.Message));
+                        throw new Exception(string.Format("Error during certificate deployment:\n{0}\n{1}", msg?.RequestUri, ex.Message));
                     }
                 }
             }
