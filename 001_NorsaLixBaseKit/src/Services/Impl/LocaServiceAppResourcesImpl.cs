@@ -86,7 +86,7 @@ namespace NorsaLix.BaseKit.Services.Impl
 
             // Looks up the key through AppResources.ResourceManager; an unknown key comes back as
             // the key text.
-            var localizedText = AppResources.ResourceManager.GetString(key);
+            var localizedText = AppResources.ResourceManager.GetString(key, CultureInfo);
 
             return localizedText ?? key;
         }
