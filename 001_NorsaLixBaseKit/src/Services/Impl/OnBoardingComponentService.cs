@@ -541,12 +541,16 @@ namespace NorsaLix.BaseKit.Services.Impl
 					onlineGroups = await _onlineRepo.Load<ExtendedDeviceGroup>(id.ToString());
 				}
 
+				//A failed save switched to offline mode, so keep the local groups that were not sent
+				if (_transferMode == DataTransferMode.Offline)
+					return LoadDeviceGroupsFromSQLite(id);
+
 				//3. First the unsynchronized groups (id < 0) were sent, then the (out of synch) DeviceGroups with an online ID.
 				//   Afterwards the local DeviceGroups are replaced by the online DeviceGroups.
 				try
 				{
-					// Local groups are replaced wholesale by the backend tree, so any offline
-					// change not sent above is lost.
+					// Every local change was sent above, so the local groups are replaced by the
+					// backend tree.
 					conn.DeleteAll<ExtendedDeviceGroup>();
 				}
 				catch (SQLiteException)
