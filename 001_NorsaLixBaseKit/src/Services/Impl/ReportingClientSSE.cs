@@ -145,7 +145,7 @@ namespace NorsaLix.BaseKit.Services.Impl
             var httpRequest = new HttpRequestMessage(HttpMethod.Get, requestUri);
             httpRequest = this.AddRequestHeaders(httpRequest, currentCustomerUUID, currentUser);
 
-            await ReadAsync(httpRequest).ContinueWith(x => { return; });
+            await ReadAsync(httpRequest);
         }
 
         /// <summary>
@@ -223,6 +223,11 @@ namespace NorsaLix.BaseKit.Services.Impl
                             {
                                 string line = await streamReader.ReadLineAsync();
 
+                                if (line == null)
+                                {
+                                    break;
+                                }
+
                                 if (string.IsNullOrEmpty(line))
                                 {
                                     if (WhileLoopGuard > MAX_LOOP_GUARD_VALUE)
@@ -286,10 +291,6 @@ namespace NorsaLix.BaseKit.Services.Impl
             catch (System.Threading.Tasks.TaskCanceledException)
             {
                 Debug.WriteLine("Http request is cancelled...finishing stream");
-                return;
-            }
-            catch (Exception)
-            {
                 return;
             }
             finally
