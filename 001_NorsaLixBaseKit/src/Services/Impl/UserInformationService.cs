@@ -86,8 +86,8 @@ namespace NorsaLix.BaseKit.Services.Impl
             AbstractResponse userDetailResponse = await NorsaLixClient.PutDataAsync<UserDetailRequest, UserDetailGetResponse>(DefaultSettings.UserDataUrl, userDetailRequest);
             if (userDetailResponse.IsError()) return true;
 
-            // Stores the e-mail read before the PUT, not the one sent in the request.
-            this.ApplicationData.UserEmail = currentUserDetails.Email;
+            // Stores the e-mail sent in the request.
+            this.ApplicationData.UserEmail = userDetailRequest.Email;
             this.ApplicationData.Save();
             return false;
         }
