@@ -25,7 +25,7 @@ namespace NorsaLix.BaseKit.Services.Impl
             {
                 if (null == _client)
                 {
-                    // Redirects are not followed, so a redirect reaches ParseResponse as the
+                    // Redirects are not followed, so a redirect is returned as the
                     // response itself. The client is created once and reused.
                     _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }, false);
                 }
@@ -67,6 +67,10 @@ namespace NorsaLix.BaseKit.Services.Impl
                 }
 
                 msg = await Client.SendAsync(request);
+                if (!msg.IsSuccessStatusCode)
+                {
+                    return null;
+                }
                 return await ParseResponse(key, msg);
             }
             catch (HttpRequestException e)
