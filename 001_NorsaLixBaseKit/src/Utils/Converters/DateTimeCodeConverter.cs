@@ -110,7 +110,7 @@ namespace NorsaLix.BaseKit.Utils.Converters
                 {
                     dw += 7;
                 }
-                return DateTime.Now.Date.AddDays(-1 * dw * page).Date;
+                return DateTime.Now.Date.AddDays(-1 * (dw + (page - 1) * 7)).Date;
             }
             if (DateTimeCode.ThisMonth.ToString().ToLower() == code.ToLower())
             {
@@ -205,9 +205,19 @@ namespace NorsaLix.BaseKit.Utils.Converters
             if (code.StartsWith(LAST) && code.EndsWith(DAYS))
             {
                 string num = code.Split('_', '_')[1];
-                // Page 1 of LAST_7_DAYS ends now minus 6 days. HOURS and MINUTES codes are not
-                // handled here and fall back to now.
-                return DateTime.Now.AddDays(-Int32.Parse(num) * page + 1);
+                // Page 1 of LAST_7_DAYS ends now, and page 2 ends now minus 7 days. HOURS and
+                // MINUTES codes step back the same way.
+                return DateTime.Now.AddDays(-Int32.Parse(num) * (page - 1));
+            }
+            if (code.StartsWith(LAST) && code.EndsWith(HOURS))
+            {
+                string num = code.Split('_', '_')[1];
+                return DateTime.Now.AddHours(-Int32.Parse(num) * (page - 1));
+            }
+            if (code.StartsWith(LAST) && code.EndsWith(MINUTES))
+            {
+                string num = code.Split('_', '_')[1];
+                return DateTime.Now.AddMinutes(-Int32.Parse(num) * (page - 1));
             }
 
             return DateTime.Now;
