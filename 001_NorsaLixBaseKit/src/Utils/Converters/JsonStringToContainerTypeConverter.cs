@@ -26,11 +26,11 @@ namespace NorsaLix.BaseKit.Utils.Converters
 
         public ViewContainer Create(Type objectType, JObject jObject)
         {
-            // A missing "type" leaves s null, and ToLower throws outside the try.
+            // A missing "type" leaves s null, which ends in an InvalidContainer.
             string s = (string)jObject.Property("type");
 
             // Lowercased before lookup, so mapping keys must be lower case.
-            s = s.ToLower();
+            s = s?.ToLower();
             string invalidType = s;
 
             // Any exception from the factory is swallowed and an InvalidContainer returned.
