@@ -56,7 +56,7 @@ namespace NorsaLix.BaseKit.Utils.Helpers.InstructionHandler
                 // with the invariant culture, so they need a '.' decimal separator.
                 var distance = GeoCalculator.GetDistance(new Position(Convert.ToDouble(x["lat"], CultureInfo.InvariantCulture), Convert.ToDouble(x["lng"], CultureInfo.InvariantCulture)),
                                              new Position(position.Latitude, position.Longitude));
-                if (distance > Convert.ToDouble(x["distance"]))
+                if (distance > Convert.ToDouble(x["distance"], CultureInfo.InvariantCulture))
                 {
 
                     // The sheet is posted to the main thread and not awaited. The notification is
@@ -96,8 +96,10 @@ namespace NorsaLix.BaseKit.Utils.Helpers.InstructionHandler
                         {
                             for (var j = 0; j < screenLogic.Conditions.Length; j++)
                             {
-                                // Substitution overwrites the condition in place. Once an item has
-                                // filled a placeholder, later items compare against that value.
+                                // Substitution fills the condition in place for this item only.
+                                // The original values are restored after evaluation.
+                                var value1 = screenLogic.Conditions[j].Value1;
+                                var value2 = screenLogic.Conditions[j].Value2;
                                 if (screenLogic.Conditions[j].Value1.Contains("__item__"))
                                 {
                                     screenLogic.Conditions[j].Value1 = i.ToString();
@@ -108,7 +110,10 @@ namespace NorsaLix.BaseKit.Utils.Helpers.InstructionHandler
                                 }
 
                                 // The first condition that holds decides the screen.
-                                if (EvaluateCondition(screenLogic.Conditions[j]))
+                                var holds = EvaluateCondition(screenLogic.Conditions[j]);
+                                screenLogic.Conditions[j].Value1 = value1;
+                                screenLogic.Conditions[j].Value2 = value2;
+                                if (holds)
                                 {
                                         return new StringResponse{Data = screenLogic.Conditions[j].ScreenId};
                                 }
