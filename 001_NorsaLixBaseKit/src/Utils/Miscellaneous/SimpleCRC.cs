@@ -27,7 +27,7 @@ namespace NorsaLix.BaseKit.Utils.Miscellaneous
             {
                 // The last character of each item is its check digit. It is compared with the
                 // computed digit, and the remaining characters are the id.
-                if (GetChecksum_DigitCode128(item.Remove(item.Length - 1, 1)).ToString().Last() == item.Last())
+                if (item.Length > 0 && GetChecksum_DigitCode128(item.Remove(item.Length - 1, 1)).ToString().Last() == item.Last())
                 {
                     results += item.Substring(0, item.Length - 1) + separator;
                 }
