@@ -49,7 +49,7 @@ namespace NorsaLix.BaseKit.ViewModels
             }
 
             filteredTimeseriesCollection=filteredTimeseriesCollection
-                .Where(x => x.Values.Count!=1 && x.Values.First().Key.Equals("ts") == false)
+                .Where(x => x.Values.Count!=1 || x.Values.First().Key.Equals("ts") == false)
                 .ToList();
                 
                 
