@@ -27,7 +27,7 @@ namespace NorsaLix.BaseKit.Views
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    TargetBecameVisible(this, name);
+                    TargetBecameVisible?.Invoke(this, name);
                 });
             }
         }
@@ -38,7 +38,7 @@ namespace NorsaLix.BaseKit.Views
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    TargetBecameInvisible(this, name);
+                    TargetBecameInvisible?.Invoke(this, name);
                 });
             }
         }
@@ -53,7 +53,7 @@ namespace NorsaLix.BaseKit.Views
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    TargetVisible(this, ev);
+                    TargetVisible?.Invoke(this, ev);
                 });
             }
         }
