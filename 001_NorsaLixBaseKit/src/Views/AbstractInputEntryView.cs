@@ -46,6 +46,16 @@ namespace NorsaLix.BaseKit.Views
             if(container.AllowScanner && container.IsScannerEnabled)
             {
                 CreateEntry(container);
+                Entry.Completed += (sender, args) =>
+                {
+                    Entry.Text = ValidateInput(Entry.Text);
+                    SaveToKeyValueStore();
+                };
+                Entry.Unfocused += (sender, args) =>
+                {
+                    Entry.Text = ValidateInput(Entry.Text);
+                    SaveToKeyValueStore();
+                };
                 Elements.Size containerSize = UITools.CalculateAbsoluteSize(container.Size, true);
                 // Makes room for the 64-wide scan button, so the entry and button together fill
                 // the container width. For example, a width of 300 gives an entry 236 wide.
