@@ -122,6 +122,7 @@ namespace NorsaLix.BaseKit.Views
             DataResponseType data = null;
             bool workflowDone = false;
             bool sendingDone = false;
+            bool sendFailed = false;
             BackgroundSenderFinished = false;
             try
             {
@@ -161,6 +162,7 @@ namespace NorsaLix.BaseKit.Views
                     data.ToggleIsEnabled = false;
                 }
                 ValidationErrorMessages = ex.Errors;
+                BackgroundSenderFinished = true;
             }
             catch (Exception ex)
             {
@@ -168,6 +170,7 @@ namespace NorsaLix.BaseKit.Views
                 // further down instead.
                 if (BaseContentPage.Current.IsAppOnline)
                 {
+                    sendFailed = true;
                     ErrorAlertModel alertDTO = ErrorMessageService.GetDisplayAlert(ex);
                     await BaseContentPage.Current.DisplayAlert(
                         alertDTO.Title,
@@ -190,10 +193,10 @@ namespace NorsaLix.BaseKit.Views
             }
             while (!BackgroundSenderFinished && counter < 60);
             await FinishWorkflow(data);
-            if (IsInWorkflowGroup)
+            if (IsInWorkflowGroup && page != null)
             {
-                // page is only checked for null when opening the indicator. A grouped workflow
-                // whose current page is not a ContentUIPage would fail here.
+                // A grouped workflow reloads its group only when the current page is a
+                // ContentUIPage.
                 await page.ReloadWorkflowGroupAsync(this, CallbackGroup);
                 if (openedActivityIndicator)
                 {
@@ -205,20 +208,19 @@ namespace NorsaLix.BaseKit.Views
             {
                 await ShowValidationAlert(ValidationErrorMessages);
             }
-            else if (HasCallbackUrl && DoWorkflow)
+            else if (HasCallbackUrl && DoWorkflow && !sendFailed)
             {
                 if (sendingDone)
                 {
-                    // A success alert is shown once sending began online, even if polling ended
-                    // without IsWorkflowDone returning true.
-                    await FinalizeWorkflow(data, true);
+                    // A success alert is shown only when polling reported the workflow done.
+                    await FinalizeWorkflow(data, workflowDone);
                 }
                 else
                 {
                     await ShowNoInternet();
                 }
             }
-            else if(!HasCallbackUrl)
+            else if(!HasCallbackUrl && !sendFailed)
             {
                 if (sendingDone)
                 {
@@ -276,6 +278,10 @@ namespace NorsaLix.BaseKit.Views
             if (sendData.Count > 0)
             {
                 await backgroundSenderService.SendManualUpdate(IgnorePosition, sendData);
+            }
+            else
+            {
+                BackgroundSenderFinished = true;
             }
             foreach (Func<Task> func in AfterFormActions)
             {
