@@ -139,14 +139,18 @@ namespace NorsaLix.BaseKit.Views
                     {
                         device.IsSelected = true;
 
-                        // The switch is only ever turned on here, never off. Once any device
-                        // reports "True", the switch stays on even if later checks find none.
+                        // The switch is turned on here as soon as any device reports "True".
+                        // After the loop it is set to match whether any device is selected.
                         if (AlarmSwitch != null && !AlarmSwitch.IsToggled)
                         {
                             AlarmSwitch.IsToggled = true;
                         }
                     }
                 }
+            }
+            if (AlarmSwitch != null)
+            {
+                AlarmSwitch.IsToggled = DevicesList.Any(d => d.IsSelected);
             }
         }
 
@@ -214,26 +218,35 @@ namespace NorsaLix.BaseKit.Views
         }
 
         /// <summary>
-        /// This is async void, so an exception from SendData or CheckStatus is not caught here. The
-        /// overlay and popup then stay as they are.
+        /// This is async void, so an exception from SendData or CheckStatus is caught here. The
+        /// overlay and popup are then closed and an error is shown.
         /// </summary>
         private async void Button_Clicked(object sender, EventArgs e)
         {
             ActivityIndicator.IsRunning = true;
             AIStackLayout.IsVisible = true;
 
-            var response = await SendData();
-            // CheckStatus re-reads server values after sending, so the selections show what the
-            // server reports rather than what was submitted.
-            await CheckStatus();
-
-            AIStackLayout.IsVisible = false;
-            ActivityIndicator.IsRunning = false;
-            popupLayout.IsOpen = false;
+            TMDCResponse response = null;
+            try
+            {
+                response = await SendData();
+                // CheckStatus re-reads server values after sending, so the selections show what the
+                // server reports rather than what was submitted.
+                await CheckStatus();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                AIStackLayout.IsVisible = false;
+                ActivityIndicator.IsRunning = false;
+                popupLayout.IsOpen = false;
+            }
 
             await BaseContentPage.Current.DisplayAlert(
                 Language.Language.Instance.GetText("DATA_UPDATED_TITLE", ""),
-                response.IsSuccessful ?
+                response != null && response.IsSuccessful ?
                     Language.Language.Instance.GetText("DATA_SUCCESSFULLY_UPDATED", "") :
                     Language.Language.Instance.GetText("DATA_UPDATE_ERROR", ""),
                 Language.Language.Instance.GetText("OK", "")
