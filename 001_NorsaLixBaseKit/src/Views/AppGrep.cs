@@ -146,7 +146,7 @@ namespace NorsaLix.BaseKit.Views
             // the query has no start-date parameter.
             ftInput.DateSelected += (s2, args2) =>
             {
-                KeyValueStoreService.Save($"{CurrentAppId}_ft", args2.NewDate.ToString("yyyy-MM-dd hh:mm:ss"));
+                KeyValueStoreService.Save($"{CurrentAppId}_ft", args2.NewDate.ToString("yyyy-MM-dd HH:mm:ss"));
             };
 
             Label utLabel = new Label
@@ -162,7 +162,7 @@ namespace NorsaLix.BaseKit.Views
 
             utInput.DateSelected += (s3, args3) =>
             {
-                KeyValueStoreService.Save($"{CurrentAppId}_ut", args3.NewDate.ToString("yyyy-MM-dd hh:mm:ss"));
+                KeyValueStoreService.Save($"{CurrentAppId}_ut", args3.NewDate.ToString("yyyy-MM-dd HH:mm:ss"));
             };
 
             Label tscLabel = new Label { Text = "Tcu" };
@@ -500,6 +500,7 @@ namespace NorsaLix.BaseKit.Views
                 catch
                 {
                     error = true;
+                    ShowErrorMessage("No data");
                 }
 
                 if (!error)
@@ -513,7 +514,7 @@ namespace NorsaLix.BaseKit.Views
                     {
                         TcuFeatures.Add(new TcuFeature()
                         {
-                            Timestamp = data[0].Value.ToString("dd.MM.yyyy hh:mm:ss"),
+                            Timestamp = data[0].Value.ToString("dd.MM.yyyy HH:mm:ss"),
                             TcuID = data[1].Value,
                             Features = Newtonsoft.Json.JsonConvert.SerializeObject(data[4])
                         });
