@@ -136,6 +136,10 @@ namespace Syncfusion.SfChart.XForms
     {
     }
 
+    public class ColumnSeries : ChartSeries
+    {
+    }
+
     public class StackingColumnSeries : ChartSeries
     {
     }

@@ -20,7 +20,7 @@ namespace NorsaLix.BaseKit.Views
             // selects the default colour.
             if (string.Compare(columnColor, "00000000") == 0)
             {
-                Chart.Series.Add(new LineSeries
+                Chart.Series.Add(new ColumnSeries
                 {
                     Label = legend,
                     LegendIcon = ChartLegendIcon.SeriesType,
@@ -30,7 +30,7 @@ namespace NorsaLix.BaseKit.Views
             }
             else
             {
-                Chart.Series.Add(new LineSeries
+                Chart.Series.Add(new ColumnSeries
                 {
                     Label = legend,
                     LegendIcon = ChartLegendIcon.SeriesType,
