@@ -210,12 +210,15 @@ namespace NorsaLix.BaseKit.Views
          // so any of these notifications swaps the images.
          if (propertyName == IsEnabledProperty.PropertyName || propertyName == VisualElement.IsEnabledProperty.PropertyName || propertyName == "IsEnabled")
          {
-            // The default and pressed images are shown while enabled, and the disabled image is
-            // shown while disabled.
+            // The default image is shown while enabled, and the disabled image is shown while
+            // disabled. The pressed image stays hidden until a press shows it.
             if (ImageDefault != null && ImageDisabled != null)
             {
                ImageDefault.IsVisible = IsEnabled;
-               ImagePressed.IsVisible = IsEnabled;
+               if (ImagePressed != null)
+               {
+                  ImagePressed.IsVisible = false;
+               }
                ImageDisabled.IsVisible = !IsEnabled;
             }
          }
