@@ -162,11 +162,10 @@ namespace NorsaLix.BaseKit.Views
 
             if (Container.ZoomIn)
             {
-                // Zoom pads the data range by 2% each way, e.g. 50..200 becomes 49..204. Scaling
-                // works the wrong way for negatives: a lower limit of -10 becomes -9.8, which is
-                // above the data.
-                upperLimit *= (1.02);
-                lowerLimit *= (0.98);
+                // Zoom pads the data range by 2% each way, e.g. 50..200 becomes 49..204. Padding
+                // uses each limit's magnitude, so a lower limit of -10 becomes -10.2.
+                upperLimit += Math.Abs(upperLimit) * 0.02;
+                lowerLimit -= Math.Abs(lowerLimit) * 0.02;
                 ((NumericalAxis)Chart.SecondaryAxis).Minimum = lowerLimit;
                 ((NumericalAxis)Chart.SecondaryAxis).Maximum = upperLimit;
             }
