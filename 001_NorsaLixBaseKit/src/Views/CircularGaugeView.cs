@@ -109,11 +109,11 @@ namespace NorsaLix.BaseKit.Views
                     scale.Ranges.Add(range);
                 }
             }
-            // Any other pointer kind adds no pointer, and setting the value then fails at
-            // Pointers[0].
+            // Any other pointer kind falls back to a needle, so Pointers[0] always exists.
             switch (Container.Scale.Pointer)
             {
                 case Elements.Pointer.Needle:
+                default:
                     var needlePointer = new NeedlePointer();
                     needlePointer.Type = Container.Scale.PointerType;
                     scale.Pointers.Add(needlePointer);
