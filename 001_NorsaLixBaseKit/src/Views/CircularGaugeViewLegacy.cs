@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using Syncfusion.SfGauge.XForms;
 using NorsaLix.BaseKit.Elements;
@@ -132,7 +133,7 @@ namespace NorsaLix.BaseKit.Views
 
         protected async override Task OnDataReloaded(KpiResponse data)
         {
-            if (Double.TryParse(data.Value, out double parsedValue))
+            if (Double.TryParse(data.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double parsedValue))
             {
                 Value = parsedValue.Clamp(Container.Min, Container.Max);
                 RefreshIndicator();
