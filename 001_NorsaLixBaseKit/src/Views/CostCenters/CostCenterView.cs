@@ -786,7 +786,7 @@ namespace NorsaLix.BaseKit.Views.CostCenters
         private void MobileEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
             ((Entry)sender).Text = e.NewTextValue;
-            Contacts.Where(x => x.MobilephoneNumber.Equals(e.OldTextValue)).ToList().ForEach(y => y.MobilephoneNumber = e.NewTextValue);
+            Contacts.Where(x => string.Equals(x.MobilephoneNumber, e.OldTextValue)).ToList().ForEach(y => y.MobilephoneNumber = e.NewTextValue);
         }
 
         private void EmailEntry_TextChanged(object sender, TextChangedEventArgs e)
