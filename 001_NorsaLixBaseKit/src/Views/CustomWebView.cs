@@ -70,12 +70,12 @@ namespace NorsaLix.BaseKit.Views
                         LOGIN_EMAIL = "iot.connector@company.example";
                         PASSWORD = "<WEBSHOP_PASSWORD>";
                     }
-                    String url = $"https://webshop.example/d2p/d2p?ALIAS={ALIAS}&LOGIN_EMAIL={LOGIN_EMAIL}&LOGIN_PASSWORD={PASSWORD}&MODE=JSON";
+                    String url = $"https://webshop.example/d2p/d2p?ALIAS={Uri.EscapeDataString(ALIAS)}&LOGIN_EMAIL={Uri.EscapeDataString(LOGIN_EMAIL)}&LOGIN_PASSWORD={Uri.EscapeDataString(PASSWORD)}&MODE=JSON";
                     string TOKEN = new WebClient().DownloadString(url);
                     WebshopTokenResponse baseResult = JsonConvert.DeserializeObject<WebshopTokenResponse>(TOKEN);
                     if (baseResult.innerToken.token != null)
                     {
-                        String securityTokenUrl = $@"https://webshop.example/d2p/d2p?ALIAS=29101&TOKEN={baseResult.innerToken.token}&USER_NAME={_appData.Credentials.UserName}&USER_PHONE={_appData.UserPhone}&USER_EMAIL={_appData.UserEmail}&MODE=JSON";
+                        String securityTokenUrl = $@"https://webshop.example/d2p/d2p?ALIAS=29101&TOKEN={baseResult.innerToken.token}&USER_NAME={Uri.EscapeDataString(_appData.Credentials.UserName ?? "")}&USER_PHONE={Uri.EscapeDataString(_appData.UserPhone ?? "")}&USER_EMAIL={Uri.EscapeDataString(_appData.UserEmail ?? "")}&MODE=JSON";
                         WebshopTokenResponse securityBaseResult = JsonConvert.DeserializeObject<WebshopTokenResponse>(new WebClient().DownloadString(securityTokenUrl));
 
 
