@@ -234,9 +234,12 @@ namespace NorsaLix.BaseKit.Views
                 {
                     await BaseContentPage.Current.DisplayAlert(Language.Language.Instance.GetText("ERROR"), Language.Language.Instance.GetText(response.GetErrorMessage()), Language.Language.Instance.GetText("OK"));
 
-                    // After a failure the current details are stored again and the name field is
-                    // reset to the stored name.
+                    // After a failure the current details are stored again and the name field
+                    // keeps the name the user typed.
+                    var typedName = DeviceNameEntry?.Text;
                     UpdateDeviceDetails(currentDeviceDetail);
+                    if (DeviceNameEntry != null)
+                        DeviceNameEntry.Text = typedName;
                 }
             }
         }
