@@ -212,7 +212,9 @@ namespace NorsaLix.BaseKit.Views
 
         public override void OnAppearing()
         {
+            blockTextChangedHandler = true;
             Entry.Text = GetSelectedDeviceName();
+            blockTextChangedHandler = false;
         }
 
         public override void OnDisappearing()
