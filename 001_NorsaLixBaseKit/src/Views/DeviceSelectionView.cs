@@ -330,10 +330,10 @@ namespace NorsaLix.BaseKit.Views
             List<TreeViewNode> NodestoRemove = new List<TreeViewNode>();
 
             // When a root group is configured and the displayed roots are limited, nothing is
-            // pruned here; the method only looks for the selected device under _selectedNode.
+            // pruned here; the method only looks for the selected device under _rootNode.
             if (_rootNode != null && _container.DisplayedRootDeviceGroups != null)
             {
-                SearchSelectedDeviceinSubTree(_selectedNode);
+                SearchSelectedDeviceinSubTree(_rootNode);
                 return;
             }
 
