@@ -21,6 +21,7 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         private DeviceTabView.Selection SelectionState { get; set; }
         private RelativeLayout ContentStack { get; set; }
         private List<IGenericReportingViewable> DevicesAndGroups { get; set; } = new List<IGenericReportingViewable>();
+        private int RebuildGeneration;
 
         public DeviceAndGroupState(DeviceTabView parentTab)
         {
@@ -55,9 +56,15 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
 
             Device.BeginInvokeOnMainThread(async () =>
             {
+                int generation = ++RebuildGeneration;
                 // Yields once before clearing so the activity indicator turned on above can be
                 // drawn first.
                 await Task.Yield();
+                if (generation != RebuildGeneration)
+                {
+                    ParentTab.GenericReportingConfigView.ToggleActivityIndicator(false);
+                    return;
+                }
                 ContentStack.Children.Clear();
                 int currentRow = 0;
                 foreach (IGenericReportingViewable baseDevice in DevicesAndGroups)
@@ -65,9 +72,14 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
                     // Yields on each entry so the UI thread can stay responsive while the whole
                     // list is built; this list is built in full, not in pages.
                     await Task.Yield();
-                    // This search is case sensitive, unlike the lowercase comparison used in the
+                    if (generation != RebuildGeneration)
+                    {
+                        ParentTab.GenericReportingConfigView.ToggleActivityIndicator(false);
+                        return;
+                    }
+                    // This search ignores case, like the lowercase comparison used in the
                     // paged states.
-                    if (!string.IsNullOrWhiteSpace(ParentTab.SearchTxt.Text) && !baseDevice.Name.Contains(ParentTab.SearchTxt.Text))
+                    if (!string.IsNullOrWhiteSpace(ParentTab.SearchTxt.Text) && !baseDevice.Name.ToLower().Contains(ParentTab.SearchTxt.Text.ToLower()))
                     {
                         continue;
                     }
@@ -232,6 +244,7 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         private SortedDictionary<string, DeviceGroup> Groups { get; set; } = new SortedDictionary<string, DeviceGroup>();
         private string[] GroupNames { get; set; }
         volatile private int CurrentOffset = 0;
+        private EventHandler<ScrolledEventArgs> ScrollHandler;
 
 
         public DeviceGroupState(DeviceTabView parentTab)
@@ -256,10 +269,9 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
             // state.
             GroupNames = Groups.Keys.ToArray();
 
-            // The handler is attached on every construction and never removed, so each
-            // DeviceGroupState created keeps listening to the shared ScrollView after the tab
-            // moves to another state.
-            ParentTab.ScrollContent.Scrolled += (sender, e) =>
+            // The handler is attached in Enter and removed in Leave, so only the active
+            // DeviceGroupState listens to the shared ScrollView.
+            ScrollHandler = (sender, e) =>
             {
                 ScrollView expected_sender = sender as ScrollView;
                 double remainingSpace = expected_sender.ContentSize.Height - expected_sender.Height;
@@ -280,6 +292,8 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         {
             ParentTab.LeftHeadButton.Text = ParentTab.Config.DevicesText;
             UpdateState(DeviceTabView.Selection.ALL);
+            ParentTab.ScrollContent.Scrolled -= ScrollHandler;
+            ParentTab.ScrollContent.Scrolled += ScrollHandler;
             ParentTab.ScrollContent.Content = ContentStack;
         }
 
@@ -377,7 +391,7 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
 
         public void Leave()
         {
-            // Nothing to do
+            ParentTab.ScrollContent.Scrolled -= ScrollHandler;
         }
 
         public void OnLeftHeadButtonClicked()
@@ -517,6 +531,7 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         private SortedDictionary<string, DeviceDto> Devices { get; set; }
         private string[] DeviceNames { get; set; }
         volatile private int CurrentOffset = 0;
+        private EventHandler<ScrolledEventArgs> ScrollHandler;
 
         public DeviceState(DeviceTabView parentTab, IGenericReportingViewable deviceGroup)
         {
@@ -553,9 +568,9 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
             DeviceNames = Devices.Keys.ToArray();
 
 
-            // The handler is attached on every construction and never removed, so every
-            // DeviceState ever created stays subscribed to the same ScrollView.
-            ParentTab.ScrollContent.Scrolled += (sender, e) =>
+            // The handler is attached in Enter and removed in Leave, so only the active
+            // DeviceState is subscribed to the shared ScrollView.
+            ScrollHandler = (sender, e) =>
             {
                 ScrollView expected_sender = sender as ScrollView;
                 double remainingSpace = expected_sender.ContentSize.Height - expected_sender.Height;
@@ -581,6 +596,8 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         {
             ParentTab.LeftHeadButton.Text = ParentTab.Config.GroupsText;
             UpdateState(DeviceTabView.Selection.ALL);
+            ParentTab.ScrollContent.Scrolled -= ScrollHandler;
+            ParentTab.ScrollContent.Scrolled += ScrollHandler;
             ParentTab.ScrollContent.Content = ContentStack;
         }
 
@@ -629,7 +646,7 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
 
         public void Leave()
         {
-            // Nothing to do
+            ParentTab.ScrollContent.Scrolled -= ScrollHandler;
         }
 
         public void OnLeftHeadButtonClicked()
