@@ -37,6 +37,7 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         public GenericReportingDevice Config { get; private set; }
         public List<DeviceDto> SelectedDevices { get; set; }
         System.Threading.Timer timer;
+        readonly object timerLock = new object();
         string initialSearchText;
         int textboxChangeTimeout = 500;
         bool blockTextChangedHandler;
@@ -209,19 +210,22 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
                 string text = e.NewTextValue.Trim();
                 if (!String.IsNullOrEmpty(text) && e.OldTextValue != text)
                 {
-                    if (timer == null)
+                    lock (timerLock)
                     {
-                        // The period is 0, so the timer fires once. The state argument is captured
-                        // at creation, but the callback re-reads SearchTxt.Text, so the latest
-                        // text wins.
-                        timer = new System.Threading.Timer((state) =>
+                        if (timer == null)
                         {
-                            TimerCallback(state);
-                        }, text, textboxChangeTimeout, 0);
-                    }
-                    else
-                    {
-                        timer.Change(textboxChangeTimeout, 0);
+                            // The period is 0, so the timer fires once. The state argument is captured
+                            // at creation, but the callback re-reads SearchTxt.Text, so the latest
+                            // text wins.
+                            timer = new System.Threading.Timer((state) =>
+                            {
+                                TimerCallback(state);
+                            }, text, textboxChangeTimeout, 0);
+                        }
+                        else
+                        {
+                            timer.Change(textboxChangeTimeout, 0);
+                        }
                     }
                 }
             }
@@ -238,8 +242,11 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
                 blockTextChangedHandler = true;
                 // The timer is cleared before the search so the next keystroke creates a fresh
                 // timer instead of changing a disposed one.
-                timer.Dispose();
-                timer = null;
+                lock (timerLock)
+                {
+                    timer?.Dispose();
+                    timer = null;
+                }
                 string text = SearchTxt.Text.Trim();
                 Console.WriteLine("timeout: '" + text + "'");
                 if (!String.IsNullOrWhiteSpace(text))
