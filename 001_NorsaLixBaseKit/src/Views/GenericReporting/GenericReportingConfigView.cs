@@ -56,15 +56,14 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
                 var grid = new Grid();
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 // With several tabs a narrow first column holds the rotated navigation buttons.
-                // With a single tab, both columns share the width equally and the first one stays
-                // empty.
+                // With a single tab, the first column stays empty and takes no width.
                 if (GetTabCount() > 1)
                 {
                     grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 20 });
                 }
                 else
                 {
-                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 0 });
                 }
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
@@ -306,6 +305,10 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
                     }
                 }
             }
+            else
+            {
+                DeviceGroups = new List<DTOs.DeviceGroup>();
+            }
         }
         /// <summary>
         /// Calls are reference counted, so overlapping operations keep the indicator shown until
@@ -344,8 +347,8 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
         }
         /// <summary>
         /// Collects selected devices across all groups, keyed by id, so a device in several groups
-        /// appears once. DeviceGroups is only set after a successful fetch, so reading this before
-        /// then fails.
+        /// appears once. DeviceGroups is set once the fetch ends (empty after an error), so reading
+        /// this before then fails.
         /// </summary>
         public List<DTOs.DeviceDto> SelectedDevices {
             get {
