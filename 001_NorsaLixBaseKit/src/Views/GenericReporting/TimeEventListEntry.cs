@@ -81,8 +81,12 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
 				await ParentTab.HandleRouteSelectionChanged();
 			};
 
-			// Hack to trigger the coloring code above
-			CheckBox.IsToggled = false;
+			// Apply the coloring used above for the initial toggle state
+			if (CheckBox.IsToggled)
+			{
+				CheckBox.ThumbColor = Color.FromHex(DefaultColors.ToggleButton);
+				CheckBox.OnColor = Color.FromHex(DefaultColors.ToggleButtonBackground);
+			}
 
 			this.Children.Add(CheckBox);
 		}
