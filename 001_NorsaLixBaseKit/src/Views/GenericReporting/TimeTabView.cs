@@ -257,9 +257,9 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
             };
 
             // This runs after the handlers are attached, so a state change here goes through
-            // StartChangeChain and HandleRadioButtonChanged. Any value other than "event-toggle"
-            // selects the time toggle.
-            if (Config.DefaultToggle == "event-toggle")
+            // StartChangeChain and HandleRadioButtonChanged. Any value other than "time-toggle"
+            // selects the event toggle.
+            if (TimeToggle != Config.DefaultToggle)
             {
                 EventRadioButton.IsToggled = true;
             }
@@ -622,8 +622,8 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
             }
             else if (TimeFrame.Manual.ToString().ToLower() == SelectedTimeFrame)
             {
-                long untilLocalStamp = DateTimeTools.DateTimeToUnixTimeStamp((FromDatePicker.Date + FromTimePicker.Time).ToLocalTime()); //From local
-                long toLocalStamp = DateTimeTools.DateTimeToUnixTimeStamp((UntilDatePicker.Date + UntilTimePicker.Time).ToLocalTime());
+                long untilLocalStamp = DateTimeTools.DateTimeToUnixTimeStamp((FromDatePicker.Date + FromTimePicker.Time).ToUniversalTime()); //From
+                long toLocalStamp = DateTimeTools.DateTimeToUnixTimeStamp((UntilDatePicker.Date + UntilTimePicker.Time).ToUniversalTime());
                 // Interpolates between From and Until by the slider position in 0..1. For example,
                 // with From 1000, Until 5000 and slider 0.25, the result is 1000 + 4000 * 0.25 =
                 // 2000. The slider is reset to 1, which makes Until the default.
