@@ -368,9 +368,21 @@ namespace NorsaLix.BaseKit.Views
         private GenericReportingConfig BuildConfig()
         {
             List<SelectableMapRoute> selectedRoutes = new List<SelectableMapRoute>();
-            // The cast yields null if TripFilter is not a TripFilterViewModel, and the loop below
-            // then throws; this also holds when the time tab is disabled.
+            // The cast yields null if TripFilter is not a TripFilterViewModel, which also holds
+            // when the time tab is disabled; the config then carries no trip or time range.
             TripFilterViewModel tripViewModel = TripFilter as TripFilterViewModel;
+            if (tripViewModel == null)
+            {
+                return new GenericReportingConfig()
+                {
+                    Devices = SelectedDevices,
+                    GenericReportingTime = this.Container.GenericReportingTimeContainer,
+                    IsUpdateLastPosition = false,
+                    LoadByTime = false,
+                    SelectedRoutes = selectedRoutes,
+                    ShowTracks = false
+                };
+            }
             foreach (var route in tripViewModel.Routes)
             {
                 if(route.IsSelected)
