@@ -47,9 +47,9 @@ namespace NorsaLix.BaseKit.Views
 
             CodeScannerService = Resolver.Resolve<ICodeScannerService>();
             genericReportOptionsService = XLabs.Ioc.Resolver.Resolve<IGenericReportOptionsService>();
-            // The first load runs off the UI thread. UpdateData dereferences _dataGrid, so
-            // OnCreateUIStructure must have run before this task gets there.
-            Task.Factory.StartNew(() => {
+            // The first load is queued on the UI thread. UpdateData dereferences _dataGrid, so
+            // OnCreateUIStructure must have run before this call gets there.
+            Device.BeginInvokeOnMainThread(() => {
                 UpdateData();
             });
         }
@@ -234,9 +234,9 @@ namespace NorsaLix.BaseKit.Views
             }
             else 
             {
-                foreach (var entry in r.CellEntries)
+                foreach (var entry in r.CellEntries ?? new string[0])
                 {
-                    if (entry.ToLower().Contains(_searchEntry.Text.ToLower()))
+                    if (entry != null && entry.ToLower().Contains(_searchEntry.Text.ToLower()))
                     {
                         visibility = true;
                     }
@@ -272,6 +272,10 @@ namespace NorsaLix.BaseKit.Views
                     // server's current device object. The row Id is matched against each device
                     // Id.
                     var deviceGroup = response.ResultList.Where(x => x.Devices.Exists(y => y.Id == Convert.ToInt64(deviceEntry.Id))).ToList();
+                    if (deviceGroup.Count == 0)
+                    {
+                        return;
+                    }
                     var device = deviceGroup[0].Devices.First(x => x.Id == Convert.ToInt64(deviceEntry.Id));
                     appData.SelectDevice(_landaRia.Id, device);
                     // A device can sit in several groups. All of them are collected so that any
@@ -478,8 +482,7 @@ namespace NorsaLix.BaseKit.Views
             {
                 semaphoreSlim.Release();
                 _dataGrid.AllowPullToRefresh = true;
-                // The indicator is hidden through the main thread because this method can start on
-                // a background task from the constructor.
+                // The indicator is hidden through the main thread.
                 Device.BeginInvokeOnMainThread(() => {
                     activityIndicator.IsVisible = false;
                     activityIndicator.IsRunning = false;
@@ -539,13 +542,17 @@ namespace NorsaLix.BaseKit.Views
                     }
                     if (Container.Columns.Count > 0)
                     {
-                        // One cell per configured column, ordered by OrderId to match the
-                        // CellEntries[n] column mappings built in GenarateColumns.
+                        // One cell per configured column other than Image and Name, ordered by
+                        // OrderId to match the CellEntries[n] column mappings built in GenarateColumns.
                         var dataColumns = new string[Container.Columns.Count];
                         int featureColumnCounter = 0;
 
                         foreach (KeyValuePair<string, Column> entry in Container.Columns.OrderBy(p => p.Value.OrderId))
                         {
+                            if (entry.Key.CompareTo("Image") == 0 || entry.Key.CompareTo("Name") == 0)
+                            {
+                                continue;
+                            }
                             var data = string.Empty;
 
                             // Without an explicit Binding, the column key is matched against field
@@ -693,15 +700,15 @@ namespace NorsaLix.BaseKit.Views
         }
 
         /// <summary>
-        /// Builds one row's feature cells in the iteration order of Container.Columns. The array is
-        /// sized by Features.Count and filled left to right, so a feature with no value shifts
-        /// later values one cell to the left and leaves trailing nulls.
+        /// Builds one row's feature cells in the OrderId order of Container.Columns. The array is
+        /// sized by Features.Count and filled left to right, and a feature with no value leaves
+        /// its cell null.
         /// </summary>
         private string[] ExtractAndMapFeatureValues(Dictionary<string, Dictionary<int, string>> deviceFeatureValues, DeviceDto device)
         {
             string[] featuresToAdd = new string[Container.Features.Count];
             int counter = 0;
-            foreach (KeyValuePair<string, Column> column in Container.Columns)
+            foreach (KeyValuePair<string, Column> column in Container.Columns.OrderBy(p => p.Value.OrderId))
             {
                 var featureValue = "";
                 if (Container.Features.ContainsKey(column.Key))
@@ -714,9 +721,9 @@ namespace NorsaLix.BaseKit.Views
                             if (deviceFeatureValues[device.Id.ToString()].ContainsKey(containerFeatureNumber))
                             {
                                 featuresToAdd[counter] = deviceFeatureValues[device.Id.ToString()][containerFeatureNumber];
-                                counter++;
                             }
                         }
+                        counter++;
                     }
                     else
                     {
