@@ -68,7 +68,7 @@ namespace NorsaLix.BaseKit.Views
                 await PostData(new Services.Impl.Requests.InputRequest<string>
                 {
                     Id = Container.Id,
-                    Value = args.NewDate.ToString(FULL_DATE_FORMAT)
+                    Value = args.NewDate.ToString(FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture)
                 });
             };
 
@@ -191,7 +191,7 @@ namespace NorsaLix.BaseKit.Views
             DatePicker.IsEnabled = true;
             if (data != null)
             {
-                DatePicker.Date = DateTime.ParseExact(data.Value, FULL_DATE_FORMAT, null);
+                DatePicker.Date = DateTime.ParseExact(data.Value, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -206,7 +206,7 @@ namespace NorsaLix.BaseKit.Views
             if (data.HasResult())
             {
                 DatePicker.IsEnabled = true;
-                DatePicker.Date = DateTime.ParseExact(data.getFirstResult().Value, FULL_DATE_FORMAT, null);
+                DatePicker.Date = DateTime.ParseExact(data.getFirstResult().Value, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
                 ClientDataRowId = data.getFirstResult().rowId;
                 ClientDataColumnId = data.getFirstResult().columnId;
             }
@@ -285,7 +285,7 @@ namespace NorsaLix.BaseKit.Views
                 {
                     // Both bounds are exclusive, so a date equal to the minimum or maximum fails
                     // validation.
-                    valid = DatePicker.Date > GetMinDate() && DatePicker.Date < GetMaxDate();
+                    valid = DatePicker.Date > GetMinDate() && (!HasMaxDate() || DatePicker.Date < GetMaxDate());
                     // With Notdefault set, a field without a parseable default can never validate.
                     if (valid && Container.Formcheck.Notdefault)
                     {
