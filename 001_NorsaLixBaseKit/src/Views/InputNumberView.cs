@@ -160,7 +160,7 @@ namespace NorsaLix.BaseKit.Views
                     double doubleValue = double.MinValue;
                     // The current culture decides parsing here, so "1,5" can fail on a device that
                     // uses "." even though GetValue accepts it.
-                    valid = double.TryParse(Entry.Text, out doubleValue);
+                    valid = string.IsNullOrEmpty(Entry.Text) || double.TryParse(Entry.Text, out doubleValue);
 
                     if (valid && Container.Formcheck.Nonempty)
                     {
