@@ -24,21 +24,21 @@ namespace NorsaLix.BaseKit.Views
         public override async Task SpecialFormHandling()
         {
             System.Console.WriteLine("device data send " + GetFormValue());
+            if (currentDeviceDetail == null)
+            {
+                var name = Entry.Text;
+                await ReloadDataAsync();
+                Entry.Text = name;
+            }
             var data = await NorsaLixClient.PutDataAsync<DeviceDetailRequest, DeviceDetailResponse>(Container.DataUrl, GenerateDeviceDetailRequest(), null);
             await NorsaLixClient.GetDevicesAsync(CurrentAppId, false, true, false);
         }
 
         /// <summary>
-        /// When no detail has been loaded, a reload is started in the background without waiting
-        /// for it, so currentDeviceDetail can still be null at the next line.
+        /// SpecialFormHandling loads the detail first when it is missing.
         /// </summary>
         private DeviceDetailRequest GenerateDeviceDetailRequest()
         {
-            if (currentDeviceDetail == null)
-            {
-                Task.Run(() => this.DoLoadData().GetAwaiter().GetResult());
-            }
-
             var request = DeviceDetailRequest.FromDeviceDetailResponse(currentDeviceDetail);
             var value = GetFormValue();
             // The name is changed only when the entry is non-empty and differs from the loaded
