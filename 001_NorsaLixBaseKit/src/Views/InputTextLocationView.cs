@@ -130,7 +130,7 @@ namespace NorsaLix.BaseKit.Views
                 // This always runs, so the indicator is hidden and the button re-enabled even
                 // after an exception.
                 this.SetActivityIndicator(false);
-                this.button.IsEnabled = true;
+                Device.BeginInvokeOnMainThread(() => this.button.IsEnabled = true);
             }
         }
         /// <summary>
