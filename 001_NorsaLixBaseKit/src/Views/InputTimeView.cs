@@ -171,14 +171,14 @@ namespace NorsaLix.BaseKit.Views
 
         protected override async Task OnDataReloaded(NorsaLix.BaseKit.Services.Impl.Responses.InputResponse<TimeSpan> data)
         {
-            TimePicker.IsEnabled = true;
+            TimePicker.IsEnabled = !Container.IsReadOnly;
             TimePicker.Time = data.Value;
             await Task.Yield();
         }
 
          protected override async Task OnClientDataReloaded(NorsaLix.BaseKit.Services.Impl.Responses.ClientDataInputResponse<TimeSpan> data)
         {
-            TimePicker.IsEnabled = true;
+            TimePicker.IsEnabled = !Container.IsReadOnly;
             if (data.HasResult())
             {
                 TimePicker.Time = data.getFirstResult().Value;
