@@ -191,9 +191,10 @@ namespace NorsaLix.BaseKit.Views
         #region Differents actions
         private void RefreshIndicator()
         {
-            // GaugeValueLbl exists only after the first size change has built the chart, so this
-            // line needs that build to have run first.
-            GaugeValueLbl.Text = Math.Round(Value, 2).ToString();
+            // GaugeValueLbl exists only after the first size change has built the chart; until
+            // then that build takes its text from the stored Value.
+            if (GaugeValueLbl != null)
+                GaugeValueLbl.Text = Math.Round(Value, 2).ToString();
             if (Container.Threshold.HasValue)
             {
                 BaseChartData.Clear();
