@@ -383,6 +383,11 @@ namespace NorsaLix.BaseKit.Views
             }
             // Load data and send it to subscribers
             MapResponse data = await NorsaLixClient.PostDataAsync<MapRequest, MapResponse>(Container.DataUrl, mapRequest);
+            if (data.IsError())
+            {
+                OnDataErrorAsync(data.GetErrorMessage());
+                return;
+            }
 
             var devices = new List<long>();
             var features = new List<int>();
@@ -458,7 +463,7 @@ namespace NorsaLix.BaseKit.Views
                 LoopTroughFeaturesAddValuesToPoi(dictio, poi, pinDetailsFeatures, null);
                 foreach (var feat in pinColorFeatures)
                 {
-                    if (Container.conditionalFormatters.Any(mn => mn.featureId == feat))
+                    if (Container.conditionalFormatters.Any(mn => mn.featureId == feat) && dictio.ContainsKey(poi.Id) && dictio[poi.Id].ContainsKey(feat))
                         poi.MarkerColor = Container.conditionalFormatters.First(mn => mn.featureId == feat).CalculateFeatureColorValue(dictio[poi.Id][feat]);
                 }
             }
@@ -470,8 +475,8 @@ namespace NorsaLix.BaseKit.Views
                 }
             }
 
-            // Errors are checked only after feature enrichment, so data.POIs is read even for an
-            // error response. OnDataErrorAsync does nothing here.
+            // Error responses return before feature enrichment. OnDataErrorAsync does nothing
+            // here.
             if (data.IsError())
             {
                 OnDataErrorAsync(data.GetErrorMessage());
@@ -510,9 +515,8 @@ namespace NorsaLix.BaseKit.Views
             {
                 for (int i = 0; i < features.Count; i++)
                 {
-                    // This indexes the outer dictionary without a check, so every POI must have an
-                    // entry once dictio is non-empty. Only the inner feature key is tested.
-                    if (dictio[poi.Id].ContainsKey(features[i]))
+                    // POIs without feature data are skipped.
+                    if (dictio.ContainsKey(poi.Id) && dictio[poi.Id].ContainsKey(features[i]))
                     {
                         // A title is used only when one exists at the same index as the feature.
                         // Features beyond the end of the title array get a bare value.
@@ -787,9 +791,9 @@ namespace NorsaLix.BaseKit.Views
                 // A new list is assigned rather than cleared, so the earlier allPois built from
                 // the old list keeps its contents.
                 CachedLatestPOIs = new List<MapPOI>();
-                // ConfigureAwait(false) lets the rest of this method, including the map update,
-                // continue off the captured context.
-                var locationDict = await MapOptionsService.GetMapEvents(config.GenericReportingTime.CallbackUrl, activeDevices, config.GenericReportingTime.PosFeature, config.FromTimeStamp, config.UntilTimeStamp).ConfigureAwait(false);
+                // The rest of this method, including the map update, continues on the captured
+                // context.
+                var locationDict = await MapOptionsService.GetMapEvents(config.GenericReportingTime.CallbackUrl, activeDevices, config.GenericReportingTime.PosFeature, config.FromTimeStamp, config.UntilTimeStamp);
                 foreach (var deviceLocationPair in locationDict)
                 {
                     // Locations are sorted newest first, and only the newest becomes the device's
@@ -819,13 +823,6 @@ namespace NorsaLix.BaseKit.Views
                 if (!config.IsUpdateLastPosition)
                 {
                     CachedLatestPOIs.Clear();
-                }
-                else
-                {
-                    // With live updates, the latest positions are copied into CachedPOIs. They are
-                    // also added again from CachedLatestPOIs below, so these pins appear twice in
-                    // allPois.
-                    CachedPOIs.AddRange(CachedLatestPOIs);
                 }
 
                 if (activeDevices != null && activeDevices.Count > 0)
@@ -913,7 +910,7 @@ namespace NorsaLix.BaseKit.Views
                     {
                         var poi = new MapPOI()
                         {
-                            Id = devLoc.Id,
+                            Id = deviceLocationPair.Key.Id + "",
                             Latitude = devLoc.Latitude,
                             Longitude = devLoc.Longitude,
                             IconUrl = deviceLocationPair.Key.Image,
