@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Language;
@@ -92,11 +93,10 @@ namespace NorsaLix.BaseKit.Views
             // Disabling first keeps a second tap from starting another request while this one is
             // awaited.
             SetButtonDisabled();
-            // This await sits outside the try, so a failing request skips the error alert and the
-            // finally, leaving the button disabled.
-            InputResponse<string> inputResult = await NorsaLixClient.GetDataAsync<InputResponse<string>>(Container.DataUrl);
             try
             {
+                // A failing request lands in the catch below, and the finally re-enables the button.
+                InputResponse<string> inputResult = await NorsaLixClient.GetDataAsync<InputResponse<string>>(Container.DataUrl);
                 // A value of "-" is treated the same as an empty value: no location is available.
                 if (!string.IsNullOrEmpty(inputResult.Value) && inputResult.Value != "-")
                 {
@@ -104,10 +104,10 @@ namespace NorsaLix.BaseKit.Views
                     // longitude 16.37; a value with no comma or unparsable numbers throws and
                     // lands in the catch below.
                     string[] array = inputResult.Value.Split(',');
-                    // double.Parse uses the current culture, so under a culture with a comma
-                    // decimal separator a value like "48.2" may not parse as intended.
-                    double latitude = double.Parse(array[0]);
-                    double longitude = double.Parse(array[1]);
+                    // double.Parse uses the invariant culture, so a value like "48.2" parses the
+                    // same under every device culture.
+                    double latitude = double.Parse(array[0], CultureInfo.InvariantCulture);
+                    double longitude = double.Parse(array[1], CultureInfo.InvariantCulture);
                     await Map.OpenAsync(new Location(latitude, longitude));
                 }
                 else
