@@ -383,9 +383,12 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
                     {//we are in single device flow
                         // In the single-device flow no scanned record exists yet, so a
                         // scanner-style package is built from the typed values: field 1 sensor
-                        // type, field 2 the last 8 characters as device id, field 3 password. This
-                        // fills the record the same way a scan would.
-                        await EvaluateExpression(string.Concat("1" + ExtractSensorTypeFromSSID(txtSSIDEntry.Text) + ",2" + ExtractDeviceIdFromSSID(txtSSIDEntry.Text) + ",3" + txtPwdEntry.Text));
+                        // type, field 2 the last 8 characters as device id, field 3 left empty and
+                        // the typed password restored afterwards. This fills the record the same
+                        // way a scan would.
+                        var typedPwd = txtPwdEntry.Text;
+                        await EvaluateExpression(string.Concat("1" + ExtractSensorTypeFromSSID(txtSSIDEntry.Text) + ",2" + ExtractDeviceIdFromSSID(txtSSIDEntry.Text) + ",3"));
+                        txtPwdEntry.Text = typedPwd;
                         await ConnectGatewayDevice(txtSSIDEntry, txtPwdEntry);
                     }
                 }
@@ -650,8 +653,12 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
                 }
                 else
                 {
-                    // Removes the manual instructions before moving on to the setup page.
+                    // Swaps the manual instructions back for the selected type's layouts before
+                    // moving on to the setup page.
                     _selection.Children.RemoveAt(_selection.Children.Count - 1);
+                    var restoredLayout = new StackLayout();
+                    _selectionDict[_devicTypePicker.SelectedItem.ToString()].ForEach(x => restoredLayout.Children.Add(x.Current));
+                    _selection.Children.Add(restoredLayout);
                     var gateway = SaveDevice(txtSSID.Text, SensorType.Gateway, null, txtPwd.Text);
                     await Navigation.PushAsync(new WifiSetupPage(Container, gateway));
                 }
@@ -814,7 +821,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
                     // scan.
                     if (_deviceView.Record == null)
                     {
-                        await EvaluateExpression("4" + ExtractSensorTypeFromSSID(((Entry)txtId.InputView).Text) + ",5" + ExtractDeviceIdFromSSID(((Entry)txtId.InputView).Text));
+                        await EvaluateExpression((simCardGateway ? "6" : "4") + ExtractSensorTypeFromSSID(((Entry)txtId.InputView).Text) + (simCardGateway ? ",7" : ",5") + ExtractDeviceIdFromSSID(((Entry)txtId.InputView).Text));
                     }
 
                     if (!String.IsNullOrEmpty(((Entry)txtId.InputView).Text))
@@ -867,7 +874,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         private async void Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
             StackLayout layout = new StackLayout();
-            if (_selectionDict.ContainsKey(_devicTypePicker.SelectedItem.ToString()))
+            if (_devicTypePicker.SelectedItem != null && _selectionDict.ContainsKey(_devicTypePicker.SelectedItem.ToString()))
             {
                 _selection.Children.RemoveAt(_selection.Children.Count - 1);
                 _selectionDict[_devicTypePicker.SelectedItem.ToString()].ForEach(x => layout.Children.Add(x.Current));
@@ -929,14 +936,14 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             {
                 await this.ComponentService.SynchLocations(Container.DeviceGroupID);
                 // The remaining syncs run in a continuation of SynchBackURLs, so they need its
-                // result first; the awaited task completes once the continuation starts, not when
+                // result first; the continuation is unwrapped so the awaited task completes when
                 // all syncs are done.
                 await SyncService.SynchBackURLs().ContinueWith(async (c) =>
                 {
                     await SyncService.SynchConfiguration();
                     await SyncService.SynchCertifiactes();
                     await SyncService.SynchDeviceSetup();
-                });
+                }).Unwrap();
             }
             else
             {
@@ -1012,7 +1019,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         /// <summary>
         /// Each comma-separated part is a one-character field key followed by its value. Example:
         /// "1GW,212345678,3pw" yields {'1':"GW", '2':"12345678", '3':"pw"}. Empty parts are
-        /// skipped; a repeated key makes Dictionary.Add throw.
+        /// skipped; a repeated key throws ScannerException.
         /// </summary>
         public void GetProcessScannerResultView(string result, char separator, View view)
         {
@@ -1023,6 +1030,10 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             {
                 if (seperatedString.Count() > 0)
                 {
+                    if (fields.ContainsKey(seperatedString[0]))
+                    {
+                        throw new ScannerException();
+                    }
                     fields.Add(seperatedString[0], seperatedString.Substring(1));
                 }
             }
