@@ -48,6 +48,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             // The context must be a ClientDataEntry, or the cast throws. If no Field has a Key
             // whose ToString equals Key, the raw Key text stays and the row keeps its current
             // enabled and visible state. The first matching Field wins.
+            if (((Label)sender).BindingContext == null)
+                return;
             if (_nameMapping.Where(x => string.Equals(x.Key.ToString(), ((ClientDataEntry)((Label)sender).BindingContext).Key)).ToArray().Count() > 0)
             {
                 ((Label)sender).Text = Language.Language.Instance.GetText(_nameMapping.Where(x => string.Equals(x.Key.ToString(), ((ClientDataEntry)((Label)sender).BindingContext).Key)).ToArray()[0].Label);
