@@ -153,8 +153,28 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             viewModel.UpdateItem = (updateObj, renamedString) =>
             {
                 ExtendedDeviceGroup updatedGroup = (ExtendedDeviceGroup)updateObj;
+                string previousName = updatedGroup.Name;
                 updatedGroup.Name = renamedString;
-                ComponentService.SaveDeviceGroup(updatedGroup);
+                ComponentService.SaveDeviceGroup(updatedGroup).ContinueWith(t =>
+                {
+                    if (t.Exception == null && !t.IsCanceled && t.Result != 0)
+                    {
+                        return;
+                    }
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (updatedGroup.Name != renamedString)
+                        {
+                            return;
+                        }
+                        updatedGroup.Name = previousName;
+                        var node = (treeView?.SelectedItem as TreeViewNode)?.Content as TreeItemManager;
+                        if (node != null && ReferenceEquals(node.ObjectReference, updatedGroup) && node.ItemName != previousName)
+                        {
+                            node.ItemName = previousName;
+                        }
+                    });
+                });
                 return 0;
             };
             // On-demand population loads children from SubGroups only when a node expands.
