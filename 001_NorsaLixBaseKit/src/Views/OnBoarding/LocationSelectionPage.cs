@@ -49,10 +49,13 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             var value = groupView.GetCheckedPayloadItem();
             if (value != null)
             {
-                // Throws when the page was opened with a null device but a group is checked.
-                _deviceRecord.LocationId = (int)value.Id;
-                _deviceRecord.LocationName = value.Name;
-                selectionCallback.Invoke(_deviceRecord.LocationName);
+                // The device is updated only when the page was opened with one.
+                if (_deviceRecord != null)
+                {
+                    _deviceRecord.LocationId = (int)value.Id;
+                    _deviceRecord.LocationName = value.Name;
+                }
+                selectionCallback.Invoke(value.Name);
             }
 
 
