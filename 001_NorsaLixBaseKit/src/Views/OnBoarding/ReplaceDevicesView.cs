@@ -205,7 +205,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
                     return;
                 }
                 if (!String.IsNullOrEmpty(_txtNewDevice.InputView.Text) &&
-                   !String.IsNullOrEmpty(_txtOldDevice.InputView.Text))
+                   !String.IsNullOrEmpty(_txtOldDevice.InputView.Text) &&
+                   _txtNewDevice.InputView.Text != _txtOldDevice.InputView.Text)
                 {
                     // A return value of 0 means the new device was neither found nor created, so
                     // nothing is saved or sent.
@@ -259,8 +260,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
                 }
                 else
                 {
-                    // Reached when a box is empty. The alert shows only when both texts are equal,
-                    // which includes both being empty.
+                    // Reached when a box is empty or both texts are equal. The alert shows only when
+                    // both texts are equal, which includes both being empty.
                     if(_txtNewDevice.InputView.Text == _txtOldDevice.InputView.Text)
                     {
                         await this.Navigation.NavigationStack.Last().DisplayAlert(Language.Language.Instance.GetText("INFO"), Language.Language.Instance.GetText("SELECT_DIFFERENT_DEVICES"), Language.Language.Instance.GetText("OK"));
@@ -302,24 +303,31 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         /// </summary>
         private async void OnScan(object sender, EventArgs a)
         {
-            char sep = ',';
-            String data = await this.CodeScannerService.ScanQRCodeAsync();
-            if (!string.IsNullOrEmpty(data))
+            try
             {
-                string result = SimpleCRC.CheckAndStripChecksum(data, sep);
-                if (result == null)
+                char sep = ',';
+                String data = await this.CodeScannerService.ScanQRCodeAsync();
+                if (!string.IsNullOrEmpty(data))
                 {
-                    DisplayAlert(this._languageService.GetText("InitPageInfoText"), this._languageService.GetText("InitPageInputRequired"), this._languageService.GetText("InitPageMsgOK"));
-                    return;
-                }
+                    string result = SimpleCRC.CheckAndStripChecksum(data, sep);
+                    if (result == null)
+                    {
+                        DisplayAlert(this._languageService.GetText("InitPageInfoText"), this._languageService.GetText("InitPageInputRequired"), this._languageService.GetText("InitPageMsgOK"));
+                        return;
+                    }
 
-                if (data != null && data.Contains(sep)) {
+                    if (data != null && data.Contains(sep)) {
                     
-                    // Scanned values count as already verified, so the box is locked like one that
-                    // passed the checksum.
-                    _barCodeInput[sender as Button].IsEnabled = false;
-                    _barCodeInput[sender as Button].Text = this.EvaluateResult(result, sep);
+                        // Scanned values count as already verified, so the box is locked like one that
+                        // passed the checksum.
+                        _barCodeInput[sender as Button].Text = this.EvaluateResult(result, sep);
+                        _barCodeInput[sender as Button].IsEnabled = false;
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                DisplayAlert(this._languageService.GetText("InitPageInfoText"), this._languageService.GetText("InitPageInputRequired"), this._languageService.GetText("InitPageMsgOK"));
             }
         }
 
