@@ -50,11 +50,17 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             // this will retrieve the last setup
             OnboardingService.LoadDeviceSetup("default").ContinueWith(x =>
             {
-                // IsCompleted is also true for a faulted task, in which case reading Result throws
-                // inside the continuation and the view stays empty.
-                if( x.IsCompleted )
+                // Result is read only when the task succeeded; a failed load is reported to the user.
+                if( !x.IsFaulted && !x.IsCanceled )
                 {
                     ReInit(x.Result);
+                }
+                else if( x.IsFaulted )
+                {
+                    var message = x.Exception.GetBaseException().Message;
+                    Device.BeginInvokeOnMainThread(async () =>
+                        await DisplayAlert(_languageService.GetText("SetupPageError"), message,
+                            _languageService.GetText("SetupPageOk")));
                 }
             });
             return new StackLayout();
@@ -256,7 +262,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             }
             catch (Exception e2)
             {
-                await DisplayAlert(_languageService.GetText("SetupPageError"), String.Format(e2.Message, _deviceRecord.ID),
+                await DisplayAlert(_languageService.GetText("SetupPageError"), e2.Message.Replace("{0}", Convert.ToString(_deviceRecord.ID)),
                     _languageService.GetText("SetupPageOk"));
                 ((Button) sender).IsEnabled = true;
                 return;
