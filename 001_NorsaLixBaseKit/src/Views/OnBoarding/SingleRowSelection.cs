@@ -139,7 +139,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
                 {
                     if (x.ContainsKey(f.ToArray()[0].Key.ToString()))
                     {
-                        return x[f.ToArray()[0].Key.ToString()].CompareTo(this._filterValue) == 0;
+                        return string.Compare(x[f.ToArray()[0].Key.ToString()], this._filterValue) == 0;
                     }
                 }
 
