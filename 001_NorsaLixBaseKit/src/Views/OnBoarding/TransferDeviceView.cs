@@ -311,7 +311,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
 				// delta holds the listed devices missing from info.Data, compared with
 				// DeviceRecord's default equality. Except is lazy, so it is only evaluated in the
 				// loop after the user confirms.
-				var delta = _devices.Except(info.Data);
+				var delta = _devices.Except(info.Data ?? Enumerable.Empty<DeviceRecord>());
 				_messages.AppendLine(_languageService.GetText("TransferViewRemoveDevices", ""));
 				// DisplayAlert with accept and cancel buttons returns true only when the accept
 				// ("OK") button is chosen.
@@ -322,12 +322,13 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
 					{
 						ComponentService.DeleteEntry(item);
 					}
+					ComponentService.SwitchOnlineMode(true);
 				}
 			}
 			// Cleared on every path, so messages never carry over to the next send.
 			_messages.Clear();
 
-			var result = ComponentService.LoadAllDevices();
+			var result = ComponentService.LoadAllDevices().Where(d => d.ComponentID.CompareTo(Container.ReferenceContainer) == 0).ToList();
 			PrepareList(result);
 		}
 
@@ -480,8 +481,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
 
 			Device.BeginInvokeOnMainThread(() =>
 			{
-				CurrentState = data.State;
 				StateInfo = data.Message;
+				CurrentState = data.State;
 			});
 		}
 
