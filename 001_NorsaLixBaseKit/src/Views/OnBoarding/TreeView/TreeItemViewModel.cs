@@ -294,11 +294,14 @@ namespace NorsaLix.BaseKit.Views.OnBoarding.TreeView
                     Parent = parent,
                     ParentCollection = nodeInfo
                 };
-                // IsChecked is set before Item_PropertyChanged is attached, so nodes checked up
-                // front are not recorded in checkedItem or checkedItems.
-                if (mustChecked((int)item.Id))
-                    subGroup.IsChecked = true;
+                // Item_PropertyChanged is attached before IsChecked is set, so nodes checked up
+                // front are recorded as well.
                 subGroup.PropertyChanged += Item_PropertyChanged;
+                if (mustChecked((int)item.Id))
+                {
+                    subGroup.IsChecked = true;
+                    checkedItem = subGroup;
+                }
 
                 nodeInfo.Add(subGroup);
 
@@ -321,7 +324,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding.TreeView
 
 
                 // In single-select mode, unchecking goes through the list branch. checkedItem
-                // changes only when another item is checked.
+                // changes when another item is checked or the checked item is unchecked.
                 if (item.IsChecked && CheckboxSingleSelect)
                 {
                     // Unchecking the previous item calls this handler again for that item.
@@ -331,6 +334,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding.TreeView
                 }
                 else
                 {
+                    if (!item.IsChecked && checkedItem == item)
+                        checkedItem = null;
                     if (checkedItems == null)
                         checkedItems = new ObservableCollection<TreeItemManager>();
                     if (item.IsChecked)
