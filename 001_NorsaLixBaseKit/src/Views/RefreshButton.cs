@@ -20,9 +20,10 @@ namespace NorsaLix.BaseKit.Views
 
         protected override async Task OnButtonClicked()
         {
-             // The action runs on a thread-pool thread, and an async lambda assigned here is not
+             // The action runs on the calling (UI) thread. An async lambda assigned here is not
              // awaited, so the click task completes before the work it starts does.
-             await Task.Factory.StartNew(OnClick);
+             OnClick();
+             await Task.CompletedTask;
         }
     }
 }
