@@ -142,6 +142,11 @@ namespace NorsaLix.BaseKit.Views
         }
         public async Task OnConfigChanged(GenericReportingConfig config)
         {
+            DeviceIds = new List<long>();
+            if (config != null && config.Devices != null)
+            {
+                DeviceIds.AddRange(config.Devices.Select((DeviceDto arg) => arg.Id));
+            }
             await ReloadDataAsync();
         }
 
