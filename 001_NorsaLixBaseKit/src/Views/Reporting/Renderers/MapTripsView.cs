@@ -115,9 +115,9 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
                 await GetPointsForTrips();
 
                 // Every selected trip must have at least one point before anything is drawn. This
-                // runs inside an async void method, so the exception is not returned to
-                // OnAppearing.
-                if (Trips.Any(r => r.Points == null || r.Points.Count == 0)) throw new Exception("Invalid route");
+                // runs inside an async void method, so it returns without drawing instead of
+                // throwing.
+                if (Trips.Any(r => r.Points == null || r.Points.Count == 0)) return;
 
                 Map.Routes = Trips;
                 // The POI dictionary is replaced before markers are added, so markers from an
@@ -245,11 +245,19 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
                                               MapDefaults.ListenerMinDistanceMeters);
                 }
 
-                await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
-
-                if (deactivateGeolocatorAfterUsage)
+                try
                 {
-                    Geolocator.StopListening();
+                    await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    if (deactivateGeolocatorAfterUsage)
+                    {
+                        Geolocator.StopListening();
+                    }
                 }
             }
 
