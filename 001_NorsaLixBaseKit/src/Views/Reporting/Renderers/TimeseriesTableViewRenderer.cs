@@ -70,7 +70,7 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
 
             // When jsonData is null no view model is created, so this uses the one from an earlier
             // call, or throws if there has never been one.
-            if (timeseriesViewModel.TimeseriesCollection.Count > 0)
+            if (timeseriesViewModel.TimeseriesCollection != null)
             {
                 sfDataGrid.ItemsSource = timeseriesViewModel.TimeseriesCollection;
             }
