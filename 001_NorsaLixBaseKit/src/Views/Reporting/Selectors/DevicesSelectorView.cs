@@ -130,11 +130,13 @@ namespace NorsaLix.BaseKit.Views.Reporting.Selectors
             GroupsList = new List<DevicesSelectorModel>(groupsList);
             DevicesList = new List<DevicesSelectorModel>(devicesList);
             Groups = new List<BaseKit.DTOs.DeviceGroup>(groups);
+            Devices = Groups.SelectMany(g => g.Devices).ToList();
 
             LoadSize = Container.LoadSize.HasValue ? Container.LoadSize.Value : 15;
             LoadMoreItemsCommand = new Command<object>(LoadMoreItems, CanLoadMoreItems);
 
             CreateUI(container);
+            SetListView(string.Empty);
         }
 
         private async Task GetDevices()
