@@ -93,9 +93,11 @@ namespace NorsaLix.BaseKit.Views
             {
                 foreach (var view in Layout.Children)
                 {
-                    // Separator boxes get CellWidth too, so after this change they are as wide as
-                    // the labels rather than SeparatorSize.
-                    view.WidthRequest = CellWidth;
+                    // Only labels get CellWidth; separator boxes keep SeparatorSize.
+                    if (view is Label)
+                    {
+                        view.WidthRequest = CellWidth;
+                    }
                 }
             }
         }
@@ -106,6 +108,7 @@ namespace NorsaLix.BaseKit.Views
             // same width and size.
             double cellWidth = CellWidth;
             double separatorSize = SeparatorSize;
+            Color separatorColor = SeparatorColor != null ? Color.FromHex(SeparatorColor) : Color.Default;
             var values = Values;
 
             Layout = new StackLayout()
@@ -120,18 +123,21 @@ namespace NorsaLix.BaseKit.Views
 			Layout.Children.Add(new BoxView 
 			{
 				WidthRequest = separatorSize,
+				Color = separatorColor,
 			});
 
             if (values != null)
             {
                 foreach (var item in values)
                 {
-                    // Labels are built without the current TextColor or FontFamily; those only
-                    // reach labels through a later change of that property.
+                    // Labels are built with the current TextColor and FontFamily; later changes of
+                    // those properties update the existing labels.
                     Layout.Children.Add(new Label
                     {
                         Text = GetFormattedValue(item),
                         FontSize = DefaultFonts.Size,
+                        TextColor = TextColor != null ? Color.FromHex(TextColor) : Color.Default,
+                        FontFamily = FontFamily,
 						WidthRequest = cellWidth,
 						VerticalOptions = LayoutOptions.Center,
 						HorizontalOptions = LayoutOptions.Center,
@@ -142,6 +148,7 @@ namespace NorsaLix.BaseKit.Views
 					Layout.Children.Add(new BoxView
 					{
 						WidthRequest = separatorSize,
+						Color = separatorColor,
 					});
                 }
             }
