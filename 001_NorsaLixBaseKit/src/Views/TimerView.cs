@@ -91,10 +91,10 @@ namespace NorsaLix.BaseKit.Views
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // The shown time is elapsed time of this run plus time kept from earlier
-                        // pauses, in whole seconds; e.g. 2500 ms now plus 4000 ms kept shows 6
-                        // seconds.
-                        TimeLabel.Text = GetFormattedTimeText((stopWatch.ElapsedMilliseconds + _lastTimerValue) / 1000, _dateFormat);
+                        // The shown time is the offset plus elapsed time of this run plus time kept
+                        // from earlier pauses, in whole seconds; e.g. with no offset, 2500 ms now
+                        // plus 4000 ms kept shows 6 seconds.
+                        TimeLabel.Text = GetFormattedTimeText(_initialValue + (stopWatch.ElapsedMilliseconds + _lastTimerValue) / 1000, _dateFormat);
                     });
 
                     // Cancellation interrupts the delay, so pause and stop take effect without
