@@ -132,9 +132,10 @@ namespace NorsaLix.BaseKit.Views
              View pendingIcon = null;
 
             // The bundled images are used unless both On and Off are given. When they are used,
-            // grey images are never loaded, even if HasGrayImages is true.
+            // grey images are never loaded and HasGrayImages is cleared.
             if (images == null || string.IsNullOrWhiteSpace(images.On) || string.IsNullOrWhiteSpace(images.Off))
             {
+                HasGrayImages = false;
                 // Fallback to toggle images
                 ImageOn = new ImageViewBuilder(ImageSource.FromResource("NorsaLix.BaseKit.Resources.toggle_on.png"), ImageType.Normal) { Aspect = Aspect.AspectFit }.Build();
                 // Fixed size for the bundled images, because nothing else gives them a size.
