@@ -432,9 +432,9 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         private async Task<bool> AllConditionsMet()
         {
-            // Each check runs whenever the container defines the field, whether or not it is
-            // shown. A field that is not shown has no entry, so its text reads as empty here.
-            if (Container.Username != null)
+            // The username and email checks run only when the container defines the field and
+            // shows it. A field that is not shown has no entry, so its text reads as empty here.
+            if (Container.Username != null && Container.Username.Shown)
             {
                 if (string.IsNullOrEmpty(UserNameEntry?.Text?.Trim() ?? string.Empty))
                 {
@@ -442,7 +442,7 @@ namespace NorsaLix.BaseKit.Views
                     return false;
                 }
             }
-            if (Container.Email != null)
+            if (Container.Email != null && Container.Email.Shown)
             {
                 string email = EmailEntry?.Text?.Trim() ?? string.Empty;
                 if (string.IsNullOrEmpty(email))
@@ -616,9 +616,8 @@ namespace NorsaLix.BaseKit.Views
             if (Container.Username != null)
             {
                 string username = UserNameEntry?.Text?.Trim() ?? string.Empty;
-                // This comparison requires the loaded UserName to be non-null, because Equals is
-                // called on it.
-                if (!string.IsNullOrEmpty(username) && !currentUserDetail.UserName.Equals(username))
+                // The loaded UserName may be null, so the static string.Equals is used.
+                if (!string.IsNullOrEmpty(username) && !string.Equals(currentUserDetail.UserName, username))
                 {
                     request.UserName = username;
                 }
@@ -626,8 +625,8 @@ namespace NorsaLix.BaseKit.Views
             if (Container.Email != null)
             {
                 string email = EmailEntry?.Text?.Trim() ?? string.Empty;
-                // This comparison requires the loaded Email to be non-null.
-                if (!string.IsNullOrEmpty(email) && !currentUserDetail.Email.Equals(email))
+                // The loaded Email may be null.
+                if (!string.IsNullOrEmpty(email) && !string.Equals(currentUserDetail.Email, email))
                 {
                     request.Email = email;
                 }
@@ -644,8 +643,8 @@ namespace NorsaLix.BaseKit.Views
             if (Container.Firstname != null)
             {
                 string firstname = FirstNameEntry?.Text?.Trim() ?? string.Empty;
-                // This comparison requires the loaded FirstName to be non-null.
-                if (!string.IsNullOrEmpty(firstname) && !currentUserDetail.FirstName.Equals(firstname))
+                // The loaded FirstName may be null.
+                if (!string.IsNullOrEmpty(firstname) && !string.Equals(currentUserDetail.FirstName, firstname))
                 {
                     request.FirstName = firstname;
                 }
@@ -653,8 +652,8 @@ namespace NorsaLix.BaseKit.Views
             if (Container.Lastname != null)
             {
                 string lastname = LastNameEntry?.Text?.Trim() ?? string.Empty;
-                // This comparison requires the loaded LastName to be non-null.
-                if (!string.IsNullOrEmpty(lastname) && !currentUserDetail.LastName.Equals(lastname))
+                // The loaded LastName may be null.
+                if (!string.IsNullOrEmpty(lastname) && !string.Equals(currentUserDetail.LastName, lastname))
                 {
                     request.LastName = lastname;
                 }
@@ -662,8 +661,8 @@ namespace NorsaLix.BaseKit.Views
             if (Container.MobilePhoneNumber != null)
             {
                 string mobile = MobileNumberEntry?.Text?.Trim() ?? string.Empty;
-                // This comparison requires the loaded MobilePhoneNumber to be non-null.
-                if (!string.IsNullOrEmpty(mobile) && !currentUserDetail.MobilePhoneNumber.Equals(mobile))
+                // The loaded MobilePhoneNumber may be null.
+                if (!string.IsNullOrEmpty(mobile) && !string.Equals(currentUserDetail.MobilePhoneNumber, mobile))
                 {
                     request.MobilePhoneNumber = mobile;
                 }
@@ -680,9 +679,9 @@ namespace NorsaLix.BaseKit.Views
         {
             var detailsRequest = DeviceDetailRequest.FromDeviceDetailResponse(currentDeviceDetail);
             string devicename = DeviceNameEntry?.Text?.Trim() ?? string.Empty;
-            // This comparison requires a loaded device detail with a non-null Name. The caller
+            // This comparison requires a loaded device detail, whose Name may be null. The caller
             // only invokes this method once currentDeviceDetail is set.
-            if (!string.IsNullOrEmpty(devicename) && !currentDeviceDetail.Name.Equals(devicename))
+            if (!string.IsNullOrEmpty(devicename) && !string.Equals(currentDeviceDetail.Name, devicename))
             {
                 detailsRequest.Name = devicename;
             }
