@@ -25,13 +25,14 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
         /// <summary>
         /// Value is written only when the finger lifts, and OnFinshedChange then fires. Progress is
-        /// counted in thousandths, so 250 gives 0.25. The element must be a CustomSlider or the
+        /// counted in thousandths of the range, so 250 gives a quarter of the way from Minimum to
+        /// Maximum. The element must be a CustomSlider or the
         /// cast throws.
         /// </summary>
         private void Control_StopTrackingTouch(object sender, Android.Widget.SeekBar.StopTrackingTouchEventArgs e)
         {
             var slider = (CustomSlider) Element;
-            slider.Value = e.SeekBar.Progress / 1000.0;
+            slider.Value = slider.Minimum + (slider.Maximum - slider.Minimum) * (e.SeekBar.Progress / 1000.0);
 
             if (slider.OnFinshedChange != null)
             {
@@ -48,7 +49,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
                 case nameof(element.Value):
                     // The cast truncates, so Value 0.2505 gives Progress 250. The Value written on
                     // touch release comes back here unchanged.
-                    Control.Progress = (int) (element.Value * 1000);
+                    Control.Progress = (int) ((element.Value - element.Minimum) / (element.Maximum - element.Minimum) * 1000);
                     break;
             }
         }
