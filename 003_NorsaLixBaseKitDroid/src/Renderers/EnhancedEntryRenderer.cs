@@ -25,8 +25,8 @@ namespace NorsaLix.BaseKit.Droid.Renderers
                 if (e.NewElement is EnhancedEntry)
                 {
                     var entry = e.NewElement as EnhancedEntry;
-                    // Assigning Gravity replaces all gravity flags, horizontal ones included.
-                    Control.Gravity = TransformAlignement(entry.VerticalTextAlignment);
+                    // Keeps the horizontal gravity flags and replaces the vertical ones.
+                    Control.Gravity = (Control.Gravity & GravityFlags.RelativeHorizontalGravityMask) | TransformAlignement(entry.VerticalTextAlignment);
 
                 }
             }
