@@ -40,6 +40,8 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
         public List<MapRoute> sortedRoutes;
 
+        private List<Polyline> routePolylines = new List<Polyline>();
+
         public Dictionary<MapPOI, Bitmap> POIToBitmap { get; set; }
 
         public Dictionary<string, MapPOI> MarkerIdToPOIMapping { get; set; }
@@ -144,11 +146,15 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
 
         /// <summary>
-        /// Adds every point to the builder and animates to the bounds with 200 px padding. Build
-        /// throws when the list is empty, which happens when every POI has zero coordinates.
+        /// Adds every point to the builder and animates to the bounds with 200 px padding. An
+        /// empty list, which happens when every POI has zero coordinates, leaves the camera as is.
         /// </summary>
         private void animateCameraZooming(List<LatLng> latlanglist, LatLngBounds.Builder builder)
         {
+            if (latlanglist.Count == 0)
+            {
+                return;
+            }
             foreach (var item in latlanglist)
             {
                 builder.Include(item);
@@ -289,6 +295,12 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
         private void UpdateRoutes()
         {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                routePolylines.ForEach(p => p.Remove());
+                routePolylines.Clear();
+            });
+
             if (EnhancedMap.Routes != null && EnhancedMap.Routes.Count > 0)
             {
                 MarkerIdToPOIMapping.Clear();
@@ -314,7 +326,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
                         if (NativeMap != null)
                         {
-                            NativeMap.AddPolyline(polylineOptions);
+                            routePolylines.Add(NativeMap.AddPolyline(polylineOptions));
                         }
                     });
                    
@@ -376,6 +388,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
         private void NativeMap_CameraIdle(object sender, EventArgs e)
         {
+            clusterManager?.OnCameraIdle();
             NativeMap.SetOnMapLoadedCallback(mapLoadedCallback);
         }
 
@@ -397,9 +410,12 @@ namespace NorsaLix.BaseKit.Droid.Renderers
             }
             else if (EnhancedMap.PinButtonClickBehaviour == PinButtonClickBehaviour.OpenGoogleMaps)
             {
-                // Unlike the branch above, this lookup does not check the key and throws for a
-                // marker that has no mapped POI.
-                MapPOI poi = MarkerIdToPOIMapping[e.Marker.Id];
+                // A marker that has no mapped POI opens nothing.
+                MapPOI poi;
+                if (!MarkerIdToPOIMapping.TryGetValue(e.Marker.Id, out poi))
+                {
+                    return;
+                }
                 // The coordinates use the invariant culture so the decimal separator is always '.'
                 // inside the query.
                 var uri = String.Format("http://maps.google.com/maps?q={0}", poi.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + poi.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -410,6 +426,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
         private async void MarkerClicked(object sender, GoogleMap.MarkerClickEventArgs e)
         {
+            clusterManager?.OnMarkerClick(e.Marker);
             if (EnhancedMap.PinStyle.Type == PinType.PinWithLabel)
             {
                 PreparePinOldStyle(sender,e);
@@ -440,8 +457,11 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
             if (EnhancedMap.PinStyle.Type == PinType.CustomPin)
             {
-                MapPOI poi = MarkerIdToPOIMapping[e.Marker.Id];
-                EnhancedMap.OnClickPopUp(poi);
+                MapPOI poi;
+                if (MarkerIdToPOIMapping.TryGetValue(e.Marker.Id, out poi))
+                {
+                    EnhancedMap.OnClickPopUp(poi);
+                }
             }
             else
             {
@@ -471,8 +491,11 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
             if (EnhancedMap.Routes == null || EnhancedMap.Routes.Count == 0)
             {
-                MapPOI poi = MarkerIdToPOIMapping[e.Marker.Id];
-                EnhancedMap.OnClickPopUp(poi);
+                MapPOI poi;
+                if (MarkerIdToPOIMapping.TryGetValue(e.Marker.Id, out poi))
+                {
+                    EnhancedMap.OnClickPopUp(poi);
+                }
             }
             else
             {
