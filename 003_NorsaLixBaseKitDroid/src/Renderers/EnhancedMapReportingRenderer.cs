@@ -168,7 +168,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
 
                     // While a popup is open, the marker list is not rebuilt. Instead the open
                     // window is shown again, which redraws its contents through GetInfoContents.
-                    Device.BeginInvokeOnMainThread(() =>
+                    MainThread.BeginInvokeOnMainThread(() =>
                     {
                         if (_lastMarkerOpened != null && _lastMarkerOpened.IsInfoWindowShown)
                         {
@@ -182,12 +182,11 @@ namespace NorsaLix.BaseKit.Droid.Renderers
                         waitFlag = true;
                     });
 
-                    // This busy-waits until the main-thread check finishes. The Delay task is not
-                    // awaited, so it does not pause the loop. If this handler itself runs on the
-                    // main thread, the posted action can never run.
+                    // This waits until the main-thread check finishes. If this handler itself
+                    // runs on the main thread, the check has already run inline.
                     while (!waitFlag)
                     {
-                        global::System.Threading.Tasks.Task.Delay(50);
+                        global::System.Threading.Tasks.Task.Delay(50).Wait();
                     }
 
                     if (!isInfoWindowShown)
@@ -301,7 +300,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
                         _clusterManager.Cluster();
                     }
 
-                    if (initialZoom)
+                    if (initialZoom && latlanglist.Count > 0)
                     {
                         // When the map focuses the user position, the first fit is skipped but
                         // still marked done.
@@ -407,9 +406,9 @@ namespace NorsaLix.BaseKit.Droid.Renderers
                                     var fff = view.FindViewById<ImageView>(Resource.Id.deviceIcon);
                                     fff.SetImageBitmap(asd);
 
-                                    // The window is reopened only when it is closed. A still-open
-                                    // window keeps the snapshot taken without the image.
-                                    if (marker != null && !marker.IsInfoWindowShown)
+                                    // The window is reopened only when it is still open, so its
+                                    // snapshot is taken again with the image.
+                                    if (marker != null && marker.IsInfoWindowShown)
                                     {
                                         try
                                         {
