@@ -156,6 +156,9 @@ namespace NorsaLix.BaseKit.Droid.Renderers {
 				builder.Include(latlang);
 			}
 			// Build requires at least one included point.
+			if (latlanglist.Count == 0) {
+				return;
+			}
 			var bounds = builder.Build();
 			// Padding in screen pixels is kept between the bounds and the map edges.
 			var zoomPaddingPixels = 200;
