@@ -16,7 +16,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers
         /// </summary>
         protected override Android.Views.View GetCellCore(Cell item, Android.Views.View convertView, ViewGroup parent, Context context)
         {
-            var nativeCell = base.GetCellCore(item, convertView, parent, context) as ViewGroup;
+            var nativeCell = base.GetCellCore(item, convertView != null && convertView.Visibility == ViewStates.Gone ? null : convertView, parent, context) as ViewGroup;
             var textCell = item as TextCell;
             if (string.IsNullOrEmpty(textCell.Text))
             {
