@@ -66,12 +66,12 @@ namespace NorsaLix.BaseKit.Droid.Services
             {
                 if (stream.CanRead)
                 {
-                    using (var streamReader = new StreamReader(stream))
+                    using (var memoryStream = new MemoryStream())
                     {
-                        var encoding = new System.Text.UTF8Encoding();
-                        if (await streamReader.ReadToEndAsync() is { } image)
+                        await stream.CopyToAsync(memoryStream);
+                        if (memoryStream.ToArray() is { } image)
                         {
-                            return Convert.ToBase64String(encoding.GetBytes(image));
+                            return Convert.ToBase64String(image);
                         }
                     }
                 }
