@@ -70,7 +70,7 @@ namespace NorsaLix.BaseKit.Droid.Services
             var currentNetworkId = _wifiManager.ConnectionInfo.NetworkId;
 
             // filter networks that already exist.
-            var existingNetwork = _wifiManager.ConfiguredNetworks.Where(x => x.Ssid.CompareTo($"\"{ssid}\"") == 0 || x.Ssid.CompareTo(ssid) == 0)
+            var existingNetwork = _wifiManager.ConfiguredNetworks?.Where(x => x.Ssid.CompareTo($"\"{ssid}\"") == 0 || x.Ssid.CompareTo(ssid) == 0)
                                                                  .FirstOrDefault();
 
             if (existingNetwork == null)
