@@ -116,9 +116,9 @@ namespace Syncfusion.Android.TreeView.Control.Helpers
         /// <param name="height">Exact height of the view.</param>
         internal static void LayoutItem(this View element, double x, double y, double width, double height)
         {
-            // Layout takes edges, not a size, so width is passed as the right edge and height plus
+            // Layout takes edges, not a size, so width plus x is passed as the right edge and height plus
             // y as the bottom edge. For example, y=40 and height=30 gives a bottom of 70.
-            element.Layout((int)x, (int)y, (int)width, (int)(height + y));
+            element.Layout((int)x, (int)y, (int)(width + x), (int)(height + y));
         }
         #endregion
         #region ContainsChildren
