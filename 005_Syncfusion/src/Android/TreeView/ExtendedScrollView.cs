@@ -40,7 +40,7 @@ namespace Syncfusion.Android.TreeView
             }
 
             // Fills Scroller by reflection. If the lookup fails, Scroller stays null and
-            // ComputeScroll would throw on its first call.
+            // ComputeScroll falls back to the base scroll handling.
             this.GetScroller();
             this.mainHandler = new Handler(Looper.MainLooper);
         }
@@ -108,6 +108,12 @@ namespace Syncfusion.Android.TreeView
         /// </summary>
         public override void ComputeScroll()
         {
+            if (this.Scroller == null)
+            {
+                base.ComputeScroll();
+                return;
+            }
+
             if (!this.Scroller.ComputeScrollOffset())
             {
                 return;
