@@ -183,7 +183,7 @@ namespace NorsaLix.BaseKit.Droid.Services
         {
             var currentNetworkId = _wifiManager.ConnectionInfo.NetworkId;
 
-            var existingNetwork = _wifiManager.ConfiguredNetworks.Where(x => x.Ssid.CompareTo($"\"{ssid}\"") == 0 || x.Ssid.CompareTo(ssid) == 0)
+            var existingNetwork = _wifiManager.ConfiguredNetworks?.Where(x => x.Ssid.CompareTo($"\"{ssid}\"") == 0 || x.Ssid.CompareTo(ssid) == 0)
                                                                  .FirstOrDefault();
 
             // Connected means the matching configured network has the current connection's id.
