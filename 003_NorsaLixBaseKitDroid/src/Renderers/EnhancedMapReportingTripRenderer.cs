@@ -27,6 +27,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers {
 		IconGenerator iconGenerator;
 		public SnapshotContainer snapshotContainer = new SnapshotContainer();
 		public MapLoadedCallback mapLoadedCallback = new MapLoadedCallback();
+		private List<Polyline> routePolylines = new List<Polyline>();
 
 		public EnhancedMapReportingTripRenderer(Context context) : base(context){
 			iconGenerator = new IconGenerator(context);
@@ -83,6 +84,11 @@ namespace NorsaLix.BaseKit.Droid.Renderers {
 		}
 
 		void UpdateRoutes() {
+			Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
+				routePolylines.ForEach(p => p.Remove());
+				routePolylines.Clear();
+			});
+
 			if (EnhancedMap.Routes != null && EnhancedMap.Routes.Count > 0) {
 
 				EnhancedMap.Routes.ForEach((route) => {
@@ -100,7 +106,7 @@ namespace NorsaLix.BaseKit.Droid.Renderers {
 						});
 
 						if (this.NativeMap != null) {
-							this.NativeMap.AddPolyline(polylineOptions);
+							routePolylines.Add(this.NativeMap.AddPolyline(polylineOptions));
 						}
 					});
 				});
