@@ -305,9 +305,9 @@ namespace NorsaLix.BaseKit.Droid.Renderers
             {
                 MarkerIdToPOIMapping.Clear();
                 POIToBitmap.Clear();
-                // Routes are ordered by the numeric Id of their first point. This throws if a
-                // route has no points or if that Id is not a valid Int64.
-                sortedRoutes = EnhancedMap.Routes.OrderBy(r => Int64.Parse(r.Points[0].Id)).ToList();
+                // Routes are ordered by the numeric Id of their first point, and routes without
+                // points come last. This throws if that Id is not a valid Int64.
+                sortedRoutes = EnhancedMap.Routes.OrderBy(r => r.Points.Count > 0 ? Int64.Parse(r.Points[0].Id) : long.MaxValue).ToList();
                 
                 EnhancedMap.Routes.ForEach(route =>
                 {
