@@ -253,7 +253,7 @@ namespace NorsaLix.BaseKit.Views
             var name = DeviceNameEntry?.Text?.Trim();
             if (!string.IsNullOrEmpty(name))
             {
-                if (!currentDeviceDetail.Name.Equals(name))
+                if (!string.Equals(currentDeviceDetail.Name, name))
                 {
                     request.Name = name;
                 }

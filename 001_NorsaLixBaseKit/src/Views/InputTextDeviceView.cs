@@ -43,7 +43,7 @@ namespace NorsaLix.BaseKit.Views
             var value = GetFormValue();
             // The name is changed only when the entry is non-empty and differs from the loaded
             // name; otherwise the loaded detail is sent unchanged.
-            if (!string.IsNullOrEmpty(value) && !currentDeviceDetail.Name.Equals(value))
+            if (!string.IsNullOrEmpty(value) && !string.Equals(currentDeviceDetail.Name, value))
             {
                 request.Name = value;
             }
