@@ -58,8 +58,8 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
                 deviceDataModel = new DeviceDataTableViewModel(jsonData, Container);
             }
 
-            // An empty or null collection leaves the grid's current ItemsSource untouched.
-            if (deviceDataModel.DeviceDataCollection != null && deviceDataModel.DeviceDataCollection.Count > 0)
+            // A null collection leaves the grid's current ItemsSource untouched.
+            if (deviceDataModel.DeviceDataCollection != null)
             {
                 sfDataGrid.ItemsSource = deviceDataModel.DeviceDataCollection;
             }

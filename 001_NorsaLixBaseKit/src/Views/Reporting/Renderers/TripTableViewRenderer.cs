@@ -58,9 +58,9 @@ namespace NorsaLix.BaseKit.Views.Reporting.Renderers
                 CreateTableColumn($"Values[{item.Id}]", item.Name, item, false);     
             }
 
-            // Needs tripViewModel from this call or an earlier one; an empty result leaves the
-            // previous ItemsSource in place.
-            if (tripViewModel.TripDataCollection.Count > 0)
+            // Needs tripViewModel from this call or an earlier one; an empty result empties the
+            // grid.
+            if (tripViewModel.TripDataCollection != null)
             {
                 sfDataGrid.ItemsSource = tripViewModel.TripDataCollection;
             }
