@@ -551,7 +551,18 @@ namespace NorsaLix.BaseKit.Views
                     Geolocator.StartListening(MapDefaults.ListenerMinTimeMillis, MapDefaults.ListenerMinDistanceMeters);
                 }
 
-                var cachedPosition = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
+                Position cachedPosition;
+                try
+                {
+                    cachedPosition = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
+                }
+                finally
+                {
+                    if (deactivateGeolocatorAfterUsage)
+                    {
+                        Geolocator.StopListening();
+                    }
+                }
                 Xamarin.Forms.Maps.Position loc = new Xamarin.Forms.Maps.Position(cachedPosition.Latitude, cachedPosition.Longitude);
                 Map.MoveToRegion(MapSpan.FromCenterAndRadius(loc, Distance.FromMeters(Container.InitialRadius)));
 
@@ -561,11 +572,6 @@ namespace NorsaLix.BaseKit.Views
                     Latitude = cachedPosition.Latitude,
                     Longitude = cachedPosition.Longitude,
                 });
-
-                if (deactivateGeolocatorAfterUsage)
-                {
-                    Geolocator.StopListening();
-                }
             }
         }
 
@@ -585,10 +591,19 @@ namespace NorsaLix.BaseKit.Views
                     Geolocator.StartListening(MapDefaults.ListenerMinTimeMillis, MapDefaults.ListenerMinDistanceMeters);
                 }
 
-                userPosition = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
-                if (deactivateGeolocatorAfterUsage)
+                try
                 {
-                    Geolocator.StopListening();
+                    userPosition = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    if (deactivateGeolocatorAfterUsage)
+                    {
+                        Geolocator.StopListening();
+                    }
                 }
             }
 

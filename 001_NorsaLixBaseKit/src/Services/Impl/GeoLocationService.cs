@@ -29,7 +29,18 @@ namespace NorsaLix.BaseKit.Services.Impl
                     Geolocator.StartListening(MapDefaults.ListenerMinTimeMillis, MapDefaults.ListenerMinDistanceMeters);
                 }
 
-                var position = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
+                LandaRia.RepairKit.Platform.Services.GeoLocation.Position position;
+                try
+                {
+                    position = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);
+                }
+                finally
+                {
+                    if (deactivateGeolocatorAfterUsage)
+                    {
+                        Geolocator.StopListening();
+                    }
+                }
                 var currentPosition = new Xamarin.Forms.Maps.Position(position.Latitude, position.Longitude);
 
                 var ret = new MapPOI();
@@ -42,10 +53,6 @@ namespace NorsaLix.BaseKit.Services.Impl
                         Latitude = position.Latitude,
                         Longitude = position.Longitude
                     });
-                if (deactivateGeolocatorAfterUsage)
-                {
-                    Geolocator.StopListening();
-                }
 
                 return ret;
             }
