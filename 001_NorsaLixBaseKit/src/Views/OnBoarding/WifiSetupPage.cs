@@ -53,8 +53,15 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             var stuff = OnboardingService.LoadDeviceSetup("default");
             stuff.ContinueWith(x => 
                 {
-                    if (x.IsCompleted)
+                    if (!x.IsFaulted && !x.IsCanceled)
                         ReInit(x.Result);
+                    else if (x.IsFaulted)
+                    {
+                        var message = x.Exception.GetBaseException().Message;
+                        Device.BeginInvokeOnMainThread(async () =>
+                            await DisplayAlert(_languageService.GetText("SetupPageError"), message,
+                                _languageService.GetText("SetupPageOk")));
+                    }
                 });
             return new StackLayout();
         }
@@ -251,8 +258,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             _lblTransactionInfo.Text = _languageService.GetText("SetupPageSendCertificates");
 
             // Only the certificate step is guarded. On failure the button is enabled again and no
-            // tokens or setup are sent. The exception message is used as a format string, with the
-            // device ID as {0}.
+            // tokens or setup are sent. The device ID replaces {0} in the exception message.
             try
             {
                 var device = OnboardingService.Device;
@@ -261,7 +267,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             }
             catch (Exception ex)
             {
-                await DisplayAlert(_languageService.GetText("SetupPageError"), string.Format(ex.Message, _deviceRecord.ID), _languageService.GetText("SetupPageOk"));
+                await DisplayAlert(_languageService.GetText("SetupPageError"), ex.Message.Replace("{0}", Convert.ToString(_deviceRecord.ID)), _languageService.GetText("SetupPageOk"));
                 (sender as Button).IsEnabled = true;
                 return;
             }
@@ -368,6 +374,8 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void _lbl_BindingContextChanged(object sender, EventArgs e)
         {
+            if (_lbl.BindingContext == null)
+                return;
             _lbl.Text = Language.Language.Instance.GetText((_lbl.BindingContext as SetupEntry).Key);
             // Entries that are not visible collapse to zero height and disable the cell. Visible
             // entries are editable unless marked read-only.
