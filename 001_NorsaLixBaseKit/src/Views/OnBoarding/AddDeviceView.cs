@@ -978,13 +978,14 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
         {
             await this.ComponentService.SynchLocations(Container.DeviceGroupID);
             // Same chaining as in LoadData, but runs unconditionally; setup is synced before
-            // configuration and certificates here.
+            // configuration and certificates here. The continuation is unwrapped so the awaited
+            // task completes when all syncs are done.
             await SyncService.SynchBackURLs().ContinueWith(async (c) =>
             {
                 await SyncService.SynchDeviceSetup();
                 await SyncService.SynchConfiguration();
                 await SyncService.SynchCertifiactes();
-            });
+            }).Unwrap();
         }
         #endregion Data Sync
 
