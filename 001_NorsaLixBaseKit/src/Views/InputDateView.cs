@@ -235,7 +235,7 @@ namespace NorsaLix.BaseKit.Views
                     {
                         // Stream values that do not match FULL_DATE_FORMAT are dropped and the
                         // previous date is kept.
-                        DatePicker.Date = DateTime.ParseExact(stringValue, FULL_DATE_FORMAT, null);
+                        DatePicker.Date = DateTime.ParseExact(stringValue, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
@@ -253,7 +253,7 @@ namespace NorsaLix.BaseKit.Views
 
         public override string GetFormValue()
         {
-            return DatePicker.Date.ToString(FULL_DATE_FORMAT);
+            return DatePicker.Date.ToString(FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
