@@ -188,7 +188,7 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         protected override async Task OnDataReloaded(Services.Impl.Responses.InputResponse<string> data)
         {
-            DatePicker.IsEnabled = true;
+            DatePicker.IsEnabled = !Container.IsReadOnly;
             if (data != null)
             {
                 DatePicker.Date = DateTime.ParseExact(data.Value, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
@@ -205,7 +205,7 @@ namespace NorsaLix.BaseKit.Views
         {
             if (data.HasResult())
             {
-                DatePicker.IsEnabled = true;
+                DatePicker.IsEnabled = !Container.IsReadOnly;
                 DatePicker.Date = DateTime.ParseExact(data.getFirstResult().Value, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
                 ClientDataRowId = data.getFirstResult().rowId;
                 ClientDataColumnId = data.getFirstResult().columnId;
@@ -229,7 +229,7 @@ namespace NorsaLix.BaseKit.Views
                 var (exists, firstValue) = NorsaLix.BaseKit.Utils.Tools.DataViewTools.CheckIfStreamingFirstValueExistsAndReturnIt(devicesWithFeatures);
                 if (exists)
                 {
-                    DatePicker.IsEnabled = true;
+                    DatePicker.IsEnabled = !Container.IsReadOnly;
                     var stringValue = firstValue.ToString();
                     try
                     {

@@ -221,7 +221,7 @@ namespace NorsaLix.BaseKit.Views
                 if (exists)
                 {
 
-                    this.TimePicker.IsEnabled = true;
+                    this.TimePicker.IsEnabled = !Container.IsReadOnly;
 
                     var parsed = TimeSpan.TryParse(firstDeviceWithFeatures.ToString(), CultureInfo.InvariantCulture, out TimeSpan validatedDate);
                     try
