@@ -782,7 +782,7 @@ namespace NorsaLix.BaseKit.Views
                         {
                             features = new string[Container.Features.Count];
                             var counter = 0;
-                            foreach (KeyValuePair<string, Column> column in Container.Columns)
+                            foreach (KeyValuePair<string, Column> column in Container.Columns.OrderBy(p => p.Value.OrderId))
                             {
                                 if (Container.Features.ContainsKey(column.Key))
                                 {
