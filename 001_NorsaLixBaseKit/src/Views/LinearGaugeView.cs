@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -175,7 +176,7 @@ namespace NorsaLix.BaseKit.Views
         protected override async Task OnDataReloaded(KpiResponse data)
         {
             await Task.Yield();
-            if (Double.TryParse(data.Value, out var value))
+            if (Double.TryParse(data.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
             {
                 // The value is clamped to Min..Max before drawing so the bar never leaves the axis
                 // range; text that does not parse as a number leaves the previous value unchanged.
