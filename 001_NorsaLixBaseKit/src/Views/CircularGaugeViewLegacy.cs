@@ -149,6 +149,10 @@ namespace NorsaLix.BaseKit.Views
 
         private void RefreshIndicator()
         {
+            // The pointer exists only once BuildContent has run; until then that build takes the
+            // stored Value.
+            if (Pointer == null)
+                return;
             Pointer.Value = Value;
             GaugeValueHeader.Text = Math.Round(Value, 2).ToString() ?? "";
         }
