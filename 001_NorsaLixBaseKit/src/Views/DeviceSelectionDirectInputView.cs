@@ -16,6 +16,7 @@ namespace NorsaLix.BaseKit.Views
     public class DeviceSelectionDirectInputView : InputTextView
     {
         Timer timer;
+        readonly object timerLock = new object();
         int textboxChangeTimeout = 500; //timeout for searching devices as you type
         bool blockTextChangedHandler = false; // when the views text is set from the timer we need to block the event that changes as a result of this
         ApplicationData appData = Resolver.Resolve<ApplicationData>();
@@ -78,17 +79,20 @@ namespace NorsaLix.BaseKit.Views
             //when the user types, we don't want to search immediately, 
             //we want to change the timeout to 500 so they get a chance to finish typing
             //using a Timer would require a lot of removal before no recreation - this way can just be changed.
-            if (timer == null)
+            lock (timerLock)
             {
-                // The state argument is not read by the callback; it rereads Entry.Text when the
-                // timer fires, so the latest text is used. Period 0 makes the timer fire once.
-                timer = new Timer(this.TimerCallback, deviceLookup, textboxChangeTimeout, 0);
-            }
-            else
-            {
-                // Restarting the due time on each keystroke means the search runs only after 500
-                // ms with no further typing.
-                this.timer.Change(textboxChangeTimeout,0);
+                if (timer == null)
+                {
+                    // The state argument is not read by the callback; it rereads Entry.Text when the
+                    // timer fires, so the latest text is used. Period 0 makes the timer fire once.
+                    timer = new Timer(this.TimerCallback, deviceLookup, textboxChangeTimeout, 0);
+                }
+                else
+                {
+                    // Restarting the due time on each keystroke means the search runs only after 500
+                    // ms with no further typing.
+                    this.timer.Change(textboxChangeTimeout,0);
+                }
             }
         }
 
@@ -104,8 +108,11 @@ namespace NorsaLix.BaseKit.Views
             }
             blockTextChangedHandler = true;
             // The timer is one-shot; clearing it makes the next keystroke create a fresh one.
-            timer.Dispose();
-            timer = null;
+            lock (timerLock)
+            {
+                timer?.Dispose();
+                timer = null;
+            }
 
 
 

@@ -47,6 +47,7 @@ namespace NorsaLix.BaseKit.Views
         private ObservableCollection<DeviceDto> _selectedDevices;
         private SfTextInputLayout _searchBox;
         private Timer timer;
+        private readonly object timerLock = new object();
         private int textboxChangeTimeout = 500;
         private string initialSearchText;
         private bool blockTextChangedHandler;
@@ -192,19 +193,22 @@ namespace NorsaLix.BaseKit.Views
             // trailing spaces can still count as a change and restart the timer.
             if (e.OldTextValue != text)
             {
-                if (timer == null)
+                lock (timerLock)
                 {
-                    // The first keystroke creates a one-shot timer (period 0) that fires 500 ms
-                    // later; later keystrokes only push the due time back, so a search runs once
-                    // typing pauses for textboxChangeTimeout milliseconds.
-                    this.timer = new Timer(this.TimerCallback,
-                          text,
-                          textboxChangeTimeout,
-                          0);
-                }
-                else
-                {
-                    this.timer.Change(textboxChangeTimeout, 0);
+                    if (timer == null)
+                    {
+                        // The first keystroke creates a one-shot timer (period 0) that fires 500 ms
+                        // later; later keystrokes only push the due time back, so a search runs once
+                        // typing pauses for textboxChangeTimeout milliseconds.
+                        this.timer = new Timer(this.TimerCallback,
+                              text,
+                              textboxChangeTimeout,
+                              0);
+                    }
+                    else
+                    {
+                        this.timer.Change(textboxChangeTimeout, 0);
+                    }
                 }
             }
         }
@@ -219,8 +223,11 @@ namespace NorsaLix.BaseKit.Views
             // it only covers the few lines of this callback.
             if (blockTextChangedHandler) return;
             blockTextChangedHandler = true;
-            timer.Dispose();
-            timer = null;
+            lock (timerLock)
+            {
+                timer?.Dispose();
+                timer = null;
+            }
             (_searchBox.InputView as Entry).Text.Trim();
             // The timer state, which holds the trimmed text from the first keystroke, is not used.
             // The search reads the entry's current text when it runs on the main thread.
