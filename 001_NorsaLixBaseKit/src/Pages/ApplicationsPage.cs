@@ -128,7 +128,7 @@ namespace NorsaLix.BaseKit.Pages {
             await Navigation.PushAsync(secondPage);
             // This removes the pages beneath the newly pushed login page, so the back gesture
             // cannot return to this page or to the company page.
-            for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++) {
+            for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--) {
                 Navigation.RemovePage(Navigation.NavigationStack[i]);
             }
         }
@@ -152,7 +152,7 @@ namespace NorsaLix.BaseKit.Pages {
                 nextPage.InitPage(verificationStatus);
                 // This runs before the push, so the two topmost pages stay on the stack beneath
                 // the register page.
-                for (int i = 0; i < Navigation.NavigationStack.Count - 2; i++) {
+                for (int i = Navigation.NavigationStack.Count - 3; i >= 0; i--) {
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
                 }
                 await Navigation.PushAsync(nextPage);
@@ -433,7 +433,7 @@ namespace NorsaLix.BaseKit.Pages {
                 Device.BeginInvokeOnMainThread(async () => {
                     await Navigation.PushAsync(nextPage);
                 });
-                for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++) {
+                for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--) {
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
                 }
             }

@@ -464,7 +464,7 @@ namespace NorsaLix.BaseKit.Pages
                 page.InitPage(authState);
                 await Navigation.PushAsync(page);
 
-                for (int i = 0; i < Navigation.NavigationStack.Count - 2; i++)
+                for (int i = Navigation.NavigationStack.Count - 3; i >= 0; i--)
                 {
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
                 }

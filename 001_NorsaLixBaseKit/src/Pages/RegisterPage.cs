@@ -432,7 +432,7 @@ namespace NorsaLix.BaseKit.Pages
                     // list, the index and the count both change while it runs. For example, with
                     // pages [A, B, C, this], i=0 removes A to give [B, C, this]; then i=1 removes
                     // C, and the loop stops with B still in place.
-                    for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++)
+                    for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--)
                     {
                         Navigation.RemovePage(Navigation.NavigationStack[i]);
                     }
@@ -646,7 +646,7 @@ namespace NorsaLix.BaseKit.Pages
                     }
                     else
                     {
-                        for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++)
+                        for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--)
                         {
                             Navigation.RemovePage(Navigation.NavigationStack[i]);
                         }
