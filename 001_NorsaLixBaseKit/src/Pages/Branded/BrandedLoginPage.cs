@@ -156,6 +156,11 @@ namespace NorsaLix.BaseKit.Pages.Branded
             // The base setup runs first; everything below builds on controls and settings it
             // leaves in place.
             base.InitUIElements();
+            // The base leaves a support label null when its setting is empty; the branded footer
+            // styles and places every label, so an empty one stands in.
+            LabelTelephone = LabelTelephone ?? new Label();
+            LabelWhatsapp = LabelWhatsapp ?? new Label();
+            LabelEmail = LabelEmail ?? new Label();
             
             // CreateUI must run before SetBrandStyle and SetBottomLayoutForLoginToggle, because it
             // creates the panels, borders and BottomGrid that those two methods style and fill.
