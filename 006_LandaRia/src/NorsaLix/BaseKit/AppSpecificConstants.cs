@@ -15,7 +15,7 @@ namespace NorsaLix.BaseKit
             DefaultSettings.DebugAutoLogin = false;
             DefaultSettings.DebugCompanyKey = "demotest4u";
             DefaultSettings.DebugLoginUser = "superadmin";
-            DefaultSettings.DebugLoginPass = "<debug-password>";
+            DefaultSettings.DebugLoginPass = "";
             DefaultSettings.DebugFontFamily = null;
             DefaultSettings.UseDebugWorkflowServer = false;
             DefaultSettings.DebugServerUrl = "http://192.168.0.5:8080/";            
