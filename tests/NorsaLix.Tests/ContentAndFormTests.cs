@@ -89,6 +89,8 @@ namespace NorsaLix.Tests
             Assert.Contains("entry \"Truck 1\" (Device)", phone.Screen);
             Assert.Contains("= \"Eco\" of Eco | Sport", phone.Screen);
             Assert.Contains("= \"Bob\" of Alice | Bob", phone.Screen);
+            phone.Type("(Mileage)", "2000000");
+            Assert.Contains("entry \"1000000\" (Mileage)", phone.Screen);
             phone.Type("(Mileage)", "12345");
             phone.Send("type " + phone.Number("date 20") + " 2024-05-06");
             phone.Type("(Device)", "Truck One");
@@ -114,8 +116,7 @@ namespace NorsaLix.Tests
 
             phone.Type("(Driver)", "");
             phone.Tap("button \"Submit\"");
-            // The form waits for the background sender (up to a minute) before it reports.
-            phone.Send("wait 63");
+            phone.Send("wait 3");
             Assert.Contains("!! alert \"Error\": Driver required", phone.Screen);
             Assert.Empty(portal.Store.CollectedData);
         }

@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using NorsaLix.BaseKit.Utils.Converters;
 using Xunit;
 
 namespace NorsaLix.Tests
@@ -13,6 +15,10 @@ namespace NorsaLix.Tests
         public async Task ProfileSavesTheUserAndTheDevicesNameAndPhotoAndBackLinksReturnHome()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Find("users", "id", "1")["firstname"] = null;
+            }
             using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Profile and device\"");
             Assert.Contains("entry \"alice@demo.test\"", phone.Screen);
@@ -117,6 +123,19 @@ namespace NorsaLix.Tests
             // Page 1 is the last day (down to 20.8), page 2 the day before (61.5, 12.3), appended.
             Assert.True(phone.Screen.IndexOf("label \"20.8\"") < phone.Screen.IndexOf("label \"61.5\""));
             Assert.True(phone.Screen.IndexOf("label \"61.5\"") < phone.Screen.IndexOf("label \"12.3\""));
+        }
+
+        [Fact]
+        public void TableTimeCodesPageBackThroughConsecutiveWindowsEndingNow()
+        {
+            Assert.InRange((DateTime.Now - DateTimeCodeConverter.CodeToToDateTime("LAST_7_DAYS", 1)).TotalSeconds, -5, 5);
+            foreach (var code in new[] { "LAST_7_DAYS", "LAST_2_HOURS", "LAST_30_MINUTES", "ThisWeek" })
+            {
+                for (int page = 1; page <= 2; page++)
+                {
+                    Assert.InRange((DateTimeCodeConverter.CodeToToDateTime(code, page + 1) - DateTimeCodeConverter.CodeFromToDateTime(code, page)).TotalSeconds, -5, 5);
+                }
+            }
         }
 
         [Fact]

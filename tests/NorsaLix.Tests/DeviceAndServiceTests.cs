@@ -27,6 +27,7 @@ namespace NorsaLix.Tests
             Assert.Equal(2, SimpleCRC.GetChecksum_DigitCode128("AB"));
             Assert.Equal("GW12345678,secret", SimpleCRC.CheckAndStripChecksum("GW123456781,secret0"));
             Assert.Null(SimpleCRC.CheckAndStripChecksum("GW123456782,secret0"));
+            Assert.Null(SimpleCRC.CheckAndStripChecksum("GW123456781,secret0,"));
         }
 
         [Fact]
@@ -123,6 +124,10 @@ namespace NorsaLix.Tests
             using var phone = OpenBasic(portal.Url, "Onboarding");
             phone.Type("Old Device", "Truck 29");
             Assert.Contains("entry \"Truck 2\" (disabled)", phone.Screen);
+            phone.Type("New Device", "Truck 29");
+            phone.Tap("button \"Replace\"");
+            Assert.Contains("!! alert \"Info\": Please select other devices.", phone.Screen);
+            phone.Answer("OK");
             phone.Send("tap " + phone.Number("New Device", "button"));
             phone.Answer("1TR123450,28");
             phone.Tap("button \"Replace\"");
@@ -228,6 +233,7 @@ namespace NorsaLix.Tests
             phone.Send("wait 2");
             Assert.Contains("label \"No Internet connection\"", phone.Screen);
             phone.Send("back");
+            Assert.Contains("label \"No Internet connection\"", phone.Screen);
             phone.Tap("button \"Live values\"");
             phone.Send("wait 1");
             Assert.Contains("label \"No Internet connection\"", phone.Screen);

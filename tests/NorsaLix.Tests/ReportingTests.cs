@@ -128,6 +128,10 @@ namespace NorsaLix.Tests
         public async Task CostCenterOfTheSelectedDeviceEditsAddsAttachesAndRemovesContacts()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Find("contacts", "id", "2").Remove("mobilephone_number");
+            }
             using var phone = OpenApp(portal, "Basic");
             phone.Tap("button \"Cost centers\"");
             phone.Send("wait 1");
@@ -185,6 +189,15 @@ namespace NorsaLix.Tests
             Assert.Contains("pin \"Finish\" 48.152,11.596", phone.Screen);
             Assert.Contains("route trip-1: 4 points", phone.Screen);
             Assert.Contains("map snapshot trips", phone.Screen);
+            // A trip the portal has no points for draws nothing.
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Arr("trip-points").OfType<System.Text.Json.Nodes.JsonObject>().Where(p => (string)p["trip_id"] == "trip-4").ToList().ForEach(p => portal.Store.Arr("trip-points").Remove(p));
+            }
+            phone.Tap("(1 h), 33.5\"", "switch");
+            phone.Send("wait 1");
+            Assert.Contains("label \"2 / 2\"", phone.Screen);
+            Assert.DoesNotContain("route trip-4", phone.Screen);
         }
         [Fact]
         public async Task LiveStreamPutsTheDevicesOnTheReportingMap()
@@ -197,6 +210,26 @@ namespace NorsaLix.Tests
             Assert.Matches("pin \"[^\"]*\" 52\\.5\\d*,13\\.4\\d*", phone.Screen);
             Assert.Matches("pin \"[^\"]*\" 53\\.\\d+,10\\.\\d+", phone.Screen);
             Assert.NotEmpty(portal.Store.SseRegistrations);
+        }
+
+        [Fact]
+        public void TimeseriesRowsHoldingOnlyTheirTimeAreLeftOut()
+        {
+            var model = new NorsaLix.BaseKit.ViewModels.TimeseriesTableViewModel("[{\"ts\":\"1714982400000\",\"101\":\"40\"},{\"101\":\"41\"},{\"ts\":\"1714982400000\"}]");
+
+            Assert.Equal(new[] { "40", "41" }, model.TimeseriesCollection.Select(row => (string)row.Values["101"]));
+        }
+
+        [Fact]
+        public void PinColourComesFromTheFirstFormatterWhoseConditionHolds()
+        {
+            var formatter = JsonConvert.DeserializeObject<NorsaLix.BaseKit.Elements.ConditionalFormatter>(
+                "{\"feature-id\":105,\"formatters\":[{\"color\":\"red\",\"conditions\":[\"=15\"]},{\"color\":\"amber\",\"conditions\":[\">=20 <=30\"]},{\"color\":\"green\",\"conditions\":[\">0\"]}]}");
+
+            Assert.Equal("red", formatter.CalculateFeatureColorValue("15"));
+            Assert.Equal("green", formatter.CalculateFeatureColorValue("1"));
+            Assert.Equal("amber", formatter.CalculateFeatureColorValue("30"));
+            Assert.Equal("green", formatter.CalculateFeatureColorValue("3"));
         }
 
         [Fact]

@@ -20,7 +20,8 @@ namespace NorsaLix.Tests
                 {""type"":""form"",""id"":""f1"",""containers"":[
                     {""type"":""input"",""id"":""in1"",""key"":""driver""},
                     {""type"":""button"",""id"":""b1"",""link"":""home""}]},
-                {""type"":""no-such-type"",""id"":""x1""}]}";
+                {""type"":""no-such-type"",""id"":""x1""},
+                {""id"":""x2""}]}";
 
             var root = JsonConvert.DeserializeObject<ViewContainer>(json, settings);
 
@@ -28,7 +29,8 @@ namespace NorsaLix.Tests
             Assert.Collection(root.Children,
                 text => Assert.IsType<TextContainer>(text),
                 form => Assert.Equal(new[] { typeof(InputContainer), typeof(ButtonContainer) }, Assert.IsType<FormContainer>(form).Children.Select(c => c.GetType())),
-                unknown => Assert.Equal("invalid", Assert.IsType<InvalidContainer>(unknown).ContainerType));
+                unknown => Assert.Equal("invalid", Assert.IsType<InvalidContainer>(unknown).ContainerType),
+                untyped => Assert.Equal("invalid", Assert.IsType<InvalidContainer>(untyped).ContainerType));
         }
     }
 }
