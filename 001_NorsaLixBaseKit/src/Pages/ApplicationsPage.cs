@@ -128,7 +128,7 @@ namespace NorsaLix.BaseKit.Pages {
             await Navigation.PushAsync(secondPage);
             // This removes the pages beneath the newly pushed login page, so the back gesture
             // cannot return to this page or to the company page.
-            for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++) {
+            for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--) {
                 Navigation.RemovePage(Navigation.NavigationStack[i]);
             }
         }
@@ -152,7 +152,7 @@ namespace NorsaLix.BaseKit.Pages {
                 nextPage.InitPage(verificationStatus);
                 // This runs before the push, so the two topmost pages stay on the stack beneath
                 // the register page.
-                for (int i = 0; i < Navigation.NavigationStack.Count - 2; i++) {
+                for (int i = Navigation.NavigationStack.Count - 3; i >= 0; i--) {
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
                 }
                 await Navigation.PushAsync(nextPage);
@@ -433,7 +433,7 @@ namespace NorsaLix.BaseKit.Pages {
                 Device.BeginInvokeOnMainThread(async () => {
                     await Navigation.PushAsync(nextPage);
                 });
-                for (int i = 0; i < Navigation.NavigationStack.Count - 1; i++) {
+                for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--) {
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
                 }
             }
@@ -515,7 +515,7 @@ namespace NorsaLix.BaseKit.Pages {
 
                     List<DeviceGroup> filteredDeviceGroups = null;
                     // We check here, wether we have to filter the returned devices
-                    if (uiStructureResponse.UIBase.DeviceSelection.Container != null) {
+                    if (!devicesResponse.IsError() && uiStructureResponse.UIBase.DeviceSelection.Container != null) {
                         // When the UI structure names a selection container, only the root device
                         // groups whose IDs are listed in DisplayedRootDeviceGroups are kept.
                         filteredDeviceGroups = devicesResponse.ResultList.Where(list => uiStructureResponse.UIBase.DeviceSelection.Container.DisplayedRootDeviceGroups.Contains(list.Id)).ToList();
@@ -536,9 +536,9 @@ namespace NorsaLix.BaseKit.Pages {
                         ApplicationDataObj.Load();
                         ApplicationDataObj.CurrentApp = application;
                         ApplicationDataObj.Save();
-                        // The page receives the unfiltered device list, while the selection was
-                        // initialised with the filtered one.
-                        ApplicationPage appPage = new ApplicationPage(application, uiStructureResponse.UIBase, OnButtonLogoutClickedAsync, LoadApplication, hasBackButton, devicesResponse.ResultList);
+                        // The page receives the same filtered device list that the selection was
+                        // initialised with.
+                        ApplicationPage appPage = new ApplicationPage(application, uiStructureResponse.UIBase, OnButtonLogoutClickedAsync, LoadApplication, hasBackButton, filteredDeviceGroups);
                         appPage.InitPage();
                         await Navigation.PushAsync(appPage);
                         if (!loadFromCache) {
@@ -672,7 +672,7 @@ namespace NorsaLix.BaseKit.Pages {
             layout.Children.Add(button = new Button {
                 Text = string.Empty,
                 TextColor = Color.FromHex(DefaultColors.ApplicationButtonText),
-                BackgroundColor = (hasApplicationIconUrl ? Color.Transparent : Color.FromHex(DefaultColors.ApplicationButtonBackground)),
+                BackgroundColor = (!string.IsNullOrWhiteSpace(imageUri) ? Color.Transparent : Color.FromHex(DefaultColors.ApplicationButtonBackground)),
                 FontSize = DefaultFonts.Size,
                 CommandParameter = application
             }, Constraint.Constant(marginX), Constraint.Constant(marginY), Constraint.Constant(width), Constraint.Constant(height));

@@ -234,9 +234,12 @@ namespace NorsaLix.BaseKit.Views
                 {
                     await BaseContentPage.Current.DisplayAlert(Language.Language.Instance.GetText("ERROR"), Language.Language.Instance.GetText(response.GetErrorMessage()), Language.Language.Instance.GetText("OK"));
 
-                    // After a failure the current details are stored again and the name field is
-                    // reset to the stored name.
+                    // After a failure the current details are stored again and the name field
+                    // keeps the name the user typed.
+                    var typedName = DeviceNameEntry?.Text;
                     UpdateDeviceDetails(currentDeviceDetail);
+                    if (DeviceNameEntry != null)
+                        DeviceNameEntry.Text = typedName;
                 }
             }
         }
@@ -250,7 +253,7 @@ namespace NorsaLix.BaseKit.Views
             var name = DeviceNameEntry?.Text?.Trim();
             if (!string.IsNullOrEmpty(name))
             {
-                if (!currentDeviceDetail.Name.Equals(name))
+                if (!string.Equals(currentDeviceDetail.Name, name))
                 {
                     request.Name = name;
                 }

@@ -68,7 +68,7 @@ namespace NorsaLix.BaseKit.Views
                 await PostData(new Services.Impl.Requests.InputRequest<string>
                 {
                     Id = Container.Id,
-                    Value = args.NewDate.ToString(FULL_DATE_FORMAT)
+                    Value = args.NewDate.ToString(FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture)
                 });
             };
 
@@ -188,10 +188,10 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         protected override async Task OnDataReloaded(Services.Impl.Responses.InputResponse<string> data)
         {
-            DatePicker.IsEnabled = true;
+            DatePicker.IsEnabled = !Container.IsReadOnly;
             if (data != null)
             {
-                DatePicker.Date = DateTime.ParseExact(data.Value, FULL_DATE_FORMAT, null);
+                DatePicker.Date = DateTime.ParseExact(data.Value, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -205,8 +205,8 @@ namespace NorsaLix.BaseKit.Views
         {
             if (data.HasResult())
             {
-                DatePicker.IsEnabled = true;
-                DatePicker.Date = DateTime.ParseExact(data.getFirstResult().Value, FULL_DATE_FORMAT, null);
+                DatePicker.IsEnabled = !Container.IsReadOnly;
+                DatePicker.Date = DateTime.ParseExact(data.getFirstResult().Value, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
                 ClientDataRowId = data.getFirstResult().rowId;
                 ClientDataColumnId = data.getFirstResult().columnId;
             }
@@ -229,13 +229,13 @@ namespace NorsaLix.BaseKit.Views
                 var (exists, firstValue) = NorsaLix.BaseKit.Utils.Tools.DataViewTools.CheckIfStreamingFirstValueExistsAndReturnIt(devicesWithFeatures);
                 if (exists)
                 {
-                    DatePicker.IsEnabled = true;
+                    DatePicker.IsEnabled = !Container.IsReadOnly;
                     var stringValue = firstValue.ToString();
                     try
                     {
                         // Stream values that do not match FULL_DATE_FORMAT are dropped and the
                         // previous date is kept.
-                        DatePicker.Date = DateTime.ParseExact(stringValue, FULL_DATE_FORMAT, null);
+                        DatePicker.Date = DateTime.ParseExact(stringValue, FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
@@ -253,7 +253,7 @@ namespace NorsaLix.BaseKit.Views
 
         public override string GetFormValue()
         {
-            return DatePicker.Date.ToString(FULL_DATE_FORMAT);
+            return DatePicker.Date.ToString(FULL_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -285,7 +285,7 @@ namespace NorsaLix.BaseKit.Views
                 {
                     // Both bounds are exclusive, so a date equal to the minimum or maximum fails
                     // validation.
-                    valid = DatePicker.Date > GetMinDate() && DatePicker.Date < GetMaxDate();
+                    valid = DatePicker.Date > GetMinDate() && (!HasMaxDate() || DatePicker.Date < GetMaxDate());
                     // With Notdefault set, a field without a parseable default can never validate.
                     if (valid && Container.Formcheck.Notdefault)
                     {

@@ -156,6 +156,11 @@ namespace NorsaLix.BaseKit.Pages.Branded
             // The base setup runs first; everything below builds on controls and settings it
             // leaves in place.
             base.InitUIElements();
+            // The base leaves a support label null when its setting is empty; the branded footer
+            // styles and places every label, so an empty one stands in.
+            LabelTelephone = LabelTelephone ?? new Label();
+            LabelWhatsapp = LabelWhatsapp ?? new Label();
+            LabelEmail = LabelEmail ?? new Label();
             
             // CreateUI must run before SetBrandStyle and SetBottomLayoutForLoginToggle, because it
             // creates the panels, borders and BottomGrid that those two methods style and fill.
@@ -488,7 +493,7 @@ namespace NorsaLix.BaseKit.Pages.Branded
                 BottomGrid.Children.Add(LabelTelephone, 0, 0);
             }
 
-            if (DefaultSettings.ShowWhatsappNumber)
+            if (DefaultSettings.ShowWhatsappNumber && DefaultSettings.ShowPhoneNumber && !DefaultSettings.ShowSupportMail)
             {
                 BottomGrid.Children.Add(LabelWhatsapp, 0, 1);
             }
@@ -513,6 +518,12 @@ namespace NorsaLix.BaseKit.Pages.Branded
             {
                 BottomGrid.Children.Add(LabelWhatsapp, 0, 1);
                 BottomGrid.Children.Add(LabelEmail, 0, 2);
+            }
+            else if (DefaultSettings.ShowSupportMail && !DefaultSettings.ShowPhoneNumber &&
+                     DefaultSettings.ShowWhatsappNumber)
+            {
+                BottomGrid.Children.Add(LabelWhatsapp, 0, 0);
+                BottomGrid.Children.Add(LabelEmail, 0, 1);
             }
 
             BottomLayout.Children.Add(BottomGrid);
