@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
-using LandaRia.RepairKit.Caching;
+using XLabs.Caching;
 using XLabs.Ioc;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;

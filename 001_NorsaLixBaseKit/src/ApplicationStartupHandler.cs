@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-using LandaRia.RepairKit.Caching;
+using XLabs.Caching;
 using NorsaLix.BaseKit.Services;
 
 using XLabs.Ioc;

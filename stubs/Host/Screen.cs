@@ -518,7 +518,7 @@ namespace Host
                 case ListView list:
                     return "list";
                 case Xamarin.Forms.Maps.Map map:
-                    var you = map.IsShowingUser ? XLabs.Ioc.Resolver.Resolve<LandaRia.RepairKit.Platform.Services.GeoLocation.IGeolocator>()?.GetPositionAsync(0).Result : null;
+                    var you = map.IsShowingUser ? XLabs.Ioc.Resolver.Resolve<XLabs.Platform.Services.GeoLocation.IGeolocator>()?.GetPositionAsync(0).Result : null;
                     return "map" + (map.VisibleRegion == null ? "" : " at " + Coordinates(map.VisibleRegion.Center.Latitude, map.VisibleRegion.Center.Longitude)) + (you == null ? "" : " you at " + Coordinates(you.Latitude, you.Longitude));
                 case BoxView box when box.Parent is ContentView sized:
                     // A separator, with the size the app asked for (this host lays out no native views).

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using LandaRia.RepairKit.Platform.Services;
+using XLabs.Platform.Services;
 using NorsaLix.BaseKit;
 using NorsaLix.BaseKit.Droid.Services;
 using NorsaLix.BaseKit.Services;

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 
 using NorsaLix.BaseKit.Utils.Miscellaneous;
 

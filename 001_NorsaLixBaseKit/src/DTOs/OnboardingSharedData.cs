@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using System;
-using LandaRia.RepairKit.Platform.Device;
+using XLabs.Platform.Device;
 
 namespace NorsaLix.BaseKit.DTOs
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using XLabs.Ioc;
 
 namespace NorsaLix.BaseKit.Pages

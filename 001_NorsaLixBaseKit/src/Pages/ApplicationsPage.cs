@@ -21,9 +21,9 @@ namespace NorsaLix.BaseKit.Pages {
     using NorsaLix.BaseKit.Utils.Miscellaneous;
     using Plugin.PushNotification;
     using NorsaLix.BaseKit.Push;
-    using LandaRia.RepairKit.Platform.Device;
-    using LandaRia.RepairKit.Platform.Services;
-    using LandaRia.RepairKit.Caching;
+    using XLabs.Platform.Device;
+    using XLabs.Platform.Services;
+    using XLabs.Caching;
     using NorsaLix.BaseKit.Reporting;
     using NorsaLix.BaseKit.Views.GenericReporting;
     using Size = NorsaLix.BaseKit.Elements.Size;

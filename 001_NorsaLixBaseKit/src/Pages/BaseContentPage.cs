@@ -12,9 +12,9 @@ using NorsaLix.BaseKit.Pages.Navigation;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Tools;
-using LandaRia.RepairKit.Platform.Device;
-using LandaRia.RepairKit.Platform.Services;
-using LandaRia.RepairKit.Platform.Services.Email;
+using XLabs.Platform.Device;
+using XLabs.Platform.Services;
+using XLabs.Platform.Services.Email;
 using Xamarin.Forms;
 using XLabs.Ioc;
 

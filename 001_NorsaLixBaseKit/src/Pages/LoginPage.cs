@@ -16,7 +16,7 @@ using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.ViewModels;
 using Xamarin.Forms.Xaml;
-using cache = LandaRia.RepairKit.Caching;
+using cache = XLabs.Caching;
 using System.Linq;
 using NorsaLix.BaseKit.Views.Builders;
 using System.Net;

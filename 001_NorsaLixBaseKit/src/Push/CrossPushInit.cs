@@ -18,7 +18,7 @@ namespace NorsaLix.BaseKit.Push
             
             CrossPushNotification.Current.OnTokenRefresh += async (o, a) =>  {
                 var infos = new PushRegistrationInfos();
-                infos.DeviceName = Resolver.Resolve<LandaRia.RepairKit.Platform.Device.IDevice>().Name;                              
+                infos.DeviceName = Resolver.Resolve<XLabs.Platform.Device.IDevice>().Name;                              
                 infos.Token = a.Token; 
                 switch (Device.RuntimePlatform)
                 {

@@ -8,7 +8,7 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Logging;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using LandaRia.RepairKit.Caching;
+using XLabs.Caching;
 using XLabs.Ioc;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;

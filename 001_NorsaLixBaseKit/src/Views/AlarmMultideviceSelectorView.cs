@@ -25,7 +25,7 @@ using Device = Xamarin.Forms.Device;
 using Grid = Xamarin.Forms.Grid;
 using Picker = Xamarin.Forms.Picker;
 using NorsaLix.BaseKit.Language;
-using LandaRia.RepairKit.Platform.Device;
+using XLabs.Platform.Device;
 
 namespace NorsaLix.BaseKit.Views
 {

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using LandaRia.RepairKit.Forms.Controls;
+using XLabs.Forms.Controls;
 
 namespace NorsaLix.BaseKit.Views
 {

@@ -10,8 +10,8 @@ using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils;
 using System.Collections.Generic;
 using NorsaLix.BaseKit.DTOs.Reporting;
-using LandaRia.RepairKit.Platform.Services;
-using LandaRia.RepairKit.Platform.Device;
+using XLabs.Platform.Services;
+using XLabs.Platform.Device;
 using XLabs.Ioc;
 using NorsaLix.BaseKit.Utils.Tools;
 

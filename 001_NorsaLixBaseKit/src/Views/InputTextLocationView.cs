@@ -5,7 +5,7 @@ using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl;
 using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.Views.Builders;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 
 namespace NorsaLix.BaseKit.Views

@@ -15,11 +15,11 @@ using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Tools;
 using NorsaLix.BaseKit.Views.Builders;
 using NorsaLix.BaseKit.Views.GenericReporting;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using XLabs.Ioc;
-using Position = LandaRia.RepairKit.Platform.Services.GeoLocation.Position;
+using Position = XLabs.Platform.Services.GeoLocation.Position;
 using Size = NorsaLix.BaseKit.Elements.Size;
 using PinType = NorsaLix.BaseKit.Elements.PinType;
 

@@ -10,7 +10,7 @@ using NorsaLix.BaseKit.Droid.Tools;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Views;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;

@@ -1,8 +1,8 @@
 using Android.Content;
 using Android.Widget;
 using NorsaLix.BaseKit.Services;
-using LandaRia.RepairKit.Droid.Forms;
-using LandaRia.RepairKit.Platform.Mvvm;
+using XLabs.Droid.Forms;
+using XLabs.Platform.Mvvm;
 using XLabs.Ioc;
 
 namespace NorsaLix.BaseKit.Droid.Services

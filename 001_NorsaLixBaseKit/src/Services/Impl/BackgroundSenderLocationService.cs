@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.DTOs;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using XLabs.Ioc;
 
 namespace NorsaLix.BaseKit.Services.Impl

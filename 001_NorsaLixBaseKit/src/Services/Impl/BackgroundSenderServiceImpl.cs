@@ -7,8 +7,8 @@ using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Services.Impl.Requests;
 using NorsaLix.BaseKit.Utils.Tools;
-using LandaRia.RepairKit.Platform.Device;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Device;
+using XLabs.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 using XLabs.Ioc;
 

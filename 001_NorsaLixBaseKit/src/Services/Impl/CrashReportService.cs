@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using NorsaLix.BaseKit.DTOs;
-using LandaRia.RepairKit.Platform.Device;
+using XLabs.Platform.Device;
 using XLabs.Ioc;
 
 namespace NorsaLix.BaseKit.Services.Impl

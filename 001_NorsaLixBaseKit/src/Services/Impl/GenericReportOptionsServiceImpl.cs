@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http;
 using NorsaLix.BaseKit.Services.Impl.Responses;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using XLabs.Ioc;
 using NorsaLix.BaseKit.DTOs;
 using System.Collections.Generic;

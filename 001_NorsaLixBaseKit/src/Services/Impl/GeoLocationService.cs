@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using NorsaLix.BaseKit.DTOs;
 using System.Threading.Tasks;
 using XLabs.Ioc;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using NorsaLix.BaseKit.Pages;
 using Xamarin.Forms.Maps;
 
@@ -29,7 +29,7 @@ namespace NorsaLix.BaseKit.Services.Impl
                     Geolocator.StartListening(MapDefaults.ListenerMinTimeMillis, MapDefaults.ListenerMinDistanceMeters);
                 }
 
-                LandaRia.RepairKit.Platform.Services.GeoLocation.Position position;
+                XLabs.Platform.Services.GeoLocation.Position position;
                 try
                 {
                     position = await Geolocator.GetPositionAsync(MapDefaults.UserPositionTimeout);

@@ -168,7 +168,7 @@ namespace NorsaLix.BaseKit.Services.Impl
                 values["identifier"] = payload.Key;
                 values["accepted"] = accepted.ToString();
                 values["version"] = protocolVersion;
-                values["devicename"] = Resolver.Resolve<LandaRia.RepairKit.Platform.Device.IDevice>().Name;
+                values["devicename"] = Resolver.Resolve<XLabs.Platform.Device.IDevice>().Name;
 
                 PushConfirmRequest request = new PushConfirmRequest();
                 var uuid = Resolver.Resolve<IDeviceInfosService>().GetUniqueDeviceId();

@@ -63,7 +63,7 @@ namespace NorsaLix.BaseKit.Services.Impl
         {
             get
             {
-                return Resolver.Resolve<LandaRia.RepairKit.Platform.Services.INetwork>().InternetConnectionStatus() != LandaRia.RepairKit.Platform.Services.NetworkStatus.NotReachable;
+                return Resolver.Resolve<XLabs.Platform.Services.INetwork>().InternetConnectionStatus() != XLabs.Platform.Services.NetworkStatus.NotReachable;
             }
         }
         public NorsaLixClientCacheEnhanced(ITMatixClient impl, ApplicationData appData)

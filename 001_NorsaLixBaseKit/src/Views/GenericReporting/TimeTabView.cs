@@ -8,7 +8,7 @@ using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Converters;
 using NorsaLix.BaseKit.Utils.Tools;
-using LandaRia.RepairKit.Forms.Controls;
+using XLabs.Forms.Controls;
 using Xamarin.Forms;
 using static NorsaLix.BaseKit.DTOs.GenericReportingTime;
 

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Pages;
 using NorsaLix.BaseKit.Utils.Miscellaneous;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using XLabs.Ioc;

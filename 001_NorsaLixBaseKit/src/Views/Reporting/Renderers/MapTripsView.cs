@@ -12,7 +12,7 @@ using NorsaLix.BaseKit.Reporting.Utils;
 using NorsaLix.BaseKit.Services;
 using NorsaLix.BaseKit.Services.Impl.Requests.Reporting;
 using NorsaLix.BaseKit.Services.Impl.Responses.Reporting;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Platform.Services.GeoLocation;
 using Xamarin.Forms;
 using XLabs.Ioc;
 using MapPoint = NorsaLix.BaseKit.DTOs.MapPoint;

@@ -1,7 +1,7 @@
-// Stand-in for the LandaRia.RepairKit Forms controls (an XLabs platform kit under another name), not served by any registry here: only the members this project calls.
+// Stand-in for the XLabs Forms controls, not served by any registry here: only the members this project calls.
 using Xamarin.Forms;
 
-namespace LandaRia.RepairKit.Forms.Controls
+namespace XLabs.Forms.Controls
 {
     /// <summary>
     /// A Button whose text alignment inside the button is settable; a platform renderer reads the two properties.

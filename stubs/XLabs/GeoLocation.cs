@@ -1,8 +1,8 @@
-// Stand-in for the LandaRia.RepairKit geolocation services (an XLabs platform kit under another name), not served by any registry here: only the members this project calls. The platform registers the IGeolocator.
+// Stand-in for the XLabs geolocation services, not served by any registry here: only the members this project calls. The platform registers the IGeolocator.
 using System;
 using System.Threading.Tasks;
 
-namespace LandaRia.RepairKit.Platform.Services.GeoLocation
+namespace XLabs.Platform.Services.GeoLocation
 {
     public interface IGeolocator
     {

@@ -1,9 +1,9 @@
-// Stand-in for the LandaRia.RepairKit platform kit (an XLabs platform kit under another name), not served by any registry here: only the members this project calls. The platform registers the implementations.
+// Stand-in for the XLabs platform kit (XLabs.Platform and XLabs.Caching), not served by any registry here: only the members this project calls. The platform registers the implementations.
 using System;
 using System.Threading.Tasks;
-using LandaRia.RepairKit.Platform.Services;
+using XLabs.Platform.Services;
 
-namespace LandaRia.RepairKit.Platform.Device
+namespace XLabs.Platform.Device
 {
     public interface IDevice
     {
@@ -13,7 +13,7 @@ namespace LandaRia.RepairKit.Platform.Device
     }
 }
 
-namespace LandaRia.RepairKit.Platform.Services
+namespace XLabs.Platform.Services
 {
     public enum NetworkStatus
     {
@@ -31,7 +31,7 @@ namespace LandaRia.RepairKit.Platform.Services
     }
 }
 
-namespace LandaRia.RepairKit.Platform.Services.Email
+namespace XLabs.Platform.Services.Email
 {
     public interface IEmailService
     {
@@ -41,7 +41,7 @@ namespace LandaRia.RepairKit.Platform.Services.Email
     }
 }
 
-namespace LandaRia.RepairKit.Caching
+namespace XLabs.Caching
 {
     public interface IAsyncSimpleCache
     {

@@ -1,7 +1,7 @@
 using NorsaLix.BaseKit.Interfaces;
 using Android.Graphics;
 
-namespace LandaRia.RepairKit.Extenstions {
+namespace XLabs.Extenstions {
 	/// <summary>
 	/// A Wrapper class to resolve Typefaces from a generic type to call methods 
 	/// on the native font data.
