@@ -1,4 +1,4 @@
-// Stand-ins for the phone's services that the Android head registers (003_NorsaLixBaseKitDroid and
+// Stand-ins for the phone's services that the Android head registers (NorsaLix.BaseKit.Droid and
 // the platform kit): where this machine can do the work they do it for real (network check, cache,
 // clipboard, files); camera, code scanner, Wi-Fi, GPS and the mail app are plain stand-ins that the
 // user answers through the host's screen.
