@@ -622,12 +622,12 @@ namespace NorsaLix.BaseKit.Views.GenericReporting
             }
             else if (TimeFrame.Manual.ToString().ToLower() == SelectedTimeFrame)
             {
-                long untilLocalStamp = DateTimeTools.DateTimeToUnixTimeStamp((FromDatePicker.Date + FromTimePicker.Time).ToUniversalTime()); //From
-                long toLocalStamp = DateTimeTools.DateTimeToUnixTimeStamp((UntilDatePicker.Date + UntilTimePicker.Time).ToUniversalTime());
+                long fromStamp = DateTimeTools.DateTimeToUnixTimeStamp((FromDatePicker.Date + FromTimePicker.Time).ToUniversalTime()); //From
+                long untilStamp = DateTimeTools.DateTimeToUnixTimeStamp((UntilDatePicker.Date + UntilTimePicker.Time).ToUniversalTime());
                 // Interpolates between From and Until by the slider position in 0..1. For example,
                 // with From 1000, Until 5000 and slider 0.25, the result is 1000 + 4000 * 0.25 =
                 // 2000. The slider is reset to 1, which makes Until the default.
-                stamp = Convert.ToInt64(untilLocalStamp + ((toLocalStamp - untilLocalStamp) * TimeSlider.Value)); //Between From and To depending on the Slider
+                stamp = Convert.ToInt64(fromStamp + ((untilStamp - fromStamp) * TimeSlider.Value)); //Between From and To depending on the Slider
             }
             else
             {
