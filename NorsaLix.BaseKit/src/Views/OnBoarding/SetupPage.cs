@@ -262,7 +262,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             }
             catch (Exception e2)
             {
-                await DisplayAlert(_languageService.GetText("SetupPageError"), e2.Message.Replace("{0}", Convert.ToString(_deviceRecord.ID)),
+                await DisplayAlert(_languageService.GetText("SetupPageError"), e2.Message.Replace("{0}", _deviceRecord.ID),
                     _languageService.GetText("SetupPageOk"));
                 ((Button) sender).IsEnabled = true;
                 return;

@@ -267,7 +267,7 @@ namespace NorsaLix.BaseKit.Views.OnBoarding
             }
             catch (Exception ex)
             {
-                await DisplayAlert(_languageService.GetText("SetupPageError"), ex.Message.Replace("{0}", Convert.ToString(_deviceRecord.ID)), _languageService.GetText("SetupPageOk"));
+                await DisplayAlert(_languageService.GetText("SetupPageError"), ex.Message.Replace("{0}", _deviceRecord.ID), _languageService.GetText("SetupPageOk"));
                 (sender as Button).IsEnabled = true;
                 return;
             }
