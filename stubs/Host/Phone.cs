@@ -1,4 +1,4 @@
-// Stand-ins for the phone's services that the Android head registers (003_NorsaLixBaseKitDroid and
+// Stand-ins for the phone's services that the Android head registers (NorsaLix.BaseKit.Droid and
 // the platform kit): where this machine can do the work they do it for real (network check, cache,
 // clipboard, files); camera, code scanner, Wi-Fi, GPS and the mail app are plain stand-ins that the
 // user answers through the host's screen.
@@ -7,11 +7,11 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using LandaRia.RepairKit.Caching;
-using LandaRia.RepairKit.Platform.Device;
-using LandaRia.RepairKit.Platform.Services;
-using LandaRia.RepairKit.Platform.Services.Email;
-using LandaRia.RepairKit.Platform.Services.GeoLocation;
+using XLabs.Caching;
+using XLabs.Platform.Device;
+using XLabs.Platform.Services;
+using XLabs.Platform.Services.Email;
+using XLabs.Platform.Services.GeoLocation;
 using NorsaLix.BaseKit.DTOs;
 using NorsaLix.BaseKit.Services;
 using Xamarin.Forms;
