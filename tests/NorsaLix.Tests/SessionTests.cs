@@ -141,11 +141,11 @@ namespace NorsaLix.Tests
             phone.Tap("toolbar \"Settings\"");
             phone.Tap("switch on");
             phone.Pick("Allow the screensaver", "Deutsch");
-            Assert.Contains("== Demo Company Anwendungen", phone.Screen);
-            phone.Tap("toolbar \"Einstellungen\"");
+            // The settings page opens anew in the new language.
             Assert.Contains("label \"Sprache der App\"", phone.Screen);
             Assert.Contains("switch off", phone.Screen);
             phone.Send("back");
+            Assert.Contains("== Demo Company Anwendungen", phone.Screen);
 
             phone.Tap("toolbar \"Cache leeren\"");
             Assert.Contains("label \"Basic\"", phone.Screen);

@@ -178,16 +178,13 @@ namespace NorsaLix.BaseKit.Pages
                 Language.Language.Instance.NotifyLanguageChange();
 
                 // The page is popped and a new instance pushed so that every label is rebuilt in
-                // the new language. Both steps are queued on the main thread in this order, pop
-                // first, then push.
+                // the new language. Both steps run in one call on the main thread: the push waits
+                // for the pop to finish and goes to the navigation page, which this page has left.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    var navigation = ((NavigationPage)Parent).Navigation;
                     await Navigation.PopAsync();
-                });
-
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    await Navigation.PushAsync(_pageNavigation.GetPage<ApplicationSettingsPage>());
+                    await navigation.PushAsync(_pageNavigation.GetPage<ApplicationSettingsPage>());
                 });
             }
         }
