@@ -79,9 +79,8 @@ namespace NorsaLix.BaseKit.Pages
                 case "PENDING":
                     // InfoPage runs in a continuation, which may be on a background thread. This
                     // is why InfoPage assigns Content through BeginInvokeOnMainThread. If
-                    // GetUserDetails faults, x.Result throws inside the continuation and the info
-                    // view is never built.
-                    UserService.GetUserDetails().ContinueWith(x => InfoPage(x.Result.Email));
+                    // GetUserDetails faults, the info view is built without an address.
+                    UserService.GetUserDetails().ContinueWith(x => InfoPage(x.IsFaulted ? null : x.Result.Email));
                     break;
                 default:
                     throw new Exception("Unhandled email verification status");
@@ -428,10 +427,8 @@ namespace NorsaLix.BaseKit.Pages
                 }
                 else
                 {
-                    // This loop removes every page below this one. Because each removal shifts the
-                    // list, the index and the count both change while it runs. For example, with
-                    // pages [A, B, C, this], i=0 removes A to give [B, C, this]; then i=1 removes
-                    // C, and the loop stops with B still in place.
+                    // This loop removes every page below this one. It runs from the top down, so
+                    // a removal never shifts a page that is still to be removed.
                     for (int i = Navigation.NavigationStack.Count - 2; i >= 0; i--)
                     {
                         Navigation.RemovePage(Navigation.NavigationStack[i]);
