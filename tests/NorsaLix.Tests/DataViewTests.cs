@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Utils.Converters;
 using Xunit;
@@ -111,10 +112,20 @@ namespace NorsaLix.Tests
             Assert.Equal(new[] { "item", "done" }, relation["fields"].AsArray().Select(f => f["name"].ToString()));
             Assert.Equal(2, relation["rows"].AsArray().Count);
             Assert.Contains("entry \"Tyres\"", phone.Screen);
+
+            // Another phone finds that relation emptied and fills it from the template again.
+            lock (portal.Store.Lock)
+            {
+                relation["rows"].AsArray().Clear();
+            }
+            using var other = Phone.OpenApp(portal.Url);
+            other.Tap("button \"Tables and grids\"");
+            Assert.Equal(2, relation["rows"].AsArray().Count);
+            Assert.Contains("entry \"Tyres\"", other.Screen);
         }
 
         [Fact]
-        public async Task TableLoadsTheNextPageWhenItsLastRowAppears()
+        public async Task TableLoadsTheNextPageWhenItsLastRowAppearsAndShowsEachDevicesOwnRows()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
             using var phone = Phone.OpenApp(portal.Url);
@@ -123,6 +134,19 @@ namespace NorsaLix.Tests
             // Page 1 is the last day (down to 20.8), page 2 the day before (61.5, 12.3), appended.
             Assert.True(phone.Screen.IndexOf("label \"20.8\"") < phone.Screen.IndexOf("label \"61.5\""));
             Assert.True(phone.Screen.IndexOf("label \"61.5\"") < phone.Screen.IndexOf("label \"12.3\""));
+
+            // Two devices, no order-by column: Truck 2's row at its own time is shown too.
+            lock (portal.Store.Lock)
+            {
+                var table = portal.Store.Container("tbl-telemetry");
+                table.Remove("order-by");
+                table["devices"] = new JsonArray("1", "2");
+                portal.Store.Arr("datasources")[1]["series"]["dev-uuid-2"] = new JsonObject { ["101"] = new JsonArray(new JsonArray(portal.Store.Abs(-1800), 33.3)) };
+            }
+            using var other = Phone.OpenApp(portal.Url);
+            other.Tap("button \"Tables and grids\"");
+            Assert.Contains("label \"53.1\"", other.Screen);
+            Assert.Contains("label \"33.3\"", other.Screen);
         }
 
         [Fact]
@@ -167,6 +191,14 @@ namespace NorsaLix.Tests
             Act("Delete", null);
             Assert.Contains("of Tyres | Lights\n", phone.Screen);
             Assert.Equal(2, rows.Count);
+
+            // With every row deleted, a rename finds no row and changes nothing.
+            Act("Delete", null);
+            Act("Delete", null);
+            Assert.Empty(rows);
+            Act("Rename", "Pads");
+            Assert.False(phone.Ended);
+            Assert.Empty(rows);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using XLabs.Platform.Services;
 using NorsaLix.BaseKit;
@@ -186,6 +187,19 @@ namespace NorsaLix.Tests
                 folder = folder.Parent;
             }
             return folder.FullName;
+        }
+    }
+
+    public static class PortalStoreExtensions
+    {
+        /// <summary>
+        /// The container with that id in the applications' UI structures, to change before a phone loads it.
+        /// </summary>
+        public static JsonObject Container(this Portal.PortalStore store, string id, JsonNode node = null)
+        {
+            node ??= store.Data["applications"];
+            return node is JsonObject o ? (o["id"]?.ToString() == id ? o : o.Select(p => store.Container(id, p.Value ?? new JsonArray())).FirstOrDefault(c => c != null))
+                : node is JsonArray a ? a.Select(n => store.Container(id, n ?? new JsonArray())).FirstOrDefault(c => c != null) : null;
         }
     }
 

@@ -120,6 +120,7 @@ namespace NorsaLix.BaseKit.Views
 
         private ObservableCollection<GridContentDataModel> _gridEntries = new ObservableCollection<GridContentDataModel>();
         private string ClientDataInstanceId = string.Empty;
+        private bool _isRetryingTemplate;
 
         private IKeyValueStoreService keyValueStoreService;
         protected IKeyValueStoreService KeyValueStoreService
@@ -268,11 +269,13 @@ namespace NorsaLix.BaseKit.Views
                         // id itself.
                         actualInstanceData = await CreateRelationFromTemplate(data, savedPageId, pageIdKeyStoreAndDataUrlKey);
                     }
-                    catch
+                    catch when (!_isRetryingTemplate)
                     {
-                        //if fails one time alwys case try again from scratch
+                        //if fails one time alwys case try again from scratch, once
                         KeyValueStoreService.Remove(pageIdKeyStoreAndDataUrlKey);
+                        _isRetryingTemplate = true;
                         await OnClientDataReloaded(data);
+                        _isRetryingTemplate = false;
                         return;
                     }
                 }
@@ -345,8 +348,8 @@ namespace NorsaLix.BaseKit.Views
                         if (_comboxEntries.Any())
                         {
                             // This branch runs only when requestedComboxIndex is -1.
-                            // SetDataIntoGridFields then gets -1, and since Results[-1] would
-                            // throw, nothing is shown.
+                            // SetDataIntoGridFields then gets -1, which it ignores, so nothing
+                            // is shown.
                             if (requestedComboxIndex == _clientRowSelectionComboBox.SelectedIndex)
                             {
                                 _gridEntries.Clear();
@@ -396,12 +399,12 @@ namespace NorsaLix.BaseKit.Views
         }
 
         /// <summary>
-        /// Rebuilds the label/value rows for one record. An index at or beyond the result count is
-        /// ignored, but a negative index throws.
+        /// Rebuilds the label/value rows for one record. A negative index, or one at or beyond the
+        /// result count, is ignored.
         /// </summary>
         protected void SetDataIntoGridFields(int selectedIndex)
         {
-            if (_gridEntries != null && _clientData != null && _clientData.Results != null && _clientData.Results.Count > selectedIndex )
+            if (_gridEntries != null && _clientData != null && _clientData.Results != null && _clientData.Results.Count > selectedIndex && selectedIndex >= 0)
             {
                 _gridEntries.Clear();
                 var rowData = _clientData.Results[selectedIndex];
@@ -616,6 +619,7 @@ namespace NorsaLix.BaseKit.Views
                 instanceName = PatternMatcher.ReplaceValues(instanceName);
 
                 ClientDataResponse actualInstanceResponse = null;
+                ClientDataResponse templateData = data;
 
                 bool isInstanceFound = false;
                 bool forceInstanceReload = false;
@@ -681,11 +685,10 @@ namespace NorsaLix.BaseKit.Views
                 }
 
                 // The && binds tighter than ||. Rows are copied when an existing instance is empty
-                // or when an instance was just created. For a new instance, data still holds the
-                // template response, so the template rows are copied.
+                // or when an instance was just created. Either way the template rows are copied.
                 if (isInstanceFound && !actualInstanceResponse.Results.Any() || forceInstanceReload)
                 {
-                    foreach (var instanceResult in data.Results)
+                    foreach (var instanceResult in templateData.Results)
                     {
                         // Values are sent in the result dictionary's order, which includes its
                         // last entry.
@@ -986,7 +989,7 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         protected bool RenameAction(string newName)
         {
-            if (_clientRowSelectionComboBox.SelectedIndex < 0 && _clientRowSelectionComboBox.DataSource.Any())
+            if (_clientRowSelectionComboBox.SelectedIndex < 0 || !_clientRowSelectionComboBox.DataSource.Any())
             {
                 // comboBox selection is empty/nothing selected
                 return false;
@@ -1055,7 +1058,7 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         protected bool DeleteAction(string whatever) 
         {
-            if(_clientRowSelectionComboBox == null || _clientRowSelectionComboBox.DataSource == null || _clientRowSelectionComboBox.DataSource.Any() && _clientRowSelectionComboBox.SelectedIndex < 0)
+            if(_clientRowSelectionComboBox == null || _clientRowSelectionComboBox.DataSource == null || !_clientRowSelectionComboBox.DataSource.Any() || _clientRowSelectionComboBox.SelectedIndex < 0)
             {
                 // comboBox selection is empty/nothing selected
                 return false;
@@ -1372,7 +1375,7 @@ namespace NorsaLix.BaseKit.Views
         /// </summary>
         public async Task SpecialFormHandling()
         {
-            if (_clientRowSelectionComboBox.SelectedIndex < 0 && _clientRowSelectionComboBox.DataSource.Any())
+            if (_clientRowSelectionComboBox.SelectedIndex < 0 || !_clientRowSelectionComboBox.DataSource.Any())
             {
                 // comboBox selection is empty/nothing selected
                 return;

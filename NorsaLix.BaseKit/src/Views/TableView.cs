@@ -180,7 +180,7 @@ namespace NorsaLix.BaseKit.Views
             }
 
             // The flag blocks overlapping LoadMore calls while the scroll keeps firing.
-            // OnDataReloaded clears it on both of its paths.
+            // OnDataReloaded clears it on both of its paths, and LoadData on an error.
             IsLoadingMoreData = true;
 
             // increment PageCount and query the next page of data
@@ -217,6 +217,7 @@ namespace NorsaLix.BaseKit.Views
             CandyStoreResponse<string> data = await DoLoadData();
             if (data.IsError())
             {
+                IsLoadingMoreData = false;
                 OnDataErrorAsync(data.GetErrorMessage());
             }
             else
@@ -403,15 +404,13 @@ namespace NorsaLix.BaseKit.Views
                 // Response data format
                 // Payload -> Device ID -> MetricId -> TimeStamp -> MetricValue
 
-                Dictionary<string, string> sorted = null;
-                // Distinct keeps a device listed twice from adding its rows twice. sorted is
-                // declared outside the loop and is only replaced when a device has the order-by
-                // column. Otherwise later devices reuse the timestamps taken from the first
-                // device.
+                // Distinct keeps a device listed twice from adding its rows twice. Each device
+                // takes the timestamps of its own order-by column, else of its first column.
                 foreach (long deviceId in DeviceIds.Distinct())
                 {
+                    Dictionary<string, string> sorted = null;
                     if (data.Payload.ContainsKey(deviceId.ToString()))
-                    {// get first device's values to take timestamps from them 
+                    {// get device's values to take timestamps from them 
                         if (!string.IsNullOrEmpty(Container.OrderBy) && data.Payload[deviceId.ToString()].ContainsKey(Container.OrderBy))
                         {
                             sorted = data.Payload[deviceId.ToString()][Container.OrderBy];
