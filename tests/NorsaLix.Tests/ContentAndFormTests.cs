@@ -109,9 +109,13 @@ namespace NorsaLix.Tests
         }
 
         [Fact]
-        public async Task AnEmptyRequiredFieldShowsItsMessageAndSendsNothing()
+        public async Task AnEmptyRequiredFieldShowsItsMessageAndSendsNothingAndTickedOptionsAreSentTogether()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Container("sel-mode")["multi"] = true;
+            }
             using var phone = Open(portal, "Forms");
 
             phone.Type("(Driver)", "");
@@ -119,6 +123,14 @@ namespace NorsaLix.Tests
             phone.Send("wait 3");
             Assert.Contains("!! alert \"Error\": Driver required", phone.Screen);
             Assert.Empty(portal.Store.CollectedData);
+
+            phone.Answer("OK");
+            phone.Type("(Driver)", "Dan");
+            phone.Send("tap " + (phone.Number("label \"eco\"") - 1));
+            phone.Send("tap " + (phone.Number("label \"sport\"") - 1));
+            phone.Tap("button \"Submit\"");
+            phone.Send("wait 2");
+            Assert.Contains("\"mode\":\"eco,sport\"", portal.Store.CollectedData.Single().ToJsonString());
         }
 
         [Fact]

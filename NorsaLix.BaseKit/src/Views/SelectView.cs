@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Elements;
 using NorsaLix.BaseKit.Services.Impl.Requests;
@@ -52,6 +53,10 @@ namespace NorsaLix.BaseKit.Views
         protected override async Task OnDataReloaded(SelectResponse response)
         {
             // Only the single-select picker is updated from server data.
+            if (Container.IsMultiSelection)
+            {
+                return;
+            }
             SingleSelectionValue = response.Value;
             SetSelecteditem();
             if (!string.IsNullOrEmpty(Container.EnabledCallback))
@@ -198,12 +203,17 @@ namespace NorsaLix.BaseKit.Views
         }
 
         /// <summary>
-        /// Returns the value at the last remembered single-selection index, which starts at 0.
+        /// Returns the values of the ticked options, comma-separated, for several; else the value
+        /// at the last remembered single-selection index, which starts at 0.
         /// </summary>
         public string GetFormValue()
         {
             if (Data != null)
             {
+                if (Container.IsMultiSelection)
+                {
+                    return string.Join(",", Data.Where(option => option.IsSelected).Select(option => option.Value));
+                }
                 return Data[SingleSelectionIndex].Value;
             }
             return null;
