@@ -16,7 +16,7 @@ namespace NorsaLix.Tests
             var settings = new JsonSerializerSettings();
             settings.Converters.Add(new JsonStringToContainerTypeConverter());
             const string json = @"{""type"":""container"",""id"":""home"",""containers"":[
-                {""type"":""Text"",""id"":""t1"",""text"":""Hello""},
+                {""type"":""Text"",""id"":""t1"",""text"":""Hello"",""size"":{""x-absolute"":120,""y-absolute"":40,""is-using-absolute-values"":true}},
                 {""type"":""form"",""id"":""f1"",""containers"":[
                     {""type"":""input"",""id"":""in1"",""key"":""driver""},
                     {""type"":""button"",""id"":""b1"",""link"":""home""}]},
@@ -31,6 +31,14 @@ namespace NorsaLix.Tests
                 form => Assert.Equal(new[] { typeof(InputContainer), typeof(ButtonContainer) }, Assert.IsType<FormContainer>(form).Children.Select(c => c.GetType())),
                 unknown => Assert.Equal("invalid", Assert.IsType<InvalidContainer>(unknown).ContainerType),
                 untyped => Assert.Equal("invalid", Assert.IsType<InvalidContainer>(untyped).ContainerType));
+
+            // A size in absolute values stays absolute, on a container as on a submit button.
+            var submit = JsonConvert.DeserializeObject<SubmitAttribute>(@"{""size"":{""x-absolute"":120,""y-absolute"":40,""is-using-absolute-values"":true}}");
+            foreach (var size in new[] { root.Children[0].Size, submit.Size })
+            {
+                Assert.Equal((120.0, 40.0), (size.Width, size.Height));
+                Assert.True(size.isUsingAbsoluteValues);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System;
 using System.Collections.Generic;
 using NorsaLix.BaseKit.Language;
 
@@ -76,9 +77,9 @@ namespace NorsaLix.BaseKit.Elements
             }
             set
             {
-                // Copies the incoming size through the clamping constructor, so negative values
-                // become 0; a null value throws here.
-                size = new Size(value.Width, value.Height);
+                // Copies the incoming size with its absolute flag, negative values becoming 0; a
+                // null value throws here.
+                size = new Size { isUsingAbsoluteValues = value.isUsingAbsoluteValues, Width = Math.Max(0, value.Width), Height = Math.Max(0, value.Height) };
             }
         }
     }

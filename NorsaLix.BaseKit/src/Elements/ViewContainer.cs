@@ -73,9 +73,9 @@ namespace NorsaLix.BaseKit.Elements
             }
             set
             {
-                // Stores a copy, so later changes to the assigned object do not affect this
-                // container. A null value throws.
-                size = new Size(value.Width, value.Height);
+                // Stores a copy with its absolute flag, so later changes to the assigned object do
+                // not affect this container. A null value throws.
+                size = new Size { isUsingAbsoluteValues = value.isUsingAbsoluteValues, Width = Math.Max(0, value.Width), Height = Math.Max(0, value.Height) };
             }
         }
         /// <summary>
