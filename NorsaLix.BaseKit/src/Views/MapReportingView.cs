@@ -384,14 +384,14 @@ namespace NorsaLix.BaseKit.Views
                 {
                     if (feature.featureId == Container.DevicePopup.LocationFeatures.Longitude)
                     {
-                        // Coordinates are parsed with the invariant culture, so "." is the decimal
-                        // separator whatever the device locale is.
-                        double longitude = double.Parse(feature.featureValue.ToString(), CultureInfo.InvariantCulture);
+                        // Coordinates are read and parsed with the invariant culture, so "." is the
+                        // decimal separator whatever the device locale is.
+                        double longitude = double.Parse(Convert.ToString(feature.featureValue, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         roamPoi.Longitude = longitude;
                     }
                     if (feature.featureId == Container.DevicePopup.LocationFeatures.Latitude)
                     {
-                        double latitude = double.Parse(feature.featureValue.ToString(), CultureInfo.InvariantCulture);
+                        double latitude = double.Parse(Convert.ToString(feature.featureValue, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         roamPoi.Latitude = latitude;
                     }
                     if(feature.featureId == Container.DevicePopup.DataFeatures.FeatureDeviceName)
@@ -417,11 +417,12 @@ namespace NorsaLix.BaseKit.Views
                             // A ValueDecimalPlaces of -1 means the raw value is shown unrounded.
                             // Otherwise numeric values are rounded half away from zero, so 2.5
                             // with 0 places shows "3". Values that do not parse are shown as
-                            // received.
+                            // received. They are read with the invariant culture, as the
+                            // coordinates are.
                             if(fle.ValueDecimalPlaces != -1)
                             {
                                 double d;
-                                if(double.TryParse(iterFeature.featureValue.ToString(), out d))
+                                if(double.TryParse(Convert.ToString(iterFeature.featureValue, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
                                 {
                                     mapFV.FeatureValue = Math.Round(d, fle.ValueDecimalPlaces, MidpointRounding.AwayFromZero).ToString();
                                 }
