@@ -10,6 +10,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using NorsaLix.BaseKit.Core;
 using NorsaLix.BaseKit.DTOs;
+using NorsaLix.BaseKit.Exceptions;
 using NorsaLix.BaseKit.Services.Impl.Responses;
 using NorsaLix.BaseKit.Utils.Tools;
 using XLabs.Ioc;
@@ -101,9 +102,9 @@ namespace NorsaLix.BaseKit.Services.Impl
                 appContext.Save();
 
             }
-            catch
+            catch (Exception exception)
             {
-                return loginResponse;
+                return new LoginResponse { Error = exception is HttpRequestException ? ErrorTypes.ServerNotReachable : ErrorTypes.Unknown };
             }
             return loginResponse;
         }
