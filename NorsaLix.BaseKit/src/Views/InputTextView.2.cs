@@ -137,7 +137,7 @@ namespace NorsaLix.BaseKit.Views
                     }
                     relationUrl += Container.Formcheck.MustContainAny.FilterValue.ColumnName + "=" + inputValue;
                     ClientDataResponse result = await NorsaLixClient.GetDataAsync<ClientDataResponse>(relationUrl, null, null);
-                    if (result.Errors != null && result.Errors.All(m => string.IsNullOrEmpty(m.Message)) && string.IsNullOrEmpty(result.GetErrorMessage()))
+                    if (result.Errors != null && result.Errors.Any(m => !string.IsNullOrEmpty(m.Message)) && !string.IsNullOrEmpty(result.GetErrorMessage()))
                     {
                         await NorsaLix.BaseKit.Pages.BaseContentPage.Current.DisplayAlert(NorsaLix.BaseKit.Language.Language.Instance.GetText("ERROR"), "ERROR", NorsaLix.BaseKit.Language.Language.Instance.GetText("OK"));
                         returnValue = false;
