@@ -442,8 +442,7 @@ namespace NorsaLix.BaseKit.Views
 
         /// <summary>
         /// Shared by the constructor, pull-to-refresh and nothing else shown. The semaphore (count
-        /// 1) serialises refreshes. The Prepare methods are async void, though, so the lock is
-        /// released as soon as they reach their first await, not when their data arrives.
+        /// 1) serialises refreshes: the lock is held until the Prepare method's data has arrived.
         /// </summary>
         private async void UpdateData()
         {
@@ -458,24 +457,22 @@ namespace NorsaLix.BaseKit.Views
             {
                 if (Container.DataContext == null)
                 {
-                    PrepareDeviceData();
+                    await PrepareDeviceData();
                 }
                 else
                 {
                     if (Container.DataContext.Type == GridBackendDataType.Client.Value)
                     {
-                        PrepareClientData();
+                        await PrepareClientData();
                     }
                     else if (Container.DataContext.Type == GridBackendDataType.Candy.Value)
                     {
-                        PrepareDeviceDataFromCandyStore();
+                        await PrepareDeviceDataFromCandyStore();
                     }
                 }
             }
             catch (Exception ex)
             {
-                // Only exceptions raised before a Prepare method's first await reach this handler.
-                // Later failures surface in the async void methods themselves.
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, LoggingInformations.Instance.GetAppStateInformations(_landaRia.Id, Container.Id));                
             }
             finally
@@ -490,7 +487,7 @@ namespace NorsaLix.BaseKit.Views
             }
         }
 
-        private async void PrepareClientData()
+        private async Task PrepareClientData()
         {
             // Client data always rebuilds the list from scratch, unlike the device paths, which
             // update rows in place.
@@ -592,7 +589,7 @@ namespace NorsaLix.BaseKit.Views
             _dataGrid.ItemsSource = _entries;
         }
 
-        private async void PrepareDeviceDataFromCandyStore()
+        private async Task PrepareDeviceDataFromCandyStore()
         {
             ListResponse<DeviceGroup> response = await NorsaLixClient.GetDevicesAsync(_landaRia.Id, false, true);
             if (response.Error != null || response.Errors != null)
@@ -752,7 +749,7 @@ namespace NorsaLix.BaseKit.Views
             return uri;
         }
 
-        private async void PrepareDeviceData()
+        private async Task PrepareDeviceData()
         {
             ListResponse<DeviceGroup> response = await NorsaLixClient.GetDevicesAsync(_landaRia.Id, false, true);
             if (response.Error != null || response.Errors != null)
