@@ -195,11 +195,11 @@ namespace NorsaLix.Tests
         /// <summary>
         /// The container with that id in the applications' UI structures, to change before a phone loads it.
         /// </summary>
-        public static JsonObject Container(this Portal.PortalStore store, string id, JsonNode node = null)
+        public static JsonObject Container(this Portal.PortalStore store, string id)
         {
-            node ??= store.Data["applications"];
-            return node is JsonObject o ? (o["id"]?.ToString() == id ? o : o.Select(p => store.Container(id, p.Value ?? new JsonArray())).FirstOrDefault(c => c != null))
-                : node is JsonArray a ? a.Select(n => store.Container(id, n ?? new JsonArray())).FirstOrDefault(c => c != null) : null;
+            JsonObject Find(JsonNode node) => node is JsonObject o ? (o["id"]?.ToString() == id ? o : o.Select(p => Find(p.Value)).FirstOrDefault(c => c != null))
+                : node is JsonArray a ? a.Select(Find).FirstOrDefault(c => c != null) : null;
+            return Find(store.Data["applications"]);
         }
     }
 

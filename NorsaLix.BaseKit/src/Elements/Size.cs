@@ -41,6 +41,17 @@ namespace NorsaLix.BaseKit.Elements
             Height = height;
         }
 
+        /// <summary>
+        /// Copies the pair that size uses, with its absolute flag; negative values are clamped to
+        /// 0 as above.
+        /// </summary>
+        public Size(Size size)
+        {
+            isUsingAbsoluteValues = size.isUsingAbsoluteValues;
+            Width = Math.Max(0, size.Width);
+            Height = Math.Max(0, size.Height);
+        }
+
 
         /// <summary>
         /// Switching isUsingAbsoluteValues after setting values makes this return the other field,

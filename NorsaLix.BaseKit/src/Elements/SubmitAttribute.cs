@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using System;
 using System.Collections.Generic;
 using NorsaLix.BaseKit.Language;
 
@@ -79,7 +78,7 @@ namespace NorsaLix.BaseKit.Elements
             {
                 // Copies the incoming size with its absolute flag, negative values becoming 0; a
                 // null value throws here.
-                size = new Size { isUsingAbsoluteValues = value.isUsingAbsoluteValues, Width = Math.Max(0, value.Width), Height = Math.Max(0, value.Height) };
+                size = new Size(value);
             }
         }
     }

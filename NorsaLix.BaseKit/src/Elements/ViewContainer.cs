@@ -75,7 +75,7 @@ namespace NorsaLix.BaseKit.Elements
             {
                 // Stores a copy with its absolute flag, so later changes to the assigned object do
                 // not affect this container. A null value throws.
-                size = new Size { isUsingAbsoluteValues = value.isUsingAbsoluteValues, Width = Math.Max(0, value.Width), Height = Math.Max(0, value.Height) };
+                size = new Size(value);
             }
         }
         /// <summary>

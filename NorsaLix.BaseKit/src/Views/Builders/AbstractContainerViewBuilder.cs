@@ -126,7 +126,7 @@ namespace NorsaLix.BaseKit.Views.Builders
             }
 
             //Absolutes Maß umrechnen
-            Size size = new Size { isUsingAbsoluteValues = Container.Size.isUsingAbsoluteValues, Width = Math.Max(0, Container.Size.Width), Height = Math.Max(0, Container.Size.Height) };
+            Size size = new Size(Container.Size);
 
             // Sizes are relative to the parent only when the parent itself has a parent; under a
             // root they stay as configured. E.g. parent width 0.5 and child width 0.4 give 0.2
