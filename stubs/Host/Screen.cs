@@ -494,7 +494,7 @@ namespace Host
                 case CheckBox checkBox:
                     return "checkbox " + (checkBox.IsChecked ? "[x]" : "[ ]") + Disabled(checkBox);
                 case Picker picker:
-                    return "picker \"" + picker.Title + "\" = \"" + (picker.SelectedIndex >= 0 ? Items(picker)[picker.SelectedIndex] : "") + "\" of " + string.Join(" | ", Items(picker));
+                    return "picker \"" + picker.Title + "\" = \"" + (picker.SelectedIndex >= 0 ? Items(picker)[picker.SelectedIndex] : "") + "\" of " + string.Join(" | ", Items(picker)) + Disabled(picker);
                 case DatePicker datePicker:
                     return "date " + datePicker.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 case TimePicker timePicker:

@@ -115,8 +115,16 @@ namespace NorsaLix.Tests
             lock (portal.Store.Lock)
             {
                 portal.Store.Container("sel-mode")["multi"] = true;
+                // An untouched country field, looked up in the countries; a gear select whose
+                // options the portal never sent, switched off by its enabled callback.
+                var inputs = portal.Store.Container("f-report")["containers"].AsArray();
+                inputs.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"type\":\"input\",\"id\":\"in-country\",\"key\":\"country\",\"placeholder\":\"Country\",\"position\":12,\"datatype\":{\"name\":\"Text\"},"
+                    + "\"form-check\":{\"enabled\":true,\"message\":\"Unknown country\",\"must-contain-any\":{\"relation-url\":\"/m_clientdata/api/v2/relations/15/data\",\"filter\":{\"column-name\":\"0\",\"convert-case\":\"UPPER\"}}}}"));
+                inputs.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"type\":\"select\",\"id\":\"sel-gear\",\"key\":\"gear\",\"position\":13,\"callback\":\"/m_appbuilder/data/mode/\",\"enabled-callback\":\"/m_appbuilder/data/gear-enabled/\"}"));
+                portal.Store.Data["values"]["gear-enabled"] = new System.Text.Json.Nodes.JsonObject { ["data"] = false };
             }
             using var phone = Open(portal, "Forms");
+            Assert.Contains("picker \"\" = \"\" of  (disabled)", phone.Screen);
 
             phone.Type("(Driver)", "");
             phone.Tap("button \"Submit\"");
@@ -125,12 +133,16 @@ namespace NorsaLix.Tests
             Assert.Empty(portal.Store.CollectedData);
 
             phone.Answer("OK");
+            phone.Type("(Country)", "at");
             phone.Type("(Driver)", "Dan");
             phone.Send("tap " + (phone.Number("label \"eco\"") - 1));
             phone.Send("tap " + (phone.Number("label \"sport\"") - 1));
             phone.Tap("button \"Submit\"");
             phone.Send("wait 2");
-            Assert.Contains("\"mode\":\"eco,sport\"", portal.Store.CollectedData.Single().ToJsonString());
+            var sent = portal.Store.CollectedData.Single().ToJsonString();
+            Assert.Contains("\"mode\":\"eco,sport\"", sent);
+            Assert.Contains("\"country\":\"AT\"", sent);
+            Assert.DoesNotContain("Unknown error", phone.Screen);
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace NorsaLix.BaseKit.Views
                 Container.Formcheck.MustContainAny.FilterValue.ConvertCase != null &&
                 Container.Formcheck.MustContainAny.FilterValue.ConvertCase == "UPPER")
             {
-                inputValue = inputValue.ToUpper();
+                inputValue = inputValue?.ToUpper();
             }
             return inputValue;
         }
@@ -120,9 +120,9 @@ namespace NorsaLix.BaseKit.Views
                     {
                         relationUrl += "?";
                     }
-                    // The input is used as typed. It is not URL-escaped and not passed through
-                    // PatternMatcher.
-                    var inputValue = Entry.Text;
+                    // The input is used as typed (an untouched entry as empty). It is not URL-escaped
+                    // and not passed through PatternMatcher.
+                    var inputValue = Entry.Text ?? "";
                     if (Container.Formcheck.MustContainAny.FilterValue.ConvertCase != null)
                     {
                         switch (Container.Formcheck.MustContainAny.FilterValue.ConvertCase)

@@ -102,8 +102,8 @@ namespace NorsaLix.BaseKit.Views
         private void SetSelecteditem()
         {
             // Matches by Value and selects the option's Text (what the picker items hold); with no
-            // match it falls back to the first item.
-            if (Data.Exists((SelectOption s) => s.Value.Equals(SingleSelectionValue)))
+            // match, or with no options loaded, it falls back to the first item.
+            if (Data != null && Data.Exists((SelectOption s) => s.Value.Equals(SingleSelectionValue)))
             {
                 SingleSelectionPicker.SelectedItem = Data.Find((SelectOption s) => s.Value.Equals(SingleSelectionValue)).Text;
             }
