@@ -84,11 +84,16 @@ namespace NorsaLix.Tests
         public async Task TablesShowRowsAndTheDeviceGridSearchesAndFollowsTheTappedDevice()
         {
             await using var portal = await Portal.PortalServer.StartAsync();
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Arr("datasources")[1]["series"]["dev-uuid-1"]["101"][8][1] = 104.4;
+            }
             using var phone = Phone.OpenApp(portal.Url);
             phone.Tap("button \"Tables and grids\"");
 
             Assert.DoesNotContain("could not be built", phone.Screen);
-            // The table, by speed descending; the drivers grid from client data.
+            // The table, by speed descending as numbers; the drivers grid from client data.
+            Assert.True(phone.Screen.IndexOf("label \"104.4\"") < phone.Screen.IndexOf("label \"58.2\""));
             Assert.True(phone.Screen.IndexOf("label \"58.2\"") < phone.Screen.IndexOf("label \"20.8\""));
             Assert.Contains("label \"B-123\"", phone.Screen);
             // The device grid: a row per device, the speed cell from each device's callback.

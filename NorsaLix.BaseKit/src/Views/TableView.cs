@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -414,16 +415,18 @@ namespace NorsaLix.BaseKit.Views
                         if (!string.IsNullOrEmpty(Container.OrderBy) && data.Payload[deviceId.ToString()].ContainsKey(Container.OrderBy))
                         {
                             sorted = data.Payload[deviceId.ToString()][Container.OrderBy];
+                            // Two numbers are compared as numbers, so "9" sorts before "10"; other
+                            // values as strings.
+                            var byValue = Comparer<string>.Create((a, b) => double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out double x) && double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out double y) ? x.CompareTo(y) : string.Compare(a, b));
                             if (TableContainer.Sort.ASC.Equals(Container.SortType))
                             {
-                                // Values are compared as strings, so "10" sorts before "9". The
-                                // rebuilt dictionary is read back in insertion order by the loop
-                                // below.
-                                sorted = sorted.OrderBy(x => x.Value).ToDictionary(k => k.Key, v => v.Value);
+                                // The rebuilt dictionary is read back in insertion order by the
+                                // loop below.
+                                sorted = sorted.OrderBy(x => x.Value, byValue).ToDictionary(k => k.Key, v => v.Value);
                             }
                             else //desc
                             {
-                                sorted = sorted.OrderByDescending(x => x.Value).ToDictionary(k => k.Key, v => v.Value);
+                                sorted = sorted.OrderByDescending(x => x.Value, byValue).ToDictionary(k => k.Key, v => v.Value);
                             }
                         }
                         if(sorted == null)
