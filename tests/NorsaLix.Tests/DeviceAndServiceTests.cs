@@ -60,6 +60,19 @@ namespace NorsaLix.Tests
             phone.Send("back");
             phone.Tap("button \"Onboarding\"");
             Assert.Contains("label \"GW12345678\"", phone.Screen);
+            // A refused certificate request stops the transfer: nothing is sent, the gateway stays.
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Arr("ecosystems")[0]["id"] = "eco-gone";
+            }
+            phone.Tap("button \"Send\"");
+            Assert.DoesNotContain("devices sent", phone.Screen);
+            Assert.DoesNotContain(portal.Store.Arr("devices"), d => (string)d["name"] == "GW12345678");
+            Assert.Contains("label \"GW12345678\"", phone.Screen);
+            lock (portal.Store.Lock)
+            {
+                portal.Store.Arr("ecosystems")[0]["id"] = "eco-1";
+            }
             phone.Tap("button \"Send\"");
             Assert.Contains("2 devices sent", phone.Screen);
             Assert.Contains(portal.Store.Arr("devices"), d => (string)d["name"] == "GW12345678");

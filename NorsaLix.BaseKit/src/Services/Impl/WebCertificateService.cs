@@ -124,8 +124,8 @@ namespace NorsaLix.BaseKit.Services.Impl
         }
 
         /// <summary>
-        /// Network errors are passed to the caller; other failures are only logged, and the
-        /// response status is not checked.
+        /// Network errors and an error status are passed to the caller; other failures are logged
+        /// and passed on as well.
         /// </summary>
         public async Task SaveDevice(FinishedDevice device)
         {
@@ -137,6 +137,7 @@ namespace NorsaLix.BaseKit.Services.Impl
                 var data = JsonConvert.SerializeObject(device);
                 request.Content = new StringContent(data, Encoding.UTF8, DefaultSettings.ContentType);
                 msg = await Client.SendAsync(request);
+                msg.EnsureSuccessStatusCode();
             }
             catch (HttpRequestException e)
             {
@@ -145,6 +146,7 @@ namespace NorsaLix.BaseKit.Services.Impl
             catch (Exception e)
             {
                 LoggingInformations.Instance.SendAppCenterError(e, msg);
+                throw;
             }
         }
     }
