@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -118,10 +119,10 @@ namespace NorsaLix.Tests
                 // An untouched country field, looked up in the countries; a gear select whose
                 // options the portal never sent, switched off by its enabled callback.
                 var inputs = portal.Store.Container("f-report")["containers"].AsArray();
-                inputs.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"type\":\"input\",\"id\":\"in-country\",\"key\":\"country\",\"placeholder\":\"Country\",\"position\":12,\"datatype\":{\"name\":\"Text\"},"
+                inputs.Add(JsonNode.Parse("{\"type\":\"input\",\"id\":\"in-country\",\"key\":\"country\",\"placeholder\":\"Country\",\"position\":12,\"datatype\":{\"name\":\"Text\"},"
                     + "\"form-check\":{\"enabled\":true,\"message\":\"Unknown country\",\"must-contain-any\":{\"relation-url\":\"/m_clientdata/api/v2/relations/15/data\",\"filter\":{\"column-name\":\"0\",\"convert-case\":\"UPPER\"}}}}"));
-                inputs.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"type\":\"select\",\"id\":\"sel-gear\",\"key\":\"gear\",\"position\":13,\"callback\":\"/m_appbuilder/data/mode/\",\"enabled-callback\":\"/m_appbuilder/data/gear-enabled/\"}"));
-                portal.Store.Data["values"]["gear-enabled"] = new System.Text.Json.Nodes.JsonObject { ["data"] = false };
+                inputs.Add(JsonNode.Parse("{\"type\":\"select\",\"id\":\"sel-gear\",\"key\":\"gear\",\"position\":13,\"callback\":\"/m_appbuilder/data/mode/\",\"enabled-callback\":\"/m_appbuilder/data/gear-enabled/\"}"));
+                portal.Store.Data["values"]["gear-enabled"] = new JsonObject { ["data"] = false };
             }
             using var phone = Open(portal, "Forms");
             Assert.Contains("picker \"\" = \"\" of  (disabled)", phone.Screen);
